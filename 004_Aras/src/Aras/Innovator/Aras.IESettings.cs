@@ -6,6 +6,7 @@ using System.Net.Cache;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
+using SHDocVW;
 using Microsoft.Win32;
 
 namespace Aras.Innovator

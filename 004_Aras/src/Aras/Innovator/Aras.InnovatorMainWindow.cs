@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using SHDocVW;
 using MSHTML;
 
 namespace Aras.Innovator

@@ -43,7 +43,7 @@ namespace Aras.Innovator
             }
         }
 
-        private string _customBuildVersion;
+        private string _customBuildVersion = "";
         public string CustomBuildVersion
         {
             get { return _customBuildVersion; }
