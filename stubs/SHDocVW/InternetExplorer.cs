@@ -1,7 +1,7 @@
-// Stand-in for the browser's COM type library (SHDocVW), which can't run here: a plain managed browser object,
-// no window and no page. It keeps its properties, position, size, bars and location, raises PropertyChange when a
-// property is put, and shows in the shell window list (ShellWindows.cs) from creation until Quit. Only the members
-// the program calls; the event interfaces are there so that 004's own sink helpers and event providers compile.
+// Stand-in for the browser's COM type library (SHDocVW), which can't run here: a plain managed browser object with
+// no page and no window of its own. It keeps its properties, position, size, bars and location, raises PropertyChange
+// when a property is put, and shows in the shell window list (ShellWindows.cs) from creation until Quit. Only the
+// members the program calls; the event interfaces are there so that 004's own sink helpers and event providers compile.
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
@@ -88,8 +88,8 @@ namespace SHDocVW
 		/// <summary>The program that hosts the browser: this process.</summary>
 		public string FullName { get { return Process.GetCurrentProcess().MainModule.FileName; } }
 
-		/// <summary>The browser has no window of its own.</summary>
-		public int HWND { get { return 0; } }
+		/// <summary>The frame: the main window of the program that hosts the browser (0 while it has none).</summary>
+		public int HWND { get { return Process.GetCurrentProcess().MainWindowHandle.ToInt32(); } }
 
 		public void Quit()
 		{
