@@ -26,7 +26,7 @@ namespace Aras.Client.Controls
 		public delegate void OnSelectHandler(IMenuElementBaseComIncoming me);
 		public delegate void OnCheckHandler(IMenuElementBaseComIncoming me);
 
-		private event OnLoadHandler Onload;		
+		public event OnLoadHandler Onload;		
 		public event	OnShowHandler OnShow;	
 		public event	OnSelectHandler OnSelect;	
 		public event	OnCheckHandler OnCheck;
@@ -330,19 +330,22 @@ namespace Aras.Client.Controls
 			foreach (string id in ids)
 			{
 				Object obj = allObjects[id];
-				if (obj is MenuItem)
+				if (obj is ToolStripMenuItem)
 				{
-					MenuItem   menuElementItem = (MenuItem)obj;
+					ToolStripMenuItem   menuElementItem = (ToolStripMenuItem)obj;
 					if (menuElementItem.Visible == false || menuElementItem.Enabled == false)
 						break;
-					menuElementItem.PerformClick();
+					if (menuElementItem.HasDropDownItems)
+						menuElementItem.ShowDropDown();
+					else
+						menuElementItem.PerformClick();
 					continue;
 				}
 				else if (obj is MenuElement)
 				{
 					if (((MenuElement)obj).Enabled == false)
 						break;
-					if (((MenuBarElement)obj).Visible == false)
+					if (((MenuElement)obj).Visible == false)
 						return;
 					continue;
 				}
@@ -373,6 +376,8 @@ namespace Aras.Client.Controls
 			if (obj is Control)
 			{
 				Rectangle controlRect = ((Control)obj).Bounds;
+				if (((Control)obj).Parent != null)
+					controlRect = RectangleToClient(((Control)obj).Parent.RectangleToScreen(controlRect));
                 return ((int)((controlRect.Left + controlRect.Right) / 2)).ToString() +
 						"," + ((int)((controlRect.Top + controlRect.Bottom) / 2)).ToString();
 			}
@@ -391,6 +396,11 @@ namespace Aras.Client.Controls
 				}
                 return ((int)((rcButton.Left + rcButton.Right) / 2 - rcForm.Left)).ToString() +
 						"," + ((int)((rcButton.Top + rcButton.Bottom) / 2 - rcForm.Top)).ToString();
+			}
+			if (obj is ToolStripItem)
+			{
+				Rectangle itemRect = RectangleToClient(((ToolStripItem)obj).Owner.RectangleToScreen(((ToolStripItem)obj).Bounds));
+				return ((itemRect.Left + itemRect.Right) / 2).ToString() + "," + ((itemRect.Top + itemRect.Bottom) / 2).ToString();
 			}
 			return "";
 		}

@@ -54,6 +54,7 @@ namespace Aras.Client.Controls
 
 			parent.allObjects[id] = this;
 			parent.menus[id] = this;
+			DropDownOpening += new EventHandler(parent.Menu_Popup);
 		}
 
 		private ToolStripItemCollection MenuItems

@@ -67,7 +67,7 @@ namespace Aras.Client.Controls
 
         public int GetItemsCount()
         {
-            return Controls.Count;
+            return Items.Count;
         }
 
         #endregion
@@ -100,7 +100,7 @@ namespace Aras.Client.Controls
         public IMenuElementBaseComIncoming GetItemAt(int num)
         {
             // An index out of range throws. A child that is not an IMenuElement fails the cast.
-            return MenuItemHelper.ConvertToBaseComIncoming((IMenuElement)Controls[num]);
+            return MenuItemHelper.ConvertToBaseComIncoming((IMenuElement)Items[num]);
         }
 
         /// <summary>
@@ -108,15 +108,15 @@ namespace Aras.Client.Controls
         /// </summary>
         public IMenuElementBaseComIncoming FindItem(System.String id)
         {
-            for (int i = 0; i < Controls.Count; i++)
+            for (int i = 0; i < Items.Count; i++)
             {
-                System.String _id = ((IMenuElement)Controls[i]).GetId();
+                System.String _id = ((IMenuElement)Items[i]).GetId();
 
                 // Children with a null id are skipped. The comparison is ordinal and
                 // case-sensitive, and the first match wins.
                 if (_id != null && _id.Equals(id))
                 {
-                    return MenuItemHelper.ConvertToBaseComIncoming((IMenuElement)Controls[i]);
+                    return MenuItemHelper.ConvertToBaseComIncoming((IMenuElement)Items[i]);
                 }
             }
 
@@ -129,13 +129,13 @@ namespace Aras.Client.Controls
             // then returns null, not just skipping that child.
             try
             {
-                for (int i = 0; i < Controls.Count; i++)
+                for (int i = 0; i < Items.Count; i++)
                 {
-                    System.String itemName = ((IMenuElement)Controls[i]).GetItemName();
+                    System.String itemName = ((IMenuElement)Items[i]).GetItemName();
 
                     if (itemName != null && itemName.Equals(name))
                     {
-                        return MenuItemHelper.ConvertToBaseComIncoming((IMenuElement)Controls[i]);
+                        return MenuItemHelper.ConvertToBaseComIncoming((IMenuElement)Items[i]);
                     }
                 }
             }
@@ -183,21 +183,21 @@ namespace Aras.Client.Controls
         {
             // Children are copied to an array first so the loop works over a snapshot, not the
             // live collection.
-            IMenuElement[] items = new IMenuElement[Controls.Count];
-            Controls.CopyTo(items, 0);
+            IMenuElement[] items = new IMenuElement[Items.Count];
+            Items.CopyTo(items, 0);
 
             for (int i = 0; i < items.Length; i++)
             {
                 if (items[i].GetId().Equals(id))
                 {
-                    Controls.RemoveAt(i);
+                    Items.RemoveAt(i);
                 }
             }
         }
 
         public virtual void DeleteItemAt(int pos)
         {
-            Controls.RemoveAt(pos);
+            Items.RemoveAt(pos);
         }
 
         /// <summary>
@@ -539,6 +539,7 @@ namespace Aras.Client.Controls
         /// holds its index, or -1 when there was none.
         /// </summary>
         internal char shortcutChar;
+        internal bool hasSubmenu;
 
         #region IMenuElementComIncoming Members
 
@@ -622,6 +623,7 @@ namespace Aras.Client.Controls
             this.parent = parent;
             this.parentMenu = parentMenu;
             this.id = id;
+            this.hasSubmenu = hasSubmenu;
 
             int pos;
             // Only the first ampersand is handled. For example, "Fi&le" becomes Text "File", with
@@ -643,10 +645,12 @@ namespace Aras.Client.Controls
             if (hasSubmenu)
             {
                 parent.menus[id] = this;
+                DropDownOpening += new System.EventHandler(parent.Menu_Popup);
             }
             else
             {
                 parent.items[id] = this;
+                Click += new System.EventHandler(parent.actionPerformed);
             }
         }
 
@@ -671,7 +675,7 @@ namespace Aras.Client.Controls
 
         public virtual bool IsMenu()
         {
-            return ContextMenu != null;
+            return hasSubmenu;
         }
 
         private enum ItemStates
@@ -822,13 +826,11 @@ namespace Aras.Client.Controls
 
             if (intPos < 0)
             {
-                // A plain ToolStripSeparator is used, not MenuSeparator, so it has no id and is
-                // found only by DeleteItem with "-".
-                MenuItems.Add(new ToolStripSeparator());
+                MenuItems.Add(new MenuSeparator(parent, this));
             }
             else
             {
-                MenuItems.Insert(intPos, new ToolStripSeparator());
+                MenuItems.Insert(intPos, new MenuSeparator(parent, this));
             }
         }
 
