@@ -362,9 +362,9 @@ namespace Aras.Client.Controls
 
 		/// <summary>
 		/// Returns the centre point as "x,y", or an empty string if the id is unknown or the native
-		/// call fails. Controls use their Bounds; legacy MenuItems use screen coordinates made
-		/// relative to this control's window. For example, an item spanning 100..140 horizontally
-		/// with the window at Left=60 gives x=60.
+		/// call fails. Controls and ToolStripItems use their Bounds, made relative to this control;
+		/// legacy MenuItems use screen coordinates made relative to this control's window. For
+		/// example, an item spanning 100..140 horizontally with the window at Left=60 gives x=60.
 		/// </summary>
 		public string GetButtonXY(string id)
 		{

@@ -19,7 +19,7 @@ namespace Host
             {
                 for (int i = 1; i < args.Length; i++)
                 {
-                    string first = args[i].Split('-')[0];
+                    string first = args[i].Split(new[] { "->" }, System.StringSplitOptions.None)[0];
                     Print("GetButtonXY", first, menu.GetButtonXY(first));
                     Print("ClickAtPath", args[i]);
                     menu.ClickAtPath(args[i]);
