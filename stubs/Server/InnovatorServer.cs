@@ -27,6 +27,8 @@ namespace Stubs.Server
         {
             switch (action)
             {
+                case "StoreVersionFile": StoreVersionFile(request, response); break;
+                case "LoadVersionFile": LoadVersionFile(request, response); break;
                 default:
                     throw new NotSupportedException("action " + action);
             }
