@@ -22,6 +22,9 @@ namespace Aras.Client.Controls
 	/// </summary>
 	internal static class NativeMethods
 	{
+		internal const int WM_KEYDOWN = 0x0100;
+		internal const int WM_SYSKEYDOWN = 0x0104;
+
 		[DllImport("User32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
 		internal static extern IntPtr GetDlgItem(IntPtr hWndDlg, short Id);
 

@@ -2207,9 +2207,9 @@ namespace Aras.Client.Controls
                                     cl = Color.FromArgb(Int32.Parse(p.color));
                                 }
                                 catch (Exception) { }
-                            // In redlining grids, rows in the NONE state override every part
+                            // In redlining grids, new rows override every part
                             // colour, including the colour of the old-value part.
-                            if (cell.row.State == ROW_STATE.NONE && cell.row.grid.is_redlinable)
+                            if (cell.row.State == RowState.New && cell.row.grid.is_redlinable)
                             {
                                 cl = Color.Blue;
                             }

@@ -4480,11 +4480,11 @@ namespace Aras.Client.Controls
 
                 if(s.Equals("NOEDIT"))
                 {
-                    columns[idx].type = ColumnType.NOEDIT;
+                    columns[idx].type = Column.NOEDIT;
                 }
                 else if(s.Equals("FIELD"))
                 {
-                    columns[idx].type = ColumnType.FIELD;
+                    columns[idx].type = Column.FIELD;
                 }
                 else if(s.Equals("COMBO"))
                 {
@@ -4501,12 +4501,12 @@ namespace Aras.Client.Controls
                     {
                         combo_type2 = ComboType.Bound;
                     }
-                    columns[idx].type = ColumnType.COMBO;
+                    columns[idx].type = Column.COMBO;
                     columns[idx].comboType = combo_type2;
                 }
                 else if(s.Equals("MV_LIST"))
                 {
-                    columns[idx].type = ColumnType.MV_LIST;
+                    columns[idx].type = Column.MV_LIST;
                 }
             }
 

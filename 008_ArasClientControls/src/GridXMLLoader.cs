@@ -623,13 +623,13 @@ namespace Aras.Client.Controls
         int index = editTypeAndParam.IndexOf(":");
         string editType = (index > -1? editTypeAndParam.Substring(0,index) : editTypeAndParam).ToUpper(CultureInfo.InvariantCulture);
         if (editType.Equals("NOEDIT")) {
-          col.type = GridCellTypes.NoEdit;
+          col.type = Column.NOEDIT;
         } else if (editType.Equals("FIELD")) {
-          col.type = GridCellTypes.Field;
+          col.type = Column.FIELD;
           if (index > -1)
             col.maxlen = Int32.Parse(editTypeAndParam.Substring(index + 1));
         } else if (editType.Equals("COMBO")) {
-          col.type = GridCellTypes.Combo;
+          col.type = Column.COMBO;
           ComboType ct = ComboType.Bound;
           try {
             string comboType;
@@ -642,7 +642,7 @@ namespace Aras.Client.Controls
           if (index > -1)
               col.list = Int32.Parse(editTypeAndParam.Substring(index + 1));
         } else if (editType.Equals("MV_LIST")) {
-          col.type = GridCellTypes.MvList;
+          col.type = Column.MV_LIST;
           if (index > -1)
               col.list = Int32.Parse(editTypeAndParam.Substring(index + 1));
         }
@@ -797,20 +797,20 @@ namespace Aras.Client.Controls
         string boolPatternFalse  = "=\"" + bool.FalseString + "\" ";
         string boolPatternTrue   = "=\"" + bool.TrueString  + "\" ";
         retStr += "edit=\"";
-        if(col.type == GridCellTypes.NoEdit) {
+        if(col.type == Column.NOEDIT) {
           retStr += "NOEDIT";
-        } else if(col.type == GridCellTypes.Field) {
+        } else if(col.type == Column.FIELD) {
           retStr += "FIELD";
           if (col.maxlen > -1)
               retStr += ":" + col.maxlen;
-        } else if(col.type == GridCellTypes.Combo) {
+        } else if(col.type == Column.COMBO) {
           retStr += "COMBO";
           if (col.list > -1)
               retStr += ":" + col.list;
           // This closes the edit attribute and opens COMBO_TYPE. The shared closing quote below
           // ends COMBO_TYPE.
           retStr += "\" COMBO_TYPE=\"" + ((int)col.comboType);
-        } else if (col.type == GridCellTypes.MvList) {
+        } else if (col.type == Column.MV_LIST) {
           retStr += "MV_LIST";
           if (col.list > -1)
               retStr += ":" + col.list ;

@@ -227,6 +227,10 @@ namespace Aras.Client.Controls {
 				l(this, e);
 		}
 
+		internal void Invalidate(object sender, EventArgs e) { ((IInvalidatingControl)this).Invalidate(sender, e); }
+		internal void SuspendInvalidation() { ((IInvalidatingControl)this).SuspendInvalidation(); }
+		internal void ResumeInvalidation() { ((IInvalidatingControl)this).ResumeInvalidation(); }
+
 		internal virtual bool OnChildInvalidated(object sender, EventArgs e) {
             return true;
         }

@@ -31,10 +31,5 @@ namespace Stubs.Server
                     throw new NotSupportedException("action " + action);
             }
         }
-
-        public ArrayList getFileUrls(ArrayList fileIds, UrlType type)
-        {
-            throw new NotSupportedException("getFileUrls");
-        }
     }
 }
