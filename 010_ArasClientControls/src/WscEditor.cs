@@ -12,6 +12,7 @@ namespace Aras.Client.Controls
     using System.Windows.Forms;
     using Aras.IOM;
     using Aras.Client.Controls.error_list;
+    using Aras.Client.Controls.Experimental;
 
     using MSXML2;
 
@@ -311,7 +312,7 @@ namespace Aras.Client.Controls
 					TreeNode repl =  findInBranchByName( _tree.Nodes, rti.Name );
 					if(repl!=null)
 					{
-						_tree.Nodes.Remove(repl);
+						repl.Remove();
 						tn.Nodes.Add(repl);
 						_ret = RECONCILED;
 					} else
@@ -442,7 +443,7 @@ namespace Aras.Client.Controls
 				error_list_flat _error_flat = _errorListPanelMngr.ErrorList;
 				
 				foreach( error_list_flat.error_flatRow re
-				         in _error_flat.Rows )
+				         in _error_flat.error_flat.Rows )
 				{
 					try
 					{

@@ -27,6 +27,8 @@ namespace Stubs.Server
         {
             switch (action)
             {
+                case "ApplyItem": ApplyItem(request, response); break;
+                case "ApplyMethod": ApplyMethod(request, response); break;
                 default:
                     throw new NotSupportedException("action " + action);
             }
