@@ -75,9 +75,7 @@ namespace Aras.IOM
         {
             document.LoadXml(aml);
             items.Clear();
-            fault = ((XmlDocument)document).SelectSingleNode("//*[local-name()='Fault']");
-            if (fault == null)
-                items.AddRange(document.DocumentElement.Name == "Item" ? new[] { document.DocumentElement } : Children(document.DocumentElement, "Item"));
+            items.AddRange(document.DocumentElement.Name == "Item" ? new[] { document.DocumentElement } : Children(document.DocumentElement, "Item"));
         }
 
         public Item apply()
@@ -111,8 +109,7 @@ namespace Aras.IOM
 
         public string getID()
         {
-            string id = Node.GetAttribute("id");
-            return id.Length != 0 ? id : getProperty("id");
+            return Node.GetAttribute("id");
         }
 
         public string getType()
