@@ -94,8 +94,8 @@ namespace Aras.Client.Controls
 						this.clientPoint = this.gridContainer.PointToClient(this.screenPoint);
 					}
 
-					// Unlike RowId, X is passed without a scroll adjustment.
-					return this.gridContainer.GetColumnAt(this.clientPoint.X);
+					// Like RowId, the visible X is turned into a content X.
+					return this.gridContainer.GetColumnAt(this.clientPoint.X - this.gridContainer.grid.AutoScrollPosition.X);
 				}
 				catch (Exception ex)
 				{

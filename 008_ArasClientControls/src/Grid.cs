@@ -861,7 +861,7 @@ namespace Aras.Client.Controls
 
             // Ends a drag gesture. Code "2" tells the container where the mouse was released.
             if (eventDragging) {
-                Row r = GetRowAt(e.Y);
+                Row r = GetRowAt(e.Y - AutoScrollPosition.Y);
                 string lastDragRow = (r == null) ? null : r.row_id;
                 int lastDragCell = this.GetColumnAt(e.X - this.AutoScrollPosition.X);
                 this.lastDragRow = lastDragRow;
@@ -1039,7 +1039,7 @@ namespace Aras.Client.Controls
             //Continue drag
             if (!this.eventDragging && !this.eventResizing) {
                 eventDragging = true;
-                Row r = GetRowAt(e.Y);
+                Row r = GetRowAt(e.Y - AutoScrollPosition.Y);
                 string lastDragRow = (r == null) ? null : r.row_id;
                 int lastDragCell = this.GetColumnAt(e.X - this.AutoScrollPosition.X);
                 this.lastDragRow = lastDragRow;
@@ -1049,7 +1049,7 @@ namespace Aras.Client.Controls
             }
             else {
                 int currentColumn = this.GetColumnAt(e.X - this.AutoScrollPosition.X);
-                Row currentRow = GetRowAt(e.Y);
+                Row currentRow = GetRowAt(e.Y - AutoScrollPosition.Y);
                 string currentRowID = (currentRow == null) ? null : currentRow.row_id;
                 bool rowChanged = !((lastDragRow == null && currentRowID == null) || (lastDragRow != null && lastDragRow.Equals(currentRowID)));
                 if ((rowChanged || lastDragColumn != currentColumn) || currentColumn == -1) {
@@ -2651,7 +2651,7 @@ namespace Aras.Client.Controls
                     tf.Text = oldText;
                     return;
                 }
-                if (edit_cell.IsNumeric && InternalUtils.IsValueNumber(st, edit_cell.InputLocale.Name))
+                if (edit_cell.IsNumeric && InternalUtils.IsValueNumber(st, edit_cell.InputLocale == null ? "" : edit_cell.InputLocale.Name))
                 {
                     // Numeric input is stored in invariant form, so "1,5" typed under a
                     // comma-decimal locale becomes "1.5".
@@ -2713,6 +2713,7 @@ namespace Aras.Client.Controls
                     if (string.IsNullOrEmpty(v[i].Trim()))
                         continue;
                     var menuItem = contextMenu.Items.Add(v[i]);
+                    menuItem.Name = v[i];
                     menuItem.Click += actionPerformed;
                 }
             }
@@ -4287,15 +4288,16 @@ namespace Aras.Client.Controls
             if(!HScroll) { return; }
             int pos = 0;
 
-            int col = orderCol[idx];
+            int col = columns[idx].Order;
             for(int i = fixedCols; i < col; i++)
             {
-                int num1 = columns[i].Order;
+                int num1 = orderCol[i];
                 pos += columns[num1].Width;
             }
 
             int limit = this.AutoScrollMinSize.Width;
             if(pos > limit) { pos = limit; }
+            AutoScrollPosition = new Point(pos, -AutoScrollPosition.Y);
         }
 
         #endregion
@@ -5059,8 +5061,8 @@ namespace Aras.Client.Controls
                 Controls.Add(mvList.PopupComboBox);
             }
 
-			SetAutoScrollMinSize();
             initialized = true;
+			SetAutoScrollMinSize();
         }
 
         internal bool isEmpty(int[] arr)

@@ -166,14 +166,14 @@ namespace Aras.Client.Controls
 
 		public delegate void GridXmlLoadedDelegate(bool isSuccess);
 		private GridXmlLoadedDelegate GridXmlLoadedEvent = null;
-		private event GridXmlLoadedDelegate GridXmlLoaded {
+		public event GridXmlLoadedDelegate GridXmlLoaded {
 			add { GridXmlLoadedEvent += value; }
 			remove { GridXmlLoadedEvent -= value; }
 		}
 
 		public delegate bool GridGetOrderDelegate();
 		private GridGetOrderDelegate GridGetOrderEvent = null;
-		private event GridGetOrderDelegate GridGetOrder {
+		public event GridGetOrderDelegate GridGetOrder {
 			add { GridGetOrderEvent += value; }
 			remove { GridGetOrderEvent -= value; }
 		}
@@ -187,7 +187,7 @@ namespace Aras.Client.Controls
 
 		public delegate void GridDragStart(string rowID, IPointWrapperComIncoming p);
 		private GridDragStart DragStartEvent = null;
-		private event GridDragStart DragStart {
+		public event GridDragStart DragStart {
 			add { DragStartEvent += value; }
 			remove { DragStartEvent -= value; }
 		}
@@ -1081,7 +1081,7 @@ namespace Aras.Client.Controls
 					if(grid.Header!=null)
 					{
 						for(int i=0;i<grid.Header.Length && i<sa.Length;++i)
-							grid.Header[i]=sa[i];
+							grid.setHeaderCol(i, sa[i]);
 					}
 					else
 						grid.Header=sa;
@@ -2172,7 +2172,7 @@ namespace Aras.Client.Controls
 								{
 									sourceCell = (Cell) sourceRow.contents[columnIndex];
 								}
-								catch (IndexOutOfRangeException)
+								catch (ArgumentOutOfRangeException)
 								{
 									// A row with fewer cells than the checked column index is
 									// skipped for that column.
@@ -2196,7 +2196,7 @@ namespace Aras.Client.Controls
 								sourceCell = (Cell) sourceRow.contents[columnIndex];
 								destinationCell = (Cell) destinationRow.contents[columnIndex];
 							}
-							catch (IndexOutOfRangeException)
+							catch (ArgumentOutOfRangeException)
 							{
 								continue;
 							}
@@ -2234,9 +2234,6 @@ namespace Aras.Client.Controls
 						{
 							Cell sourceCell = (Cell) destinationRow.contents[i];
 							newRow.AddCell();
-							// The row ID is overwritten with each cell index, so after the loop it
-							// is the last cell index, not the baseline ID.
-							newRow.row_id = i.ToString();
 							((Cell) newRow.contents[i]).InitValue(sourceCell.CurrentValue);
 							((Cell) newRow.contents[i]).SetHorAlign(sourceCell.GetHorAlign());
 							((Cell) newRow.contents[i]).SetTextColor("#FF0000");
@@ -2522,7 +2519,7 @@ namespace Aras.Client.Controls
 		{
 			try
 			{
-				return grid.HorAligns.ToString();
+				return string.Join(Delimeter, grid.HorAligns);
 			}
 			catch(Exception ex)
 			{

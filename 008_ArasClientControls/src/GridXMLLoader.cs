@@ -328,7 +328,7 @@ namespace Aras.Client.Controls
         this.container.grid.fixedCols = fixedCols;
       }
 
-      if (!InitVariable("NOHEADER", attr, container.grid.show_hrow))
+      if (InitVariable("NOHEADER", attr, !container.grid.show_hrow))
       {
         container.grid.hrowShift = 0;
         container.grid.show_hrow = false;
@@ -337,12 +337,12 @@ namespace Aras.Client.Controls
       container.grid.is_colresizable =     InitVariable("COLUMN_RESIZABLE", attr, container.grid.is_colresizable);
       container.grid.draw_grid =           InitVariable("DRAW_GRID", attr, container.grid.draw_grid);
 
-      container.grid.is_sortable =         InitVariable("NOSORT", attr, container.grid.is_sortable);
+      container.grid.is_sortable =         !InitVariable("NOSORT", attr, !container.grid.is_sortable);
       container.grid.is_editable =         InitVariable("EDITABLE", attr, container.grid.is_editable);
-      container.grid.may_select_row =      InitVariable("NOROWSELECT", attr, container.grid.may_select_row);
+      container.grid.may_select_row =      !InitVariable("NOROWSELECT", attr, !container.grid.may_select_row);
       container.grid.multiselect =         InitVariable("MULTISELECT", attr, container.grid.multiselect);
       container.grid.is_coldraggable =     InitVariable("COLUMN_DRAGGABLE", attr, container.grid.is_coldraggable);
-      container.grid.PaintEnabled =        InitVariable("HIDE_ON_LOAD", attr, container.grid.PaintEnabled);
+      container.grid.PaintEnabled =        !InitVariable("HIDE_ON_LOAD", attr, !container.grid.PaintEnabled);
       container.grid.enterAsTab =          InitVariable("ENTERASTAB", attr, container.grid.enterAsTab);
       container.grid.thin_border =         InitVariable("THINBORDER", attr, container.grid.thin_border);
       container.grid.bg_invert =           InitVariable("BGINVERT", attr, container.grid.bg_invert);
@@ -540,7 +540,7 @@ namespace Aras.Client.Controls
     internal virtual void initMenuItem(Dictionary<string, string> attr) {
       string label;
       if (attr.TryGetValue("LABEL", out label) && !String.IsNullOrEmpty(label))
-        container.grid.ContextMenu.MenuItems.Add(label);
+        container.grid.contextMenu.Items.Add(label, null, container.grid.actionPerformed).Name = label;
     }
 
     internal void InitMenuSeparator(Dictionary<string, string> attr)
@@ -868,11 +868,11 @@ namespace Aras.Client.Controls
           retStr += "</list>";
         }
       }
-      if (grid.ContextMenu != null) {
+      if (grid.contextMenu != null) {
         retStr += "<menu>";
         // Only item labels are written.
-        for(i=0 ; i < grid.ContextMenu.MenuItems.Count; i++)
-          retStr += "<menuitem label=\"" + escapeXML(grid.ContextMenu.MenuItems[i].Text) + "\"/>";
+        for(i=0 ; i < grid.contextMenu.Items.Count; i++)
+          retStr += "<menuitem label=\"" + escapeXML(grid.contextMenu.Items[i].Text) + "\"/>";
         retStr += "</menu>";
       }
       return retStr;

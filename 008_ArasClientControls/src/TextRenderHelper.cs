@@ -72,10 +72,20 @@ namespace Aras.Client.Controls
     {
       _PaintContext = dc;
       // GetHdc locks the Graphics, so ReleaseHdc must come before any other call on it.
-      IntPtr hdc = dc.GetHdc();
-      UnsafeNativeMethods.DeviceTechnology deviceFlag;
-      deviceFlag = (UnsafeNativeMethods.DeviceTechnology) UnsafeNativeMethods.GetDeviceCaps(hdc, UnsafeNativeMethods.DeviceCapsItems.TECHNOLOGY);
-      dc.ReleaseHdc();
+      // gdi32 exists only on Windows; elsewhere the device counts as a screen.
+      UnsafeNativeMethods.DeviceTechnology deviceFlag = UnsafeNativeMethods.DeviceTechnology.DT_RASDISPLAY;
+      if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+      {
+        IntPtr hdc = dc.GetHdc();
+        try
+        {
+          deviceFlag = (UnsafeNativeMethods.DeviceTechnology) UnsafeNativeMethods.GetDeviceCaps(hdc, UnsafeNativeMethods.DeviceCapsItems.TECHNOLOGY);
+        }
+        finally
+        {
+          dc.ReleaseHdc();
+        }
+      }
       // A TECHNOLOGY value of 0 or a raster printer counts as a printer, and everything else as a
       // screen.
       if ((deviceFlag == 0) || (deviceFlag == UnsafeNativeMethods.DeviceTechnology.DT_RASPRINTER))

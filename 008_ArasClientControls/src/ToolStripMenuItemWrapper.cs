@@ -53,9 +53,7 @@ namespace Aras.Client.Controls
 
                     if (!string.IsNullOrEmpty(imageUrl))
                     {
-                        // The new item has no parent yet at this point, so the loader receives
-                        // whatever Parent holds before the item is added.
-                        ImageLoader.ToolStripImageLoader imageLoader = new ImageLoader.ToolStripImageLoader(imageUrl, newMenuItem, newMenuItem.Parent);
+                        ImageLoader.ToolStripImageLoader imageLoader = new ImageLoader.ToolStripImageLoader(imageUrl, newMenuItem, this.DropDown);
                         imageLoader.LoadImages();
                     }
 

@@ -833,10 +833,10 @@ namespace Aras.Client.Controls
                     contents.Add(new Cell(this));
                 }
             }
-            // The action string is taken from the id, not from the action parameter.
+            // The action string is the action parameter, or the id when none is given.
             if (!string.IsNullOrEmpty(id))
             {
-                this.Action = id;
+                this.Action = string.IsNullOrEmpty(action) ? id : action;
             }
             if (drawSelf)
             {
