@@ -29,6 +29,8 @@ namespace Stubs.Server
             {
                 case "StoreVersionFile": StoreVersionFile(request, response); break;
                 case "LoadVersionFile": LoadVersionFile(request, response); break;
+                case "ApplyItem": ApplyItem(request, response); break;
+                case "ApplyMethod": ApplyMethod(request, response); break;
                 default:
                     throw new NotSupportedException("action " + action);
             }
