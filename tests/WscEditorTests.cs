@@ -41,7 +41,9 @@ namespace Tests
                 formItem.SetAttribute("action", "add");
             form = UI.Show(editor);
             editor.SetInit(true);
-            editor.Init(new InnovatorServer("hostdata/wsc-server.aml"), new DOMElement(formItem));
+            InnovatorServer server = new InnovatorServer("hostdata/wsc-server.aml");
+            InnovatorUser.Current = new InnovatorUser { ISConnection = server, UserName = "admin" };
+            editor.Init(server, new DOMElement(formItem));
             editor.SetInit(false);
             UI.Pump();
         }

@@ -17,6 +17,7 @@ namespace Host
         static void wsceditor(string[] args)
         {
             InnovatorServer server = new InnovatorServer(args[0]);
+            InnovatorUser.Current = new InnovatorUser { ISConnection = server, UserName = "admin" };
             XmlDocument page = new XmlDocument();
             page.Load(args[1]);
             XmlElement formItem = page.DocumentElement;

@@ -605,7 +605,7 @@ namespace Aras.Client.Controls {
                     string codebase = a.CodeBase;
                     string aDirectory = codebase.Replace(a.ManifestModule.Name, "");
 
-                    Image image = InternalUtils.GetImageA(aDirectory + "/icons/" + imgFile);
+                    Image image = ImageLoader.VaultFileCellImageLoader.GetImageA(aDirectory + "/icons/" + imgFile);
 
                     cellStyle.Alignment = DataGridViewContentAlignment.TopCenter;
 
