@@ -877,9 +877,10 @@ namespace Aras.Client.Controls
 
                 // Collect the list of WBSs and tasks and draw it.
                 ArrayList WbSlist = ArrayList.Synchronized(new ArrayList(10));
-                // Builds the rows in tree order; index i must match ExpandedItems[i] for bars to
-                // sit on the right rows.
-                FillDrawWbsList(project.RootWbs, visibleItemsIds, WbSlist);
+                // Builds the rows in tree order, every top-level WBS in turn; index i must match
+                // ExpandedItems[i] for bars to sit on the right rows.
+                foreach (Wbs wbs in project.GetAllWbs())
+                    FillDrawWbsList(wbs, visibleItemsIds, WbSlist);
 
 
                 Task.DependencyColor = Setup.DependencyColor;

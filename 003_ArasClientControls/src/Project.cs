@@ -33,6 +33,10 @@ namespace Aras.Client.Controls
 		internal Times_Fields delta;
 		internal Wbs RootWbs;
 		/// <summary>
+		/// Told by each group when one of its tasks changes; the ProjectTree raises OnTaskChanged.
+		/// </summary>
+		internal OnTaskChangedHandler TaskChanged;
+		/// <summary>
 		/// Only groups made through CreateWbs are listed here. Sub-groups made with AddSubWbs are
 		/// reached through their parents.
 		/// </summary>
@@ -330,8 +334,9 @@ namespace Aras.Client.Controls
 
 		internal void Invalidate()
 		{
-			// RootWbs stays null until CreateWbs has been called once.
-			Invalidate(RootWbs);
+			// Every top-level group is walked, as the chart draws them all.
+			foreach (Wbs wbs in allWbs)
+				Invalidate(wbs);
 		}
 	}
 }

@@ -30,6 +30,7 @@ namespace Aras.Client.Controls
 		private const int splitterWidth = 9;
 
 		private OnStartHandler OnStartVar;
+		private OnTaskChangedHandler OnTaskChangedVar;
 		private GridClickDelegate GridClickVar;
 		private GridEditCellDelegate GridEditCellVar;		
 		private GridMenuClickDelegate GridMenuClickVar;
@@ -48,6 +49,14 @@ namespace Aras.Client.Controls
             add { OnStartVar += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove { OnStartVar -= value; }
+        }
+
+        public event OnTaskChangedHandler OnTaskChanged
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add { OnTaskChangedVar += value; }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove { OnTaskChangedVar -= value; }
         }
 		#region IProjectTreeComIncoming Members
 
@@ -178,6 +187,8 @@ namespace Aras.Client.Controls
 			// name a later-numbered task as its predecessor.
 			LoadSubWbs(root, null);
 			LoadPredecessors(project.GetAllWbs());
+			// Changes made while loading are not reported; later ones raise OnTaskChanged.
+			project.TaskChanged = new OnTaskChangedHandler(project_TaskChanged);
 
 			// The tree must exist before the chart and layout are built. InitializeComponent reads
 			// the grid's header height.
@@ -617,6 +628,11 @@ namespace Aras.Client.Controls
 				return GridMenuInitVar(menuRowID, menuColumnPosition, p);
 			}
 			return false;
+		}
+
+		void project_TaskChanged(Task t)
+		{
+			if (OnTaskChangedVar != null) OnTaskChangedVar(t);
 		}
 		#endregion
 		protected override void OnLoad(EventArgs e)

@@ -117,8 +117,23 @@ namespace Aras.Client.Controls
 			return d1 == d2;
 		}
 
+        /// <summary>
+        /// Looks at this task, the tasks that depend on it, then down its child tasks.
+        /// </summary>
         public ITaskComIncoming GetTask(int id)
         {
+            string sid = id.ToString(CultureInfo.InvariantCulture);
+            if (this.id == sid)
+                return this;
+            foreach (Task t in completedBefore)
+                if (t.GetId() == sid)
+                    return t;
+            foreach (Task t in childs)
+            {
+                ITaskComIncoming found = t.GetTask(id);
+                if (found != null)
+                    return found;
+            }
             return null;
         }
 
@@ -1076,7 +1091,7 @@ namespace Aras.Client.Controls
 	}
 
     [ComVisible(true), Guid("DC76857D-01B3-4bfc-B075-10DB8CC507B6"), ClassInterface(ClassInterfaceType.None)]
-    public class Dependency
+    public class Dependency : IDependencyComIncoming
 	{
         internal Dependency(object src, object dst)
 		{

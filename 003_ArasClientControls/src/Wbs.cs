@@ -125,6 +125,8 @@ namespace Aras.Client.Controls
 
 		internal void ObjectChanged(object what)
 		{
+			if (project.TaskChanged != null && what is Task)
+				project.TaskChanged((Task)what);
 		}
 
 		internal void ObjectDestroyed(object what)
