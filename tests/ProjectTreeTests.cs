@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.Reflection;
+using System.Windows.Forms;
+using Aras.Client.Controls;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>ProjectTree (003) on hostdata/projecttree.xml, the Host's plan, driven as the page drives it.</summary>
+    public class ProjectTreeTests : IDisposable
+    {
+        const string All = ",w1,1,2,3,w2,4,w3,5,6,";
+        readonly List<string> log = new List<string>();
+        readonly ProjectTree tree = new ProjectTree();
+        readonly Form form;
+
+        public ProjectTreeTests()
+        {
+            tree.OnStart += delegate { log.Add("OnStart"); };
+            tree.OnTaskChanged += delegate(Task t) { log.Add("OnTaskChanged " + t.GetId()); };
+            tree.GridClick += delegate(string row, int col) { log.Add("GridClick " + row + " " + col); };
+            tree.GridEditCell += delegate(int type, string row, int col) { log.Add("GridEditCell " + type + " " + row + " " + col); return true; };
+            tree.GridMenuInit += delegate(string row, int col, IPointWrapperComIncoming p) { log.Add("GridMenuInit " + row + " " + col); return true; };
+            tree.GridMenuClick += delegate(string item, string row, int col) { log.Add("GridMenuClick " + item + " " + row + " " + col); };
+            // the page hands the plan as text (a path would resolve against the page's base URL)
+            tree.XML = System.IO.File.ReadAllText(System.IO.Path.Combine(
+                System.IO.Path.GetDirectoryName(new Uri(typeof(ProjectTreeTests).Assembly.CodeBase).LocalPath), "hostdata/projecttree.xml"));
+            form = UI.Show(tree);
+        }
+
+        public void Dispose()
+        {
+            form.Close();
+            form.Dispose();
+        }
+
+        // The layout ProjectTree builds: chart, splitter, then the tree's pane holding the TreeGridContainer.
+        Control Chart { get { return tree.Controls[0]; } }
+        Control Grid { get { return tree.Controls[2].Controls[0].Controls[0]; } }
+        ScrollBar ChartScroll(int i) { return (ScrollBar)Chart.Controls[1].Controls[i]; } // 0 horizontal, 1 vertical
+
+        static void Call(Control c, string method, object arg)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new[] { arg });
+        }
+
+        TreeGridContainer TreeGrid { get { return (TreeGridContainer)tree.Controls[2].Controls[0]; } }
+
+        int RowsHeight()
+        {
+            int h = 0;
+            foreach (Row r in TreeGrid.GetAllExpandedItems()) h += r.Height;
+            return h;
+        }
+
+        Task TaskAt(int wbs, int i)
+        {
+            return (Task)((Wbs)tree.GetProject().GetAllWbs()[wbs]).GetTasks()[i];
+        }
+
+        [Fact]
+        public void P1_LoadsThePlanAndShowsGridBesideChart()
+        {
+            Assert.Equal(new[] { "OnStart" }, log);
+            Assert.Equal(All, tree.GetVisibleItemsIds());
+            Assert.Equal(2, tree.GetProject().GetAllWbs().Count);
+            Assert.True(Grid.Parent.Parent.Right <= Chart.Left);
+            // the chart spans the plan with 2 days each side (01/03 to 01/18) at 20 px a day, and the grid's rows
+            Assert.Equal(15 * 20, ChartScroll(0).Maximum);
+            Assert.Equal(9, TreeGrid.GetAllExpandedItems().Count);
+            Assert.Equal(RowsHeight(), ChartScroll(1).Maximum);
+        }
+
+        [Fact]
+        public void P2_SetDeltaChangesTheScale()
+        {
+            tree.SetDelta("week");
+            Assert.Equal(Times_Fields.WEEK, TaskAt(0, 0).GetDelta());
+            Assert.Equal((int)((11 + 2 * 14) * 40f / 14), ChartScroll(0).Maximum); // 2 weeks in 40 px, 14 days padding each side
+            tree.SetDelta("year");
+            Assert.Equal(Times_Fields.YEAR, TaskAt(0, 0).GetDelta());
+            tree.SetDelta("fortnight"); // unknown: day
+            Assert.Equal(15 * 20, ChartScroll(0).Maximum);
+        }
+
+        [Fact]
+        public void P3_CollapseAndExpandAllTheChartFollows()
+        {
+            int all = ChartScroll(1).Maximum;
+            tree.CollapseAll();
+            UI.Pump();
+            Assert.Equal(",w1,w2,", tree.GetVisibleItemsIds());
+            Assert.Equal(RowsHeight(), ChartScroll(1).Maximum);
+            Assert.True(ChartScroll(1).Maximum < all);
+            tree.ExpandAll();
+            UI.Pump();
+            Assert.Equal(All, tree.GetVisibleItemsIds());
+            Assert.Equal(all, ChartScroll(1).Maximum);
+        }
+
+        [Fact]
+        public void P4_ChartAndGridScrollTogether()
+        {
+            form.ClientSize = new Size(800, 150);
+            UI.Pump();
+            Assert.True(ChartScroll(1).Visible);
+            ChartScroll(1).Value = 50;
+            UI.Pump();
+            Assert.Equal(-50, ((ScrollableControl)Grid).AutoScrollPosition.Y);
+            ChartScroll(1).Value = 0;
+            Call(Grid, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 100, 100, -120));
+            UI.Pump();
+            Assert.NotEqual(0, ((ScrollableControl)Grid).AutoScrollPosition.Y);
+            Assert.Equal(-((ScrollableControl)Grid).AutoScrollPosition.Y, ChartScroll(1).Value);
+        }
+
+        [Fact]
+        public void P5_GridEventsReachTheHost()
+        {
+            int y = TreeGrid.HeaderHeight + TreeGrid.GetAllExpandedItems()[0].Height * 3 / 2; // row "1"
+            for (int i = 0; i < 2; i++) // the first click selects, the second edits
+            {
+                Call(Grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 100, y, 0));
+                Call(Grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 100, y, 0));
+                UI.Pump(600);
+            }
+            Call(Grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, 100, y, 0));
+            UI.Pump();
+            ContextMenuStrip menu = (ContextMenuStrip)Grid.GetType().GetField("contextMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Grid);
+            Assert.True(menu.Visible);
+            menu.Items["Open"].PerformClick();
+            menu.Close();
+            UI.Pump();
+            Assert.Contains("GridClick 1 0", log);
+            Assert.Contains("GridEditCell 0 1 0", log); // the second click starts the editor, allowed by the host
+            Assert.Equal(new[] { "GridMenuInit 1 0", "GridMenuClick Open 1 0" }, log.GetRange(log.Count - 2, 2));
+        }
+
+        [Fact]
+        public void P6_PrintsGridAndChartOverPages()
+        {
+            Aras.Printing.PageSettings settings = new Aras.Printing.PageSettings();
+            settings.PaperSize = new PaperSize("A4", 827, 1169); // whatever the print queue's default (Mono needs a CUPS queue even to preview)
+            PrintDocument doc = tree.GetPrintDocument(settings);
+            PreviewPrintController preview = new PreviewPrintController();
+            doc.PrintController = preview;
+            doc.Print();
+            int header = TreeGrid.HeaderBackColor.ToArgb();
+            bool grid = false, bar = false, arrow = false; // the grid's header, the chart's bars (progress colour) and arrows (dependency colour)
+            foreach (PreviewPageInfo info in preview.GetPreviewPageInfo())
+                using (Bitmap page = new Bitmap(info.Image))
+                    for (int x = 0; x < page.Width; x++)
+                        for (int y = 0; y < page.Height; y++)
+                        {
+                            Color c = page.GetPixel(x, y);
+                            grid |= c.ToArgb() == header;
+                            bar |= c.R == 0xff && c.G == 0x8c && c.B == 0;
+                            arrow |= c.R == 0xff && c.G == 0 && c.B == 0;
+                        }
+            Assert.True(grid && bar && arrow);
+        }
+
+        [Fact]
+        public void P7_PlanModel()
+        {
+            Project project = tree.GetProject();
+            Task t1 = TaskAt(0, 0), t2 = TaskAt(0, 1), t4 = TaskAt(1, 0);
+            Wbs w3 = (Wbs)((Wbs)project.GetAllWbs()[1]).GetSubWbs()[0];
+            Assert.Equal(new DateTime(2026, 1, 5), project.GetMinDate());
+            Assert.Equal(new DateTime(2026, 1, 16), project.GetMaxDate());
+            Assert.Equal("Requirements", t1.GetName());
+            Assert.Equal(new DateTime(2026, 1, 7), t1.GetEndDate());
+            Assert.Equal(2, t1.GetDuration());
+            Assert.Equal(100, t1.GetPercent());
+            Assert.Equal("1", t2.GetPredecessor());
+            Assert.Equal("Specification [01/08/26 - 01/09/26]", t2.GetDisplayName());
+            Assert.True(tree.IsWbsVisible(tree.GetVisibleItemsIds(), w3));
+            Assert.True(tree.IsTaskVisible(tree.GetVisibleItemsIds(), t4));
+
+            ITaskComIncoming com = t2;
+            IDependencyComIncoming dep = com.AddDependency(t1);
+            dep.SetThickness(2);
+            Assert.Equal(2, com.GetDependency(0).GetThickness());
+            Assert.Same(t2, ((ITaskComIncoming)t1).GetTask(2));
+            Assert.Same(t1, ((ITaskComIncoming)t1).GetTask(1));
+            Assert.Null(((ITaskComIncoming)t1).GetTask(4));
+
+            t4.SetStartDate(new DateTime(2026, 1, 14));
+            Assert.Equal(1, t4.GetDuration());
+            Assert.Equal("OnTaskChanged 4", log[log.Count - 1]);
+        }
+    }
+}
