@@ -4,8 +4,9 @@ namespace Host
 {
     static partial class Program
     {
-        /// <summary>`projecttree &lt;plan.xml&gt;`: shows the plan (path relative to the application's folder)
-        /// as task grid and Gantt chart and prints OnStart, OnTaskChanged and the grid events.</summary>
+        /// <summary>`projecttree &lt;plan.xml&gt; [delta]`: shows the plan (path relative to the application's folder)
+        /// as task grid and Gantt chart and prints OnStart, OnTaskChanged and the grid events; a delta
+        /// (day, week, month, quarter, year) is then set from script.</summary>
         static void ProjectTree(string[] args)
         {
             Aras.Client.Controls.ProjectTree tree = new Aras.Client.Controls.ProjectTree();
@@ -16,7 +17,14 @@ namespace Host
             tree.GridMenuInit += delegate(string rowId, int column, IPointWrapperComIncoming p) { Print("GridMenuInit", rowId, column); return true; };
             tree.GridMenuClick += delegate(string item, string rowId, int column) { Print("GridMenuClick", item, rowId, column); };
             tree.XML = args[0];
-            Show(tree, null);
+            Show(tree, delegate
+            {
+                if (args.Length > 1)
+                {
+                    Print("SetDelta", args[1]);
+                    tree.SetDelta(args[1]);
+                }
+            });
         }
     }
 }
