@@ -3322,7 +3322,7 @@ namespace Aras.Client.Controls
                     }
                 }
             }
-            DoOpen(true);
+            DoOpen(false);
         }
 
         private void goRight() {
@@ -3344,7 +3344,7 @@ namespace Aras.Client.Controls
                     }
                 }
             }
-            DoOpen(false);
+            DoOpen(true);
         }
 
         private void goHome() {

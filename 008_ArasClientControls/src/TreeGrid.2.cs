@@ -349,6 +349,7 @@ namespace Aras.Client.Controls
         {
             TreeRow r = InsertRoot(id);
             r.SetValues(parseParameter(text));
+            r.Action = action;
             r.SetIcons(icon0, icon1);
 
             if (sortOnInsert)
@@ -1308,7 +1309,7 @@ namespace Aras.Client.Controls
 
         internal override void DoOpen(bool flag)
         {
-            if (selected_row != null)
+            if (selected_row != null && ((TreeRow)selected_row).Expanded != flag)
             {
                 RowOpenClose((TreeRow)selected_row);
             }

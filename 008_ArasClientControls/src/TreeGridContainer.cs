@@ -98,6 +98,21 @@ namespace Aras.Client.Controls
                 }
             }
         }
+
+        /// <summary>
+        /// The node checkbox icons: a page that gives them wants checkboxes on the nodes.
+        /// </summary>
+        string ITreeGridComIncoming.IconCheckBox0
+        {
+            get { return IconCheckBox0; }
+            set { IconCheckBox0 = value; ((TreeGrid)grid).chk_enable = true; }
+        }
+
+        string ITreeGridComIncoming.IconCheckBox1
+        {
+            get { return IconCheckBox1; }
+            set { IconCheckBox1 = value; ((TreeGrid)grid).chk_enable = true; }
+        }
         #endregion
 
         private void ExpandNodeTimer_Tick(object sender, EventArgs e)

@@ -1,0 +1,45 @@
+using System.IO;
+using Aras.Client.Controls;
+
+namespace Host
+{
+    static partial class Program
+    {
+        /// <summary>`treegrid tree.xml`: a TreeGridContainer as the page creates it, loaded with InitXML; every event
+        /// printed. The veto events (GridEditCell, GridKeyPress, GridMenuInit) are answered true, as a page does.</summary>
+        static void TreeGrid(string[] args)
+        {
+            string xml = File.ReadAllText(args.Length > 0 ? args[0] : "data/tree.xml");
+            TreeGridContainer tree = new TreeGridContainer();
+            PrintGridContainerEvents(tree);
+            tree.TreeGridOpenNode += id => Print("TreeGridOpenNode", id);
+            tree.TreeGridCloseNode += id => Print("TreeGridCloseNode", id);
+            tree.TreeGridClick += (id, action, pos) => Print("TreeGridClick", id, action, pos);
+            Show(tree, () =>
+            {
+                tree.InitXML(xml);
+                Print("roots", tree.GetRootItemsCount(), "shown", tree.GetVisibleItemIDs(","), "opened", tree.GetOpenedItems(","));
+            });
+        }
+
+        /// <summary>Prints the events every grid control shares (GridContainer and those built on it).</summary>
+        static void PrintGridContainerEvents(GridContainer grid)
+        {
+            grid.GridStart += ok => Print("GridStart", ok);
+            grid.GridClick += (row, col) => Print("GridClick", row, col);
+            grid.GridDoubleClick += (row, col) => Print("GridDoubleClick", row, col);
+            grid.GridRowSelect += (row, multi) => Print("GridRowSelect", row, multi);
+            grid.GridSelectionChange += ids => Print("GridSelectionChange", ids);
+            grid.GridSelectCell += cell => Print("GridSelectCell", cell.GetValue());
+            grid.GridLinkClick += link => Print("GridLinkClick", link);
+            grid.GridInputHelperClick += (row, col) => Print("GridInputHelperClick", row, col);
+            grid.GridEditCell += (type, row, col) => { Print("GridEditCell", type, row, col); return true; };
+            grid.GridKeyPress += e => { Print("GridKeyPress", e.keyCode); return true; };
+            grid.GridMenuInit += (row, col, p) => { Print("GridMenuInit", row, col, p.X + "," + p.Y); return true; };
+            grid.GridMenuClick += (item, row, col) => Print("GridMenuClick", item, row, col);
+            grid.GridSort += (col, asc, saved) => { Print("GridSort", col, asc, saved); return false; };
+            grid.GridDrag += (type, row, col, p) => Print("GridDrag", type, row, col, p.X + "," + p.Y);
+            grid.GridVScroll += y => Print("GridVScroll", y);
+        }
+    }
+}
