@@ -922,7 +922,10 @@ namespace Aras.Client.Controls
 
             for (int i = 0; i < grid.rows.Count; i++)
             {
-                sb.Append(GetRowXML((TreeRow)grid.rows[i], useValues, getSubrows));
+                // With sub-rows each top-level row writes its whole subtree, so the rows shown
+                // under an open node are not written twice.
+                if (!getSubrows || ((TreeRow)grid.rows[i]).i_parent == null)
+                    sb.Append(GetRowXML((TreeRow)grid.rows[i], useValues, getSubrows));
             }
 
             sb.Append("</table>");
