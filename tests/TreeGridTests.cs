@@ -17,10 +17,13 @@ namespace Tests
         readonly TreeGridContainer tree = new TreeGridContainer();
         readonly Form form;
 
-        /// <summary>The Host's tree; its icons are under hostdata/ here.</summary>
-        internal static string Xml(string name)
+        static readonly string hostdata = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "hostdata") + "/";
+
+        /// <summary>The Host's tree, its icons named by full path (the test runner's base directory has no
+        /// final slash, so relative ones would resolve beside it).</summary>
+        static string Xml(string name)
         {
-            return File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "hostdata", name)).Replace("\"data/", "\"hostdata/");
+            return File.ReadAllText(hostdata + name).Replace("\"data/", "\"" + hostdata);
         }
 
         public TreeGridTests()
@@ -207,6 +210,58 @@ namespace Tests
             // a click on the box after p1's cross and icon flips it
             Click("85," + ToPoint(tree.GetPlusMinusXY("p1")).Y);
             Assert.True(tree.IsChecked("p1"));
+        }
+
+        [Fact]
+        public void TG6_DrawsLinesIconsAndCrosses()
+        {
+            Bitmap folder = Icon("folder.gif"), open = Icon("folder_open.gif"), item = Icon("item.gif");
+            int h = tree.GetCellHeight("root", 0);
+            Point root = ToPoint(tree.GetPlusMinusXY("root")), p1 = ToPoint(tree.GetPlusMinusXY("p1"));
+            // pixel x,y of the icon drawn after the cross at the given point
+            Func<Point, int, int, Point> at = (cross, x, y) => new Point(cross.X + 11 + x, cross.Y - h / 2 + (h - 18) / 2 + y);
+            Bitmap b = PaintWhen(bitmap => bitmap.GetPixel(at(p1, 7, 5).X, at(p1, 7, 5).Y) == item.GetPixel(7, 5));
+            Assert.Equal(folder.GetPixel(7, 8), b.GetPixel(at(root, 7, 8).X, at(root, 7, 8).Y));
+            Assert.Equal(Color.FromArgb(-8355712), b.GetPixel(root.X - 4, root.Y)); // the cross's box
+            Assert.InRange(Line(b, root.X, p1.Y - h / 2, h), h / 2 - 1, h / 2 + 1); // dotted line down to the next root
+
+            tree.InitXML(Xml("tree.xml").Replace("treelines=\"1\"", "treelines=\"2\""));
+            tree.SetRowIcons("p1", hostdata + "icons/folder_open.gif", null);
+            b = PaintWhen(bitmap => bitmap.GetPixel(at(p1, 9, 10).X, at(p1, 9, 10).Y) == open.GetPixel(9, 10));
+            Assert.Equal(open.GetPixel(9, 10), b.GetPixel(at(p1, 9, 10).X, at(p1, 9, 10).Y));
+            Assert.Equal(h, Line(b, root.X, p1.Y - h / 2, h)); // solid
+
+            tree.NoCrosses = true;
+            b = Paint();
+            Assert.NotEqual(Color.FromArgb(-8355712), b.GetPixel(root.X - 4, root.Y));
+            Assert.Equal(folder.GetPixel(7, 8), b.GetPixel(at(root, 7 - 20, 8).X, at(root, 7 - 20, 8).Y));
+        }
+
+        /// <summary>Paints until the icons have come in from the background loader (or two seconds passed).</summary>
+        Bitmap PaintWhen(Func<Bitmap, bool> ready)
+        {
+            Bitmap b = Paint();
+            for (int i = 0; i < 100 && !ready(b); i++)
+            {
+                UI.Pump(20);
+                b = Paint();
+            }
+            return b;
+        }
+
+        static Bitmap Icon(string name)
+        {
+            return new Bitmap(hostdata + "icons/" + name);
+        }
+
+        /// <summary>Pixels of the tree line's colour in column x from y down.</summary>
+        static int Line(Bitmap b, int x, int y, int height)
+        {
+            int n = 0;
+            for (int i = 0; i < height; i++)
+                if (b.GetPixel(x, y + i).ToArgb() == -8355712)
+                    n++;
+            return n;
         }
     }
 }
