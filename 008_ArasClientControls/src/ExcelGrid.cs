@@ -361,6 +361,8 @@ namespace Aras.Client.Controls
 							}
 							latestLoadedXml = xml;
 							grid.ClearCellVariables();
+							// As after a full load, the values patched in above are no user edits.
+							grid.dataWasEditedByUser = false;
 							FireXmlLoaded(true);
 							return;
 						}
