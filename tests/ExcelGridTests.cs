@@ -97,6 +97,11 @@ namespace Tests
             Assert.Equal("x", Rows());
             Assert.Equal("Sensor", sheet.GetCellValue("x", 2));
             Assert.DoesNotContain("\"w\"", sheet.GetXml());
+
+            sheet.AddChildItem(null, "v", "X-2|Power", "", "", "");
+            sheet.DeleteItem("x"); // the first top-level item
+            sheet.ShowItems();
+            Assert.Equal("v", Rows());
         }
 
         [Fact]

@@ -620,6 +620,10 @@ namespace Aras.Client.Controls
 				{
 					item.i_next.i_prev = item.i_prev;
 				}
+				if (item == root_item)
+				{
+					root_item = item.i_next;
+				}
 				items.Remove(id);
 				itemsOrder.Remove(id);
 				removeAllChildItems(item);
