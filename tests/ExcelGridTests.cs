@@ -66,13 +66,17 @@ namespace Tests
             Assert.Equal("Log all errors", cell.GetValue()); // the same cell, patched
             Assert.Same(cell, sheet.Cells("r2", 1));
             Assert.Equal("#0000ff", sheet.Cells("r1", 5).GetTextColor());
+            sheet.ReloadData(xml.Replace("</table>", "<Item id=\"t4\" pid=\"d3\"><prop>Log flood</prop><prop>Pass</prop></Item></table>"));
+            Assert.Equal("Log flood", sheet.GetCellValue("r2", 4)); // one new item: put into its parent's row
+            Assert.Equal("t4", sheet.GetItemId("r2", 4));
+            Assert.Same(cell, sheet.Cells("r2", 1));
 
             int at = xml.IndexOf("<Item id=\"t2\""), end = xml.IndexOf("</Item>", at) + 7;
             sheet.ReloadData(xml.Remove(at, end - at));
             Assert.Equal("r1,d2,r2", Rows());
             Assert.Equal(2, sheet.Cells("r1", 0).GetRowSpan());
             Assert.NotSame(cell, sheet.Cells("r2", 1));
-            Assert.Equal(new[] { "loaded True", "loaded True", "loaded True" }, log);
+            Assert.Equal(new[] { "loaded True", "loaded True", "loaded True", "loaded True" }, log);
         }
 
         [Fact]
