@@ -361,6 +361,8 @@ namespace Aras.Client.Controls
 							}
 							latestLoadedXml = xml;
 							grid.ClearCellVariables();
+							// As after a full load, the values patched in above are no user edits.
+							grid.dataWasEditedByUser = false;
 							FireXmlLoaded(true);
 							return;
 						}
@@ -617,6 +619,10 @@ namespace Aras.Client.Controls
 				if (item.i_next != null)
 				{
 					item.i_next.i_prev = item.i_prev;
+				}
+				if (item == root_item)
+				{
+					root_item = item.i_next;
 				}
 				items.Remove(id);
 				itemsOrder.Remove(id);

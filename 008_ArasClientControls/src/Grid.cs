@@ -3323,7 +3323,7 @@ namespace Aras.Client.Controls
                     }
                 }
             }
-            DoOpen(true);
+            DoOpen(false);
         }
 
         private void goRight() {
@@ -3345,7 +3345,7 @@ namespace Aras.Client.Controls
                     }
                 }
             }
-            DoOpen(false);
+            DoOpen(true);
         }
 
         private void goHome() {

@@ -98,6 +98,21 @@ namespace Aras.Client.Controls
                 }
             }
         }
+
+        /// <summary>
+        /// The node checkbox icons: a page that gives them wants checkboxes on the nodes.
+        /// </summary>
+        string ITreeGridComIncoming.IconCheckBox0
+        {
+            get { return IconCheckBox0; }
+            set { IconCheckBox0 = value; ((TreeGrid)grid).chk_enable = true; }
+        }
+
+        string ITreeGridComIncoming.IconCheckBox1
+        {
+            get { return IconCheckBox1; }
+            set { IconCheckBox1 = value; ((TreeGrid)grid).chk_enable = true; }
+        }
         #endregion
 
         private void ExpandNodeTimer_Tick(object sender, EventArgs e)
@@ -907,7 +922,10 @@ namespace Aras.Client.Controls
 
             for (int i = 0; i < grid.rows.Count; i++)
             {
-                sb.Append(GetRowXML((TreeRow)grid.rows[i], useValues, getSubrows));
+                // With sub-rows each top-level row writes its whole subtree, so the rows shown
+                // under an open node are not written twice.
+                if (!getSubrows || ((TreeRow)grid.rows[i]).i_parent == null)
+                    sb.Append(GetRowXML((TreeRow)grid.rows[i], useValues, getSubrows));
             }
 
             sb.Append("</table>");
