@@ -11,7 +11,7 @@ namespace Dorrizo.Xml
 	/// </summary>
 	internal class XMLParser
 	{
-		internal StreamReader is_Renamed;
+		internal TextReader is_Renamed;
 		internal XMLProcessor processor;
 		internal string docEncoding = null;
 		internal bool cdata = false;
@@ -33,7 +33,7 @@ namespace Dorrizo.Xml
 			}
 		}
 
-		public XMLParser(StreamReader is_Renamed, XMLProcessor processor)
+		public XMLParser(TextReader is_Renamed, XMLProcessor processor)
 		{
 			this.is_Renamed = is_Renamed;
 			this.processor = processor;

@@ -68,6 +68,14 @@ namespace Aras.Client.Controls
 		}
 
 		/// <summary>
+		/// A copy for one item, so that item's colours, font and enabled state stay its own.
+		/// </summary>
+		internal ItemProperties Clone()
+		{
+			return (ItemProperties) MemberwiseClone();
+		}
+
+		/// <summary>
 		/// Takes "RRGGBB" with optional '#'; "#8C8EBD" gives (140,142,189). Short, null or non-hex
 		/// input returns prevColor.
 		/// </summary>

@@ -23,6 +23,20 @@ namespace Aras.Client.Controls
 		internal const int LAYOUT_VATOP = 9;
 		internal const int LAYOUT_VACENTER = 10;
 		internal const int LAYOUT_VABOTTOM = 11;
+		// The same twelve layouts under the names StructureItem draws them by: the six that grow
+		// down come first, so every horizontal one is at or above RIGHT_HORIZONTAL.
+		internal const int RIGHT_DOWN = LAYOUT_HLEFT;
+		internal const int RIGHT_CENTER = LAYOUT_HCENTER;
+		internal const int RIGHT_UP = LAYOUT_HRIGHT;
+		internal const int CENTER_DOWN = LAYOUT_HALEFT;
+		internal const int CENTER_CENTER = LAYOUT_HACENTER;
+		internal const int CENTER_UP = LAYOUT_HARIGHT;
+		internal const int RIGHT_HORIZONTAL = LAYOUT_VTOP;
+		internal const int LEFT_HORIZONTAL = LAYOUT_VCENTER;
+		internal const int TOP_RIGHT_HORIZONTAL = LAYOUT_VBOTTOM;
+		internal const int RIGHT_HORIZONTAL_BOTTOM_LINES = LAYOUT_VATOP;
+		internal const int LEFT_HORIZONTAL_BOTTOM_LINES = LAYOUT_VACENTER;
+		internal const int TOP_RIGHT_HORIZONTAL_BOTTOM_LINES = LAYOUT_VABOTTOM;
 
 		internal int layout = LAYOUT_HCENTER;
 		internal Link def_link = new Link();
@@ -528,7 +542,7 @@ namespace Aras.Client.Controls
 		
 		internal void AddImage(string id, string imageName)
 		{
-			images[id] = GetImage(id);
+			images[id] = GetImage(imageName);
 		}
 		
 		internal Image GetImage(string id)
@@ -546,7 +560,7 @@ namespace Aras.Client.Controls
 			{
 				popupMenu = new ContextMenuStrip();
 			}
-			popupMenu.Items.Add(label, null, new EventHandler(OnMenuClick));
+			popupMenu.Items.Add(label, null, new EventHandler(OnMenuClick)).Name = label;
 		}
 
 		/// <summary>

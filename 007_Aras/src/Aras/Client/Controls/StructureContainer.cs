@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Xml;
-using Aras.Client.Controls.Utils;
 using Aras.Net;
 
 namespace Aras.Client.Controls
@@ -112,39 +111,6 @@ namespace Aras.Client.Controls
 		string NodeId{get;}
 	}
 
-	[Guid("3519B20C-C9D7-478f-B709-FB031156F74A")]
-	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-	[ComVisible(true)]
-	public interface IContextMenuWrapperComIncoming
-	{
-		ToolStripMenuItemWrapper Add(string cmdId, string label, [Optional]object image, [Optional]object isEnabled, [Optional]object isChecked);
-		ToolStripMenuItemWrapper AddSeparator();
-		void RemoveAll();
-		int GetItemCount();
-		ToolStripMenuItemWrapper GetItemById(string key);
-		void Show([Optional]object x, [Optional]object y);
-	}
-
-	[Guid("8CC46EF5-E036-4a77-9CDF-343B9B37FD21")]
-	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-	[ComVisible(true)]
-	public interface IContextMenuBaseWrapperComIncoming
-	{
-		ToolStripMenuItemWrapper Add(string cmdId, string label, [Optional]object image, [Optional]object isEnabled, [Optional]object isChecked);
-		ToolStripMenuItemWrapper AddSeparator();
-		void RemoveAll();
-		int GetItemCount();
-		ToolStripMenuItemWrapper GetItemById(string key);
-	}
-
-	[Guid("3E48FCB8-1980-4049-A011-971E4CBCE84D")]
-	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-	[ComVisible(true)]
-	public interface IPointWrapperComIncoming
-	{
-		int X { get; }
-		int Y { get; }
-	}
 	#endregion
 	
 	[Guid("F50E37A8-30A2-4ef1-99F1-EBAE3158ACBD")]
@@ -245,26 +211,26 @@ namespace Aras.Client.Controls
 
 		#region EVENT HANDLERS delegates
 
-		private delegate void StructureClickDelegate(IPointWrapperComIncoming WhereClicked);
-		private event StructureClickDelegate StructureOnClick;
+		public delegate void StructureClickDelegate(IPointWrapperComIncoming WhereClicked);
+		public event StructureClickDelegate StructureOnClick;
 
-		private delegate void StructureLoadDelegate();
-		private event StructureLoadDelegate StructureOnLoad;
+		public delegate void StructureLoadDelegate();
+		public event StructureLoadDelegate StructureOnLoad;
 
-		private delegate void StrucutreDoubleClickDelegate(IStructureItemComIncoming structureItem);
-		private event StrucutreDoubleClickDelegate StructureOnDbClick;
+		public delegate void StrucutreDoubleClickDelegate(IStructureItemComIncoming structureItem);
+		public event StrucutreDoubleClickDelegate StructureOnDbClick;
 
-		private delegate void StrucutreMenuClickDelegate(string text, IStructureItemComIncoming structureItem);
-		private event StrucutreMenuClickDelegate StructureOnMenuClick;
+		public delegate void StrucutreMenuClickDelegate(string text, IStructureItemComIncoming structureItem);
+		public event StrucutreMenuClickDelegate StructureOnMenuClick;
 
-		private delegate bool StrucutreMenuShowDelegate(IPointWrapperComIncoming WhereClicked, IStructureItemComIncoming structureItem);
-		private event StrucutreMenuShowDelegate StructureOnMenuShow;
+		public delegate bool StrucutreMenuShowDelegate(IPointWrapperComIncoming WhereClicked, IStructureItemComIncoming structureItem);
+		public event StrucutreMenuShowDelegate StructureOnMenuShow;
 
-		private delegate object StrucutreNameEditDelegate(int mode, IStructureItemComIncoming str, object confirmed);
-		private event StrucutreNameEditDelegate StructureOnNameEdit;
+		public delegate object StrucutreNameEditDelegate(int mode, IStructureItemComIncoming str, object confirmed);
+		public event StrucutreNameEditDelegate StructureOnNameEdit;
 
-		private delegate void StrucutreOpenItemDelegate(IStructureItemComIncoming structureItem);
-		private event StrucutreOpenItemDelegate StructureOnOpenItem;
+		public delegate void StrucutreOpenItemDelegate(IStructureItemComIncoming structureItem);
+		public event StrucutreOpenItemDelegate StructureOnOpenItem;
 
 
 		#endregion
@@ -399,7 +365,7 @@ namespace Aras.Client.Controls
 		}
 
 		public Image GetImage(Uri p4) {
-			return InternalUtils.GetImageA(p4.AbsolutePath);
+			return ImageLoader.VaultFileCellImageLoader.GetImageA(p4.AbsoluteUri);
 		}
 
 		public Image GetImage(string p4) {
@@ -407,7 +373,7 @@ namespace Aras.Client.Controls
 			// indx is -1 and the whole string is appended to BaseUri.
 			int indx = p4.IndexOfAny(new char[] { '/', '\\' }, 0);
 			string xURL = this.BaseUri.AbsoluteUri + p4.Substring(indx + 1, p4.Length - (indx + 1));
-			return InternalUtils.GetImageA(xURL);
+			return ImageLoader.VaultFileCellImageLoader.GetImageA(xURL);
 		}
 
 		public Image GetImage(Uri p5, string p6) {

@@ -296,7 +296,7 @@ namespace Aras.Client.Controls {
             this.structure = structure;
             this.label = label;
             this.link = structure.def_link;
-            if (structure.def_itemproperties != null) this.properties = structure.def_itemproperties;
+            if (structure.def_itemproperties != null) this.properties = structure.def_itemproperties.Clone();
             else this.properties = new ItemProperties();
         }
         internal StructureItem(Structure structure): this(structure, string.Empty)
@@ -740,9 +740,9 @@ namespace Aras.Client.Controls {
         // return item node
         public StructureItem GetItem(string id) {
             StructureItem i = this;
-            // Matches either id or uniqueId, ignoring case, depth-first in child order; id must
-            // not be null.
-            if (i.id.Equals(id, StringComparison.OrdinalIgnoreCase)||i.uniqueId.Equals(id, StringComparison.OrdinalIgnoreCase))   {
+            // Matches either id or uniqueId, ignoring case, depth-first in child order; an item
+            // without an id is passed over.
+            if (string.Equals(i.id, id, StringComparison.OrdinalIgnoreCase)||i.uniqueId.Equals(id, StringComparison.OrdinalIgnoreCase))   {
                 return i;
             }
             i = i.i_child;

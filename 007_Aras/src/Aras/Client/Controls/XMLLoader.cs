@@ -29,19 +29,19 @@ namespace Aras.Client.Controls
 		}
 
     /// <summary>
-    /// src is either a path or address string or a StreamReader. A reader is rewrapped over the
-    /// same base stream, so closing it in the finally block also closes the caller's stream.
+    /// src is either a path or address string or a TextReader. A StreamReader is rewrapped over
+    /// the same base stream, so closing it in the finally block also closes the caller's stream.
     /// </summary>
     internal void Load(object src)
     {      
-			StreamReader reader = null;
+			TextReader reader = null;
 			string strPath = src as string;
       if(strPath == null)
       {
-				reader = src as StreamReader;
-				if(reader != null)
+				reader = src as TextReader;
+				if(reader is StreamReader)
         {
-					reader = new StreamReader(reader.BaseStream, reader.CurrentEncoding);
+					reader = new StreamReader(((StreamReader)reader).BaseStream, ((StreamReader)reader).CurrentEncoding);
 				}
       }
 
@@ -150,12 +150,16 @@ namespace Aras.Client.Controls
 			{
 				curLevel--;
 				// Going back up to the parent after a closing tag makes the next item a sibling of
-				// the closed item.
-				cur_item = cur_item.i_parent;
-				if (cur_item == null)
+				// the closed item. A closed item without children is cur_item itself already.
+				if (prevLevel > curLevel)
 				{
-					throw new XMLException("Closing tag </item> without <item>!");
+					cur_item = cur_item.i_parent;
+					if (cur_item == null)
+					{
+						throw new XMLException("Closing tag </item> without <item>!");
+					}
 				}
+				prevLevel = curLevel;
 				return ;
 			}
 		}
