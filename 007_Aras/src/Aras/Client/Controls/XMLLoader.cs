@@ -66,9 +66,12 @@ namespace Aras.Client.Controls
             Stream stream = new StreamReader(requestStructureConf.GetResponse().GetResponseStream(), Encoding.Default).BaseStream;
 
             // A second request to the same address is made only to read the reader's encoding; its
-            // response is never read past that point.
+            // response is closed at that point, so it holds no connection that images loaded
+            // during the parse would wait for.
             HttpWebRequest requestGetEncoding = Net.WindowsAuthenticationHelper.CreateHttpWebRequest(uri);
-            Encoding encoding = new StreamReader(requestGetEncoding.GetResponse().GetResponseStream(), Encoding.Default).CurrentEncoding;
+            Encoding encoding;
+            using (WebResponse responseGetEncoding = requestGetEncoding.GetResponse())
+              encoding = new StreamReader(responseGetEncoding.GetResponseStream(), Encoding.Default).CurrentEncoding;
 
             reader = new StreamReader(stream, encoding);
           }
