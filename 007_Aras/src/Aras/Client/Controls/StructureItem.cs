@@ -697,8 +697,9 @@ namespace Aras.Client.Controls {
             return result;
         }
         public void EditLabel() { // this item is set to start editing
-            // turn off editing of current
-            if (this.structure.edited_item != null) {
+            // turn off editing of current; a repaint calls this again for the item being edited,
+            // which then only moves the text box and keeps what was typed
+            if (this.structure.edited_item != null && this.structure.edited_item != this) {
                 // The text box content is written back to the item being edited before editing is
                 // switched off.
                 this.structure.edited_item.label = this.structure.tf.Text;
@@ -716,6 +717,8 @@ namespace Aras.Client.Controls {
                     return;
                 }
                 else this.structure.edited_item = this;
+                this.structure.tf.Text = this.label;
+                this.structure.tf.SelectAll();
             }
             Point p = new Point(new Size(location));
             if (structure.layout < Structure.RIGHT_HORIZONTAL) {
@@ -730,11 +733,9 @@ namespace Aras.Client.Controls {
             Point autoScrollPoint = structure.AutoScrollPosition;
             p.Offset(autoScrollPoint.X, this.structure.AutoScrollPosition.Y);
 
-            this.structure.tf.Text = this.label;
             this.structure.tf.Bounds = new Rectangle(p.X - 1, p.Y - textHeight, textWidth + 2, textHeight + 2);
             if (!this.structure.tf.Visible) this.structure.tf.Visible = true;
             this.structure.tf.Focus();
-            this.structure.tf.SelectAll();
         }
 
         // return item node
