@@ -35,7 +35,7 @@ namespace Host
             structure.StructureOnMenuClick += delegate(string text, IStructureItemComIncoming item) { Print("StructureOnMenuClick", text, Id(item)); };
             structure.StructureOnNameEdit += delegate(int mode, IStructureItemComIncoming item, object confirmed) { Print("StructureOnNameEdit", mode, Id(item), item.GetLabel(), confirmed); return true; };
             structure.DragEnter += delegate(object sender, DragEventArgs e) { e.Effect = DragDropEffects.Copy; Print("DragEnter", NodeId(e)); };
-            structure.DragDrop += delegate(object sender, DragEventArgs e) { Print("DragDrop", NodeId(e), e.Data.GetData(DataFormats.Text)); };
+            structure.DragDrop += delegate(object sender, DragEventArgs e) { Print("DragDrop", NodeId(e)); };
             Show(structure, delegate
             {
                 if (args.Length > 1)
