@@ -352,23 +352,25 @@ namespace Tests
         [Fact]
         public void S11_DragAndDropWithAutoOpen()
         {
-            LoadTree();
+            Show(true, "structure.xml"); // the items are closed: only the root is drawn
+            log.Clear();
             List<object> seen = new List<object>();
             structure.DragEnter += delegate(object sender, DragEventArgs e) { seen.Add(NodeId(e)); e.Effect = DragDropEffects.Copy; };
             structure.DragDrop += delegate(object sender, DragEventArgs e) { seen.Add("drop " + NodeId(e)); };
-            IStructureItemComIncoming body = Item("body");
-            body.Collapse(false);
+            IStructureItemComIncoming car = structure.GetRootItem();
             structure.ExpandCategoryDelay = 30;
-            DragEventArgs enter = Drag(On(Item("engine")));
+            DragEventArgs enter = Drag(On(car));
             Raise(structure, "OnDragEnter", enter);
             Assert.Equal(DragDropEffects.Copy, enter.Effect);
-            Raise(structure, "OnDragOver", Drag(At(body.GetOpenPointCoords(), 4, 4)));
-            for (int i = 0; i < 100 && !body.IsOpened(); i++)
+            Raise(structure, "OnDragOver", Drag(At(car.GetOpenPointCoords(), 4, 4)));
+            for (int i = 0; i < 100 && !car.IsOpened(); i++)
                 UI.Pump(20);
-            Assert.True(body.IsOpened());
-            Raise(structure, "OnDragDrop", Drag(On(Item("doors"))));
-            Assert.Equal(new object[] { "engine", "drop doors" }, seen);
-            Assert.Equal(new[] { "open body False", "open body False" }, log);
+            Assert.True(car.IsOpened());
+            IStructureItemComIncoming engine = Item("engine");
+            Assert.True(((StructureItem)engine).clientRectangle.Top > ((StructureItem)car).clientRectangle.Bottom); // laid out under it
+            Raise(structure, "OnDragDrop", Drag(On(engine)));
+            Assert.Equal(new object[] { "car", "drop engine" }, seen);
+            Assert.Equal(new[] { "open car False" }, log);
         }
 
         DragEventArgs Drag(Point p)

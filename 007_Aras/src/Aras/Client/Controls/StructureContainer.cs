@@ -515,6 +515,8 @@ namespace Aras.Client.Controls
 						structure.prunes.Remove(item);			
 						item.pruned = !item.pruned;
 					}
+					// Opening or unpruning changes the layout, as a click on the same box does.
+					structure.recalculateSize = true;
 					structure.Refresh();
 				}
 			}
