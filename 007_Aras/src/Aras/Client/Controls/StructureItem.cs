@@ -296,7 +296,7 @@ namespace Aras.Client.Controls {
             this.structure = structure;
             this.label = label;
             this.link = structure.def_link;
-            if (structure.def_itemproperties != null) this.properties = structure.def_itemproperties;
+            if (structure.def_itemproperties != null) this.properties = structure.def_itemproperties.Clone();
             else this.properties = new ItemProperties();
         }
         internal StructureItem(Structure structure): this(structure, string.Empty)
@@ -697,8 +697,9 @@ namespace Aras.Client.Controls {
             return result;
         }
         public void EditLabel() { // this item is set to start editing
-            // turn off editing of current
-            if (this.structure.edited_item != null) {
+            // turn off editing of current; a repaint calls this again for the item being edited,
+            // which then only moves the text box and keeps what was typed
+            if (this.structure.edited_item != null && this.structure.edited_item != this) {
                 // The text box content is written back to the item being edited before editing is
                 // switched off.
                 this.structure.edited_item.label = this.structure.tf.Text;
@@ -716,6 +717,8 @@ namespace Aras.Client.Controls {
                     return;
                 }
                 else this.structure.edited_item = this;
+                this.structure.tf.Text = this.label;
+                this.structure.tf.SelectAll();
             }
             Point p = new Point(new Size(location));
             if (structure.layout < Structure.RIGHT_HORIZONTAL) {
@@ -730,19 +733,17 @@ namespace Aras.Client.Controls {
             Point autoScrollPoint = structure.AutoScrollPosition;
             p.Offset(autoScrollPoint.X, this.structure.AutoScrollPosition.Y);
 
-            this.structure.tf.Text = this.label;
             this.structure.tf.Bounds = new Rectangle(p.X - 1, p.Y - textHeight, textWidth + 2, textHeight + 2);
             if (!this.structure.tf.Visible) this.structure.tf.Visible = true;
             this.structure.tf.Focus();
-            this.structure.tf.SelectAll();
         }
 
         // return item node
         public StructureItem GetItem(string id) {
             StructureItem i = this;
-            // Matches either id or uniqueId, ignoring case, depth-first in child order; id must
-            // not be null.
-            if (i.id.Equals(id, StringComparison.OrdinalIgnoreCase)||i.uniqueId.Equals(id, StringComparison.OrdinalIgnoreCase))   {
+            // Matches either id or uniqueId, ignoring case, depth-first in child order; an item
+            // without an id is passed over.
+            if (string.Equals(i.id, id, StringComparison.OrdinalIgnoreCase)||i.uniqueId.Equals(id, StringComparison.OrdinalIgnoreCase))   {
                 return i;
             }
             i = i.i_child;
