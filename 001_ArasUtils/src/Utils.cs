@@ -132,9 +132,8 @@ namespace Aras.Utils
                     {
                         try
                         {
-                            // A null CookieContainer makes this throw, and that error is not
-                            // wrapped.
-                            request.CookieContainer.Add(cookieData.Cookie);
+                            // The cookie has no domain of its own, so it takes the request's.
+                            request.CookieContainer.Add(request.RequestUri, cookieData.Cookie);
                         }
                         catch (ArgumentException e)
                         {
@@ -329,8 +328,9 @@ namespace Aras.Utils
         {
             using (Stream outStream = httpWebRequest.GetRequestStream())
             {
-                // Send POST data
-                outStream.Write(postDatabytes, 0, postDatabytes.Length);
+                // Send POST data. An empty write to a chunked stream ends the body under Mono.
+                if (postDatabytes.Length > 0)
+                    outStream.Write(postDatabytes, 0, postDatabytes.Length);
                 // The flush pushes the form fields out so the server can answer 401 before any
                 // file bytes are sent.
                 outStream.Flush();
@@ -515,7 +515,8 @@ namespace Aras.Utils
             // ContentLength must match the bytes sent exactly: fields, then per file its header,
             // body and CRLF, then the end line.
             int ContentLength = 0;
-
+            // Cookie items go with the request as cookies.
+            CookieContainer cookies = new CookieContainer();
 
             // Inject the data fields in to the POST form using StringBuilder appending
             if (clientData != null)
@@ -523,6 +524,8 @@ namespace Aras.Utils
                 foreach (IClientData item in clientData)
                 {
                     HeaderClientData headerData = item as HeaderClientData;
+                    if (item is CookieClientData)
+                        cookies.Add(uri, ((CookieClientData)item).Cookie);
                     if (headerData != null)
                     {
                         // Here header items become form fields, with their values unencoded,
@@ -585,6 +588,7 @@ namespace Aras.Utils
             ContentLength += endLinebytes.Length;
 
             var httpWebRequest = CreateHttpWebRequestForFileUpload(uri, brline, ContentLength);
+            httpWebRequest.CookieContainer = cookies;
             bool requiresAuthentication;
             AuthenticationSchemes authenticationSchema;
             UploadFiles(httpWebRequest, postdatabytes, infoTable, endLinebytes,
@@ -607,6 +611,7 @@ namespace Aras.Utils
                     default:
                         throw new NotImplementedException("Authentication Schema " + authenticationSchema + " is not supported");
                 }
+                httpWebRequest.CookieContainer = cookies;
 
                 // The whole body is sent again from the start, which works because every part was
                 // built in memory or reread from disk.

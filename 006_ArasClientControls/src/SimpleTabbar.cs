@@ -200,10 +200,13 @@ namespace Aras.Client.Controls
             TabPage tabPage = GetTab(tabId);
             if (tabPage != null)
             {
-                // The base SelectTab also raises the Selected event, and OnSelected reports that.
-                // FireTabSelected then reports the same tab again. An unknown id is ignored.
-                base.SelectTab(tabPage);
-                FireTabSelected(tabId);
+                // The base SelectTab raises the Selected event, and OnSelected reports that. A tab
+                // already selected raises no Selected event, so it is reported here. An unknown id is
+                // ignored.
+                if (tabPage == SelectedTab)
+                    FireTabSelected(tabId);
+                else
+                    base.SelectTab(tabPage);
             }
         }
 
@@ -514,8 +517,7 @@ namespace Aras.Client.Controls
                 return;
             }
 
-            // The list is filled but never read. Tab order is changed only through each page's
-            // Location, not through TabPages.
+            // The pages are collected in the given order, and then moved to those places in TabPages.
             ArrayList rearangedOrder =
             ArrayList.Synchronized(new ArrayList(10));
 
@@ -547,6 +549,8 @@ namespace Aras.Client.Controls
 
                 newIndex = tabOrder.IndexOf(separator);
             }
+            for (int i = 0; i < rearangedOrder.Count; i++)
+                MoveTab(((TabPage)rearangedOrder[i]).Name, i);
             Invalidate();
         }
 
@@ -707,6 +711,8 @@ namespace Aras.Client.Controls
                 }
                 newIndex = tabOrder.IndexOf(separator);
             }
+            for (int i = 0; i < rearangedOrder.Count; i++)
+                MoveTab(((TabPage)rearangedOrder[i]).Name, i);
 
             Invalidate();
         }
@@ -735,15 +741,11 @@ namespace Aras.Client.Controls
                     if (new_index == i)
                         return;
 
-                    // Inserting a page already in the collection adds a second entry. The stale
-                    // entry is the one removed next. When it sat after the insertion point, it
-                    // moved one place right.
+                    // Remove, then Insert: inserting a page already in the collection adds a second
+                    // entry on .NET but moves it under Mono, where the Controls order is also the tab
+                    // order.
+                    TabPages.Remove(tabPage);
                     TabPages.Insert(new_index, tabPage);
-                    if (new_index < i) i++; /* Tabs after insertion shift right */
-                    TabPages.RemoveAt(i);
-
-                    /* Align tabs correctly */
-                    Controls.SetChildIndex(tabPage, Controls.Count - new_index - 1);
                     break;
                 }
             }
@@ -776,15 +778,15 @@ namespace Aras.Client.Controls
             TabPages.Clear();
         }
 
-        private delegate void OnStartHandler();
-        private delegate void OnClickHandler(string TabId);
+        public delegate void OnStartHandler();
+        public delegate void OnClickHandler(string TabId);
 
         /// <summary>
         /// Names match ISimpleTabbarComEvents members, which COM uses to bind connection-point
         /// events.
         /// </summary>
-        private event OnStartHandler OnStart;
-        private event OnClickHandler OnClick;
+        public event OnStartHandler OnStart;
+        public event OnClickHandler OnClick;
 
         /* 
          * Assert: Because base.TabPages removes hidden tabs from in

@@ -1,0 +1,12 @@
+namespace Host
+{
+    static partial class Program
+    {
+        /// <summary>`color colour`: opens the colour dialog on that colour and prints what GetColor returns.</summary>
+        static void Color(string[] args)
+        {
+            Aras.Client.Controls.ColorDialog dialog = new Aras.Client.Controls.ColorDialog();
+            Show(dialog, delegate { Print("GetColor", dialog.GetColor(args.Length > 0 ? args[0] : null)); });
+        }
+    }
+}
