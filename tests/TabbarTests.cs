@@ -138,6 +138,7 @@ namespace Tests
             SimpleTabbar tabbar = Tabbar(out form);
             using (form)
             {
+                tabbar.SelectTab("c");
                 tabbar.MoveTab("a", 2);
                 Assert.Equal("b,c,a,d", tabbar.GetTabOrder(null));
                 tabbar.MoveTab("d", 0);
@@ -148,6 +149,7 @@ namespace Tests
                 Assert.Equal("d,c,b,a", tabbar.GetTabOrder(null));
                 tabbar.SetTabOrderByLabel("Alpha,Gamma");
                 Assert.Equal("a,c,d,b", tabbar.GetTabOrder(null));
+                Assert.Equal("c", tabbar.GetSelectedTab());
             }
         }
     }

@@ -743,9 +743,11 @@ namespace Aras.Client.Controls
 
                     // Remove, then Insert: inserting a page already in the collection adds a second
                     // entry on .NET but moves it under Mono, where the Controls order is also the tab
-                    // order.
+                    // order. Both may leave another tab selected, so the selection is put back.
+                    TabPage selected = SelectedTab;
                     TabPages.Remove(tabPage);
                     TabPages.Insert(new_index, tabPage);
+                    SelectedTab = selected;
                     break;
                 }
             }
