@@ -16,10 +16,11 @@ namespace Tests
         /// <summary>Answers one request on 127.0.0.1 with the reply and keeps what arrived.</summary>
         class Server
         {
-            public string Url, Cookie, ContentType, Body;
+            public string Url, Cookie, Body;
             readonly Task task;
 
-            public Server(byte[] reply, bool chunked)
+            /// <summary>With cut, the reply stops 10 bytes short of its Content-Length.</summary>
+            public Server(byte[] reply, bool cut)
             {
                 TcpListener free = new TcpListener(IPAddress.Loopback, 0);
                 free.Start();
@@ -35,12 +36,16 @@ namespace Tests
                     context.Request.InputStream.CopyTo(body);
                     Body = Latin1(body.ToArray());
                     Cookie = context.Request.Headers["Cookie"];
-                    ContentType = context.Request.ContentType;
-                    context.Response.SendChunked = chunked;
-                    if (!chunked)
-                        context.Response.ContentLength64 = reply.Length;
+                    // Mono's listener answers a chunked request in chunks unless told not to, and
+                    // closing it while it waits for a next request on the connection sends an extra reply.
+                    context.Response.SendChunked = false;
+                    context.Response.KeepAlive = false;
+                    context.Response.ContentLength64 = reply.Length + (cut ? 10 : 0);
                     context.Response.OutputStream.Write(reply, 0, reply.Length);
-                    context.Response.Close();
+                    if (cut)
+                        context.Response.Abort();
+                    else
+                        context.Response.Close();
                     listener.Close();
                 });
             }
@@ -48,7 +53,37 @@ namespace Tests
             public void Wait() { Assert.True(task.Wait(20000)); }
         }
 
-        static string Latin1(byte[] bytes) { return Encoding.GetEncoding(28591).GetString(bytes); }
+        /// <summary>Takes one chunked request on 127.0.0.1 as it comes over the wire and answers "stored". Gives
+        /// the request's head and its body read as a strict server reads it: up to the first empty chunk.
+        /// (Mono's HttpListener reads on past an empty chunk, so it would not see a cut body.)</summary>
+        static Task<string[]> ServeChunked(out string url)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            return Task.Run(delegate
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    byte[] buffer = new byte[65536];
+                    string raw = "";
+                    int count;
+                    while (!raw.EndsWith("--\r\n\r\n0\r\n\r\n") && (count = stream.Read(buffer, 0, buffer.Length)) > 0)
+                        raw += Latin1(buffer, count);
+                    byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 6\r\nConnection: close\r\n\r\nstored");
+                    stream.Write(reply, 0, reply.Length);
+                    listener.Stop();
+                    int at = raw.IndexOf("\r\n\r\n") + 4, size;
+                    string head = raw.Substring(0, at), body = "";
+                    for (int end; (size = Convert.ToInt32(raw.Substring(at, (end = raw.IndexOf("\r\n", at)) - at), 16)) > 0; at = end + size + 4)
+                        body += raw.Substring(end + 2, size);
+                    return new[] { head, body };
+                }
+            });
+        }
+
+        static string Latin1(byte[] bytes, int count = -1) { return Encoding.GetEncoding(28591).GetString(bytes, 0, count < 0 ? bytes.Length : count); }
 
         static string TempFile(int size)
         {
@@ -70,8 +105,8 @@ namespace Tests
             Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(path));
             Assert.Equal("sid=abc", server.Cookie);
 
-            // A chunked reply has no Content-Length, so the byte count differs: the file is removed.
-            server = new Server(new byte[100], true);
+            // A reply short of its Content-Length: the file is removed.
+            server = new Server(File.ReadAllBytes(source), true);
             Assert.Throws<IOException>(() => FileDownload.DownloadFile(new Uri(server.Url + "f"), path, null, null));
             server.Wait();
             Assert.False(File.Exists(path));
@@ -80,20 +115,21 @@ namespace Tests
         [Fact]
         public void U2_MultipartUploadArrivesWholeWithTheCookie()
         {
-            string one = TempFile(50000), two = TempFile(10);
-            Server server = new Server(Encoding.UTF8.GetBytes("stored"), false);
+            string one = TempFile(50000), two = TempFile(10), url;
+            Task<string[]> server = ServeChunked(out url);
             Hashtable files = new Hashtable();
             files["one"] = one;
             files["two"] = two;
-            string reply = new FileUpload(new Uri(server.Url + "up")).UploadFiles(files,
+            string reply = new FileUpload(new Uri(url + "up")).UploadFiles(files,
                 new List<IClientData> { new CookieClientData("sid", "abc") });
-            server.Wait();
+            Assert.True(server.Wait(20000));
+            string head = server.Result[0], body = server.Result[1];
             Assert.Equal("stored", reply);
-            Assert.Equal("sid=abc", server.Cookie);
-            string boundary = "--" + server.ContentType.Substring(server.ContentType.IndexOf("boundary=") + 9);
-            Assert.Contains("name=\"one\"; filename=\"" + one + "\"\r\n\r\n" + Latin1(File.ReadAllBytes(one)) + "\r\n" + boundary, server.Body);
-            Assert.Contains("name=\"two\"; filename=\"" + two + "\"\r\n\r\n" + Latin1(File.ReadAllBytes(two)) + "\r\n" + boundary, server.Body);
-            Assert.EndsWith(boundary + "--\r\n", server.Body);
+            Assert.Contains("\r\nCookie: sid=abc\r\n", head);
+            string boundary = "--" + head.Substring(head.IndexOf("boundary=") + 9).Split('\r')[0];
+            Assert.Contains("name=\"one\"; filename=\"" + one + "\"\r\n\r\n" + Latin1(File.ReadAllBytes(one)) + "\r\n" + boundary, body);
+            Assert.Contains("name=\"two\"; filename=\"" + two + "\"\r\n\r\n" + Latin1(File.ReadAllBytes(two)) + "\r\n" + boundary, body);
+            Assert.EndsWith(boundary + "--\r\n", body);
         }
 
         [Fact]
