@@ -36,10 +36,5 @@ namespace Stubs.Server
         {
             return State.DocumentElement["Update"] ?? (XmlElement)State.DocumentElement.AppendChild(State.CreateElement("Update"));
         }
-
-        static string Envelope(string body)
-        {
-            return "<SOAP-ENV:Envelope xmlns:SOAP-ENV=\"http://schemas.xmlsoap.org/soap/envelope/\"><SOAP-ENV:Body>" + body + "</SOAP-ENV:Body></SOAP-ENV:Envelope>";
-        }
     }
 }

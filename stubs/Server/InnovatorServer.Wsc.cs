@@ -31,7 +31,7 @@ namespace Stubs.Server
                 foreach (XmlElement item in Find(State.SelectNodes("//Item"), query))
                     result.DocumentElement.AppendChild(Answer(result, item, query));
             }
-            response.LoadXml(result.DocumentElement.HasChildNodes ? SoapResult(result.DocumentElement.OuterXml)
+            response.LoadXml(result.DocumentElement.HasChildNodes ? Envelope(result.DocumentElement.OuterXml)
                 : SoapFault("0", "No items of type " + query.GetAttribute("type") + " found."));
         }
 
@@ -95,7 +95,7 @@ namespace Stubs.Server
                     response.LoadXml(SoapFault("1", "no such method or WSConfiguration"));
                     return;
                 }
-                response.LoadXml(SoapResult(VerifyWSConfiguration(wsc).OuterXml));
+                response.LoadXml(Envelope(VerifyWSConfiguration(wsc).OuterXml));
             }
         }
 
@@ -181,14 +181,9 @@ namespace Stubs.Server
             return child;
         }
 
-        static string SoapResult(string result)
-        {
-            return "<SOAP-ENV:Envelope xmlns:SOAP-ENV=\"http://schemas.xmlsoap.org/soap/envelope/\"><SOAP-ENV:Body>" + result + "</SOAP-ENV:Body></SOAP-ENV:Envelope>";
-        }
-
         static string SoapFault(string code, string text)
         {
-            return SoapResult("<SOAP-ENV:Fault><faultcode>" + code + "</faultcode><faultstring>" + System.Security.SecurityElement.Escape(text) + "</faultstring></SOAP-ENV:Fault>");
+            return Envelope("<SOAP-ENV:Fault><faultcode>" + code + "</faultcode><faultstring>" + System.Security.SecurityElement.Escape(text) + "</faultstring></SOAP-ENV:Fault>");
         }
     }
 }

@@ -23,6 +23,12 @@ namespace Stubs.Server
             State.Save(stateFile);
         }
 
+        /// <summary>A SOAP envelope whose Body holds the answer, as the server replies.</summary>
+        static string Envelope(string body)
+        {
+            return "<SOAP-ENV:Envelope xmlns:SOAP-ENV=\"http://schemas.xmlsoap.org/soap/envelope/\"><SOAP-ENV:Body>" + body + "</SOAP-ENV:Body></SOAP-ENV:Envelope>";
+        }
+
         public void CallAction(string action, ArasXmlDocument request, ArasXmlDocument response)
         {
             switch (action)
