@@ -6,7 +6,7 @@ namespace Aras.Client.Controls
     /// <summary>Number and date parsing shared by the controls, and the base URL of the page.</summary>
     internal static partial class InternalUtils
     {
-        private static Uri applicationBaseUri = new Uri(AppDomain.CurrentDomain.BaseDirectory);
+        private static Uri applicationBaseUri = new Uri(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\') + "/");
 
         /// <summary>Relative URLs (icons/up.gif) resolve against this; the application's folder unless the host sets it.</summary>
         public static Uri ApplicationBaseUri

@@ -1,0 +1,416 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Aras.Client.Controls;
+using Aras.Client.Controls.ImageLoader;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>One test per GridContainer job G1-G20, driven as the page drives the control.</summary>
+    public class GridTests : IDisposable
+    {
+        static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
+        static readonly string Table = File.ReadAllText(Path.Combine(Dir, "hostdata", "table.xml"));
+        readonly List<string> events = new List<string>();
+        readonly GridContainer grid = new GridContainer();
+        Form form;
+        bool allowEdit = true;
+
+        public GridTests()
+        {
+            grid.GridStart += ok => events.Add("start " + ok);
+            grid.GridXmlLoaded += ok => events.Add("loaded " + ok);
+            grid.GridClick += (r, c) => events.Add("click " + r + " " + c);
+            grid.GridRowSelect += (r, m) => events.Add("rowselect " + r);
+            grid.GridSelectionChange += ids => events.Add("selection " + ids);
+            grid.GridEditCell += (t, r, c) => { events.Add("edit " + t + " " + r + " " + c); return allowEdit; };
+            grid.GridKeyPress += e => { events.Add("key " + e.keyCode); return true; };
+            grid.GridMenuInit += (r, c, p) => { events.Add("menuinit " + r + " " + c); return true; };
+            grid.GridMenuClick += (i, r, c) => events.Add("menuclick " + i + " " + r + " " + c);
+            grid.GridSort += (c, asc, saved) => { events.Add("sort " + c); return false; };
+            grid.GridDrag += (t, r, c, p) => events.Add("drag " + t + " " + r);
+            grid.DragStart += (r, p) => events.Add("dragstart " + r);
+            grid.GridVScroll += y => events.Add("vscroll " + y);
+            form = UI.Show(grid);
+        }
+
+        public void Dispose()
+        {
+            form.Close();
+            form.Dispose();
+        }
+
+        Control Inner { get { return grid.Controls[0]; } }
+
+        void Load()
+        {
+            grid.InitXML(Table);
+            UI.Pump();
+        }
+
+        /// <summary>The user's mouse on the inner grid (On* as the window's messages call them).</summary>
+        void Mouse(string what, MouseButtons button, int x, int y)
+        {
+            typeof(Control).GetMethod("On" + what, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Inner, new object[] { new MouseEventArgs(button, 1, x, y, 0) });
+        }
+
+        void Click(string row, int col)
+        {
+            int x = grid.GetCellX(row, col) + 5, y = grid.GetCellY(row, col) + 5;
+            Mouse("MouseDown", MouseButtons.Left, x, y);
+            Mouse("MouseUp", MouseButtons.Left, x, y);
+        }
+
+        void Key(Keys keys)
+        {
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Inner, new object[] { new KeyEventArgs(keys) });
+        }
+
+        /// <summary>Whether some pixel of the rectangle in the painted grid fits.</summary>
+        bool Painted(Rectangle area, Func<Color, bool> fits)
+        {
+            using (Bitmap b = Picture())
+                for (int x = area.Left; x < area.Right; x++)
+                    for (int y = area.Top; y < area.Bottom; y++)
+                        if (fits(b.GetPixel(x, y))) return true;
+            return false;
+        }
+
+        Bitmap Picture()
+        {
+            Bitmap bitmap = new Bitmap(Inner.Width, Inner.Height);
+            Inner.DrawToBitmap(bitmap, new Rectangle(Point.Empty, bitmap.Size));
+            return bitmap;
+        }
+
+        [Fact]
+        public void G01_StartsAndReportsReady()
+        {
+            Assert.Contains("start True", events);
+            Assert.Equal(1, grid.GetColumnCount());
+        }
+
+        [Fact]
+        public void G02_LoadsTableFromXmlAndPaintsIt()
+        {
+            Load();
+            Assert.Contains("loaded True", events);
+            Assert.Equal(5, grid.GetRowCount());
+            Assert.Equal(6, grid.GetColumnCount());
+            Assert.Equal("Status", grid.GetHeaderCol(1));
+            Assert.Equal("open", grid.GetCellValue("r1", 1));
+            Assert.Equal("P-1", grid.GetUserData("r1", "part"));
+            Assert.Equal(3, grid.GetMenu().GetItemCount());
+            using (Bitmap b = Picture())
+                Assert.NotEqual(b.GetPixel(2, 2).ToArgb(), b.GetPixel(2, grid.GetCellY("r1", 0) + 2).ToArgb());
+        }
+
+        [Fact]
+        public void G02_NegativeFlagsInXmlMeanWhatTheySay()
+        {
+            grid.InitXML(Table.Replace("<table ", "<table noSort=\"true\" noHeader=\"true\" noRowSelect=\"true\" "));
+            Assert.True(grid.NoSort);
+            Assert.True(grid.NoHeader);
+            Assert.True(grid.NoRowSelect);
+            grid.InitXML(grid.GetXml(true, false));
+            Assert.True(grid.NoSort && grid.NoHeader && grid.NoRowSelect);
+        }
+
+        [Fact]
+        public void G03_ReplacesAndAppendsRows()
+        {
+            Load();
+            grid.InitXMLRows("<table><tr id='a'><td>A</td></tr><tr id='b'><td>B</td></tr></table>");
+            Assert.Equal("a|b", grid.GetAllItemIds("|"));
+            grid.AddXMLRows("<table><tr id='c'><td>C</td></tr></table>");
+            Assert.Equal("a|b|c", grid.GetAllItemIds("|"));
+        }
+
+        [Fact]
+        public void G04_ExportsXmlThatLoadsBack()
+        {
+            Load();
+            string xml = grid.GetXml(true, false);
+            Assert.Contains("id=\"r1\"", xml);
+            Assert.Contains("menuitem label=\"Delete\"", xml);
+            grid.InitXML(xml);
+            Assert.Equal(5, grid.GetRowCount());
+            Assert.Equal("12.5", grid.GetCellValue("r1", 4));
+        }
+
+        [Fact]
+        public void G05_DefinesColumnsAndHeader()
+        {
+            Load();
+            grid.SetHeader("A$B");
+            Assert.Equal("A", grid.GetHeaderCol(0));
+            Assert.Equal("B", grid.GetHeaderCol(1));
+            Assert.Equal("Done", grid.GetHeaderCol(2));
+            Assert.Equal(4, grid.GetColumnIndex("cost"));
+            Assert.Equal("l$c$c$c$r$l", grid.GetHorAligns());
+            grid.AddColumn("Extra", "");
+            Assert.Equal(7, grid.GetColumnCount());
+            grid.DeleteColumn(6);
+            Assert.Equal(6, grid.GetColumnCount());
+        }
+
+        [Fact]
+        public void G06_AddsInsertsMovesAndDeletesRows()
+        {
+            Load();
+            grid.AddRow("r9", "x$open$a$2026-01-01$1$red", "myaction");
+            Assert.Equal("myaction", grid.GetAction("r9"));
+            grid.InsertRowAt(0, "r0", "y$open$a$2026-01-01$1$red", "act0");
+            Assert.Equal("r0", grid.GetRowId(0));
+            grid.MoveRowDown("r0");
+            Assert.Equal("r1|r0", grid.GetAllItemIds("|").Substring(0, 5));
+            grid.DeleteRow("r9");
+            Assert.False(grid.IsItemExists("r9"));
+            grid.SetUserDataX("r1", "k", "v");
+            Assert.Equal("v", grid.GetUserDataX("r1", "k"));
+        }
+
+        [Fact]
+        public void G07_ReadsAndWritesCells()
+        {
+            Load();
+            Assert.Equal("Bolt M6", grid.Cells("r1", 0).GetValue());
+            Assert.True(grid.CellIsCheckbox("r1", 2));
+            Assert.True(grid.Cells("r1", 2).IsChecked());
+            grid.Cells("r1", 2).SetChecked(false);
+            Assert.False(grid.Cells2(0, 2).IsChecked());
+            grid.SetCellValue("r2", 4, "7");
+            Assert.Equal("7", grid.GetCellValue("r2", 4));
+            Assert.True(grid.GetCellX("r2", 1) > grid.GetCellX("r2", 0));
+        }
+
+        [Fact]
+        public void G08_DrawsPicturesResolvedThroughTheServer()
+        {
+            InnovatorUser.Current = new InnovatorUser { ISConnection = new Stubs.Server.InnovatorServer(Path.Combine(Dir, "data", "gridserver.xml")), UserName = "admin", Password = "", DatabaseName = "db" };
+            grid.InitXML("<table><thead><th>P</th></thead><columns><column width='60' type='IMAGE'/></columns><tr id='p' height='30'><td>&lt;img src=\"vault:///?fileId=F1\"&gt;</td></tr></table>");
+            UI.Pump();
+            Assert.True(Painted(new Rectangle(grid.GetCellX("p", 0), grid.GetCellY("p", 0), 60, 30), c => c.GetBrightness() < 0.2));
+        }
+
+        [Fact]
+        public void G09_SelectsRowsAndReportsIt()
+        {
+            Load();
+            Click("r3", 0);
+            Assert.Contains("click r3 0", events);
+            Assert.Contains("rowselect r3", events);
+            Assert.Equal("r3", grid.GetSelectedID());
+            grid.Deselect();
+            grid.SelectAll();
+            Assert.Equal(5, grid.GetSelectedItemIDs("|").Split('|').Length);
+            grid.Deselect();
+            Assert.Equal("", grid.GetSelectedItemIDs("|"));
+            grid.SetSelectedRow("r2", false, true);
+            Assert.Equal("r2", grid.GetSelectedID());
+        }
+
+        [Fact]
+        public void G10_EditsCellsInPlaceWithVeto()
+        {
+            Load();
+            grid.EditCell("r1", 0);
+            TextBox box = null;
+            foreach (Control c in Inner.Controls)
+                if (c is TextBox && c.Visible) box = (TextBox)c;
+            Assert.NotNull(box);
+            box.Text = "Bolt M8";
+            grid.TurnEditOff();
+            Assert.Equal("Bolt M8", grid.GetCellValue("r1", 0));
+            Assert.Contains("edit 0 r1 0", events);
+            Assert.Contains("edit 1 r1 0", events);
+            allowEdit = false;
+            events.Clear();
+            grid.EditCell("r2", 0);
+            Assert.Contains("edit 0 r2 0", events);
+            Assert.DoesNotContain("edit 1 r2 0", events);
+        }
+
+        [Fact]
+        public void G10_NumericCellWithoutLocaleTakesInput()
+        {
+            Load();
+            grid.EditCell("r1", 4);
+            foreach (Control c in Inner.Controls)
+                if (c is TextBox && c.Visible) c.Text = "8.25";
+            grid.TurnEditOff();
+            Assert.Equal("8.25", grid.GetCellValue("r1", 4));
+        }
+
+        [Fact]
+        public void G11_SortsByColumn()
+        {
+            Load();
+            grid.Sort(4, true);
+            Assert.Equal("r3|r2|r1|r5|r4", grid.GetAllItemIds("|"));
+            grid.Sort(3, false);
+            Assert.Equal("r5", grid.GetRowId(0));
+            Mouse("MouseDown", MouseButtons.Left, grid.GetCellX("r1", 0) + 5, 5);
+            Mouse("MouseUp", MouseButtons.Left, grid.GetCellX("r1", 0) + 5, 5);
+            Assert.Contains("sort 0", events);
+            Assert.Equal("r2", grid.GetRowId(0));
+        }
+
+        [Fact]
+        public void G12_LaysOutColumns()
+        {
+            Load();
+            grid.SetColWidth(0, 200);
+            Assert.Equal(200, grid.GetColWidth(0));
+            grid.SetColumnOrder(0, 2);
+            Assert.Equal(2, grid.GetColumnOrder(0));
+            grid.SetColumnVisible(1, false, 0);
+            Assert.False(grid.IsColumnVisible(1));
+            form.ClientSize = new Size(300, 300);
+            UI.Pump();
+            grid.ScrollToColumn(5);
+            Assert.True(((ScrollableControl)Inner).AutoScrollPosition.X < 0);
+        }
+
+        [Fact]
+        public void G13_ChangesTheLook()
+        {
+            grid.BGColor = "#00ff00";
+            grid.InitXML(Table.Replace("zebra=\"true\"", ""));
+            grid.NoHeader = true;
+            UI.Pump();
+            using (Bitmap b = Picture())
+                Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), b.GetPixel(grid.GetCellX("r1", 0) + 150, grid.GetCellY("r1", 0) + 3).ToArgb());
+            Assert.Equal(0, grid.GetCellY("r1", 0));
+        }
+
+        [Fact]
+        public void G14_ContextMenuReportsTheChoice()
+        {
+            Load();
+            Mouse("MouseDown", MouseButtons.Right, grid.GetCellX("r2", 1) + 5, grid.GetCellY("r2", 1) + 5);
+            Assert.Contains("menuinit r2 1", events);
+            ContextMenuStrip menu = (ContextMenuStrip)typeof(ContextMenuWrapper).GetProperty("Menu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid.GetMenu());
+            menu.Items[0].PerformClick();
+            Assert.Contains("menuclick Open item r2 1", events);
+            menu.Close();
+            grid.MenuAdd("Extra");
+            Assert.Equal(4, grid.GetMenu().GetItemCount());
+        }
+
+        [Fact]
+        public void G15_DragsRows()
+        {
+            Load();
+            int x = grid.GetCellX("r1", 0) + 5;
+            Mouse("MouseDown", MouseButtons.Left, x, grid.GetCellY("r1", 0) + 5);
+            Mouse("MouseMove", MouseButtons.Left, x + 3, grid.GetCellY("r1", 0) + 8);
+            Mouse("MouseMove", MouseButtons.Left, x + 3, grid.GetCellY("r3", 0) + 5);
+            Mouse("MouseUp", MouseButtons.Left, x + 3, grid.GetCellY("r3", 0) + 5);
+            Assert.Contains("dragstart r1", events);
+            Assert.Contains("drag 0 r1", events);
+            Assert.Contains("drag 1 r3", events);
+            Assert.Contains("drag 2 r3", events);
+        }
+
+        [Fact]
+        public void G16_CopiesSelectedRowsToTheClipboard()
+        {
+            Load();
+            grid.SetSelectedRow("r3", false, true);
+            object[] args = { new Message(), Keys.Control | Keys.C };
+            typeof(Control).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Inner, args);
+            Assert.True((bool)typeof(Control).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Inner, args));
+            UI.Pump();
+            Assert.StartsWith("Washer\tclosed\t", Clipboard.GetText());
+        }
+
+        [Fact]
+        public void G17_ShowsDiffAgainstBaseline()
+        {
+            Load();
+            grid.LoadBaselineXml(Table);
+            grid.DeleteRow("r4");
+            grid.SetCellValue("r1", 0, "Bolt M8");
+            grid.AddRow("n1", "New$open$a$2026-01-01$1$red", "");
+            grid.AddAllColumnsToDiffView();
+            grid.EnableDiffMode = true;
+            UI.Pump();
+            // the old value struck through in red beside the new; the new row blue; the deleted row (r4) red below it
+            int h = grid.GetCellHeight("n1", 0), y = grid.GetCellY("n1", 0);
+            Func<Color, bool> red = c => c.R > 200 && c.G < 80 && c.B < 80, blue = c => c.B > 200 && c.R < 80 && c.G < 80;
+            Assert.True(Painted(new Rectangle(60, grid.GetCellY("r1", 0), 90, h), red));
+            Assert.True(Painted(new Rectangle(0, y, 150, h), blue));
+            Assert.True(Painted(new Rectangle(0, y + h, 150, h), red));
+            Assert.Equal(5, grid.GetRowCount());
+        }
+
+        [Fact]
+        public void G18_PrintsTheWholeGrid()
+        {
+            Load();
+            for (int i = 0; i < 60; i++)
+                grid.AddRow("x" + i, "row " + i + "$open$a$2026-01-01$1$red", "");
+            PrintDocument document = grid.GetPrintDocument(new Aras.Printing.PageSettings());
+            Assert.True(PrintToBitmaps(document).Count >= 2);
+        }
+
+        /// <summary>
+        /// Prints the document's pages into bitmaps as a print controller does (Mono's PrintDocument.Print
+        /// refuses to run when no printer is installed, so the document's events are raised here).
+        /// </summary>
+        static List<Bitmap> PrintToBitmaps(PrintDocument document)
+        {
+            List<Bitmap> pages = new List<Bitmap>();
+            MethodInfo begin = typeof(PrintDocument).GetMethod("OnBeginPrint", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo page = typeof(PrintDocument).GetMethod("OnPrintPage", BindingFlags.NonPublic | BindingFlags.Instance);
+            begin.Invoke(document, new object[] { new PrintEventArgs() });
+            PrintPageEventArgs e;
+            do
+            {
+                Bitmap bitmap = new Bitmap(850, 1100);
+                pages.Add(bitmap);
+                using (Graphics g = Graphics.FromImage(bitmap))
+                {
+                    e = new PrintPageEventArgs(g, new Rectangle(100, 100, 650, 900), new Rectangle(0, 0, 850, 1100), document.DefaultPageSettings);
+                    page.Invoke(document, new object[] { e });
+                }
+            } while (e.HasMorePages);
+            return pages;
+        }
+
+        [Fact]
+        public void G19_ScrollsAndReportsIt()
+        {
+            Load();
+            for (int i = 0; i < 60; i++)
+                grid.AddRow("x" + i, "row " + i + "$open$a$2026-01-01$1$red", "");
+            grid.VScrollTo(-200);
+            Assert.True(((ScrollableControl)Inner).AutoScrollPosition.Y < 0);
+            typeof(Control).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Inner, new object[] { new MouseEventArgs(MouseButtons.None, 0, 5, 50, -120) });
+            Assert.Contains(events, e => e.StartsWith("vscroll -"));
+        }
+
+        [Fact]
+        public void G20_ReportsItemInfo()
+        {
+            Load();
+            Assert.Equal(2, grid.GetRowIndex("r3"));
+            Assert.Equal("r3", grid.GetRowId(2));
+            Assert.True(grid.IsItemExists("r5"));
+            Assert.Equal("r1,r2,r3,r4,r5", grid.GetVisibleItemIDs(","));
+            Assert.Equal("TreeTable C# Component v.1.0", grid.GetUserControlInfo());
+            grid.LoadSortIcons("", "");
+            UI.Pump(200);
+            Assert.NotNull(ImageLoaderBase.GetImage("icons/up.gif"));
+        }
+    }
+}
