@@ -359,31 +359,10 @@ namespace Tests
             for (int i = 0; i < 60; i++)
                 grid.AddRow("x" + i, "row " + i + "$open$a$2026-01-01$1$red", "");
             PrintDocument document = grid.GetPrintDocument(new Aras.Printing.PageSettings());
-            Assert.True(PrintToBitmaps(document).Count >= 2);
-        }
-
-        /// <summary>
-        /// Prints the document's pages into bitmaps as a print controller does (Mono's PrintDocument.Print
-        /// refuses to run when no printer is installed, so the document's events are raised here).
-        /// </summary>
-        static List<Bitmap> PrintToBitmaps(PrintDocument document)
-        {
-            List<Bitmap> pages = new List<Bitmap>();
-            MethodInfo begin = typeof(PrintDocument).GetMethod("OnBeginPrint", BindingFlags.NonPublic | BindingFlags.Instance);
-            MethodInfo page = typeof(PrintDocument).GetMethod("OnPrintPage", BindingFlags.NonPublic | BindingFlags.Instance);
-            begin.Invoke(document, new object[] { new PrintEventArgs() });
-            PrintPageEventArgs e;
-            do
-            {
-                Bitmap bitmap = new Bitmap(850, 1100);
-                pages.Add(bitmap);
-                using (Graphics g = Graphics.FromImage(bitmap))
-                {
-                    e = new PrintPageEventArgs(g, new Rectangle(100, 100, 650, 900), new Rectangle(0, 0, 850, 1100), document.DefaultPageSettings);
-                    page.Invoke(document, new object[] { e });
-                }
-            } while (e.HasMorePages);
-            return pages;
+            PreviewPrintController preview = new PreviewPrintController();
+            document.PrintController = preview;
+            document.Print();
+            Assert.True(preview.GetPreviewPageInfo().Length >= 2);
         }
 
         [Fact]

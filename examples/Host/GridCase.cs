@@ -11,6 +11,17 @@ namespace Host
         {
             string xml = File.ReadAllText(args.Length > 0 ? args[0] : "data/table.xml");
             GridContainer grid = new GridContainer();
+            PrintGridContainerEvents(grid);
+            Show(grid, () =>
+            {
+                grid.InitXML(xml);
+                Print("rows", grid.GetRowCount(), "columns", grid.GetColumnCount());
+            });
+        }
+
+        /// <summary>Prints the events every grid control shares (GridContainer and those built on it).</summary>
+        static void PrintGridContainerEvents(GridContainer grid)
+        {
             grid.GridStart += ok => Print("GridStart", ok);
             grid.GridXmlLoaded += ok => Print("GridXmlLoaded", ok);
             grid.GridClick += (row, col) => Print("GridClick", row, col);
@@ -29,11 +40,6 @@ namespace Host
             grid.GridDrag += (type, row, col, p) => Print("GridDrag", type, row, col, p.X + "," + p.Y);
             grid.DragStart += (row, p) => Print("DragStart", row, p.X + "," + p.Y);
             grid.GridVScroll += y => Print("GridVScroll", y);
-            Show(grid, () =>
-            {
-                grid.InitXML(xml);
-                Print("rows", grid.GetRowCount(), "columns", grid.GetColumnCount());
-            });
         }
     }
 }

@@ -35,28 +35,5 @@ namespace Host
                 }
             });
         }
-
-        /// <summary>Prints the events every grid control shares (GridContainer and those built on it).</summary>
-        static void PrintGridContainerEvents(GridContainer grid)
-        {
-            grid.GridStart += ok => Print("GridStart", ok);
-            grid.GridXmlLoaded += ok => Print("GridXmlLoaded", ok);
-            grid.GridClick += (row, col) => Print("GridClick", row, col);
-            grid.GridDoubleClick += (row, col) => Print("GridDoubleClick", row, col);
-            grid.GridRowSelect += (row, multi) => Print("GridRowSelect", row, multi);
-            grid.GridSelectionChange += ids => Print("GridSelectionChange", ids);
-            grid.GridSelectCell += cell => Print("GridSelectCell", cell.GetValue());
-            grid.GridLinkClick += link => Print("GridLinkClick", link);
-            grid.GridInputHelperClick += (row, col) => Print("GridInputHelperClick", row, col);
-            grid.GridEditCell += (type, row, col) => { Print("GridEditCell", type, row, col); return true; };
-            grid.GridKeyPress += e => { Print("GridKeyPress", e.keyCode); return true; };
-            grid.GridMenuInit += (row, col, p) => { Print("GridMenuInit", row, col, p.X + "," + p.Y); return true; };
-            grid.GridMenuClick += (item, row, col) => Print("GridMenuClick", item, row, col);
-            grid.GridSort += (col, asc, saved) => { Print("GridSort", col, asc, saved); return false; };
-            grid.GridGetOrder += () => { Print("GridGetOrder"); return true; };
-            grid.GridDrag += (type, row, col, p) => Print("GridDrag", type, row, col, p.X + "," + p.Y);
-            grid.DragStart += (row, p) => Print("DragStart", row, p.X + "," + p.Y);
-            grid.GridVScroll += y => Print("GridVScroll", y);
-        }
     }
 }

@@ -10,8 +10,6 @@ namespace Aras.Printing
     /// </summary>
     public class PageSettings : System.Drawing.Printing.PageSettings
     {
-        private Margins margins = new Margins(100, 100, 100, 100);
-
         public PageSettings()
         {
         }
@@ -21,41 +19,14 @@ namespace Aras.Printing
         {
         }
 
-        /// <summary>The margins; kept here too, so that pages can be laid out (preview, file) where no printer is installed.</summary>
-        public new Margins Margins
-        {
-            get
-            {
-                try
-                {
-                    return base.Margins;
-                }
-                catch (InvalidPrinterException)
-                {
-                    return margins;
-                }
-            }
-            set
-            {
-                margins = value;
-                try
-                {
-                    base.Margins = value;
-                }
-                catch (InvalidPrinterException)
-                {
-                }
-            }
-        }
-
-        /// <summary>The area the printer can reach; a whole Letter page when no printer is installed.</summary>
+        /// <summary>The area the printer can reach; the whole page when the printer does not tell it.</summary>
         public RectangleF PrintableAreaI
         {
             get
             {
                 RectangleF area = PrintableArea;
                 if (area.Width <= 0 || area.Height <= 0)
-                    return Landscape ? new RectangleF(0, 0, 1100, 850) : new RectangleF(0, 0, 850, 1100);
+                    return new RectangleF(0, 0, Bounds.Width, Bounds.Height);
                 return Landscape ? new RectangleF(area.Y, area.X, area.Height, area.Width) : area;
             }
         }
