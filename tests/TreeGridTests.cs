@@ -220,7 +220,8 @@ namespace Tests
             Point root = ToPoint(tree.GetPlusMinusXY("root")), p1 = ToPoint(tree.GetPlusMinusXY("p1"));
             // pixel x,y of the icon drawn after the cross at the given point
             Func<Point, int, int, Point> at = (cross, x, y) => new Point(cross.X + 11 + x, cross.Y - h / 2 + (h - 18) / 2 + y);
-            Bitmap b = PaintWhen(bitmap => bitmap.GetPixel(at(p1, 7, 5).X, at(p1, 7, 5).Y) == item.GetPixel(7, 5));
+            Bitmap b = PaintWhen(bitmap => bitmap.GetPixel(at(p1, 7, 5).X, at(p1, 7, 5).Y) == item.GetPixel(7, 5)
+                && bitmap.GetPixel(at(root, 7, 8).X, at(root, 7, 8).Y) == folder.GetPixel(7, 8));
             Assert.Equal(folder.GetPixel(7, 8), b.GetPixel(at(root, 7, 8).X, at(root, 7, 8).Y));
             Assert.Equal(Color.FromArgb(-8355712), b.GetPixel(root.X - 4, root.Y)); // the cross's box
             Assert.InRange(Line(b, root.X, p1.Y - h / 2, h), h / 2 - 1, h / 2 + 1); // dotted line down to the next root
@@ -237,11 +238,11 @@ namespace Tests
             Assert.Equal(folder.GetPixel(7, 8), b.GetPixel(at(root, 7 - 20, 8).X, at(root, 7 - 20, 8).Y));
         }
 
-        /// <summary>Paints until the icons have come in from the background loader (or two seconds passed).</summary>
+        /// <summary>Paints until the icons have come in from the background loader (or five seconds passed).</summary>
         Bitmap PaintWhen(Func<Bitmap, bool> ready)
         {
             Bitmap b = Paint();
-            for (int i = 0; i < 100 && !ready(b); i++)
+            for (int i = 0; i < 250 && !ready(b); i++)
             {
                 UI.Pump(20);
                 b = Paint();
