@@ -239,6 +239,24 @@ namespace Tests
         }
 
         [Fact]
+        public void G10_ClickOutsideTheEditorEndsTheEdit()
+        {
+            Load();
+            Button outside = new Button();
+            form.Controls.Add(outside);
+            grid.EditCell("r1", 0);
+            foreach (Control c in Inner.Controls)
+                if (c is TextBox && c.Visible) c.Text = "Bolt M8";
+            // a press on another window, through the application's message loop as the user's click comes
+            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+            MethodInfo post = Array.Find(xplat.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+            post.Invoke(null, new object[] { outside.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, 0x201), IntPtr.Zero, IntPtr.Zero });
+            UI.Pump();
+            Assert.Equal("Bolt M8", grid.GetCellValue("r1", 0));
+            Assert.Contains("edit 2 r1 0", events);
+        }
+
+        [Fact]
         public void G10_NumericCellWithoutLocaleTakesInput()
         {
             Load();
