@@ -45,9 +45,20 @@ namespace Tests
 
         Grid Grid { get { return (Grid)tree.Controls[0]; } }
 
+        /// <summary>Posts a key press to the focused grid, through the application's message loop as the user's key comes.</summary>
         void Key(Keys key)
         {
-            typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Grid, new object[] { new KeyEventArgs(key) });
+            Grid.Focus();
+            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+            MethodInfo post = Array.Find(xplat.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+            post.Invoke(null, new object[] { Grid.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, 0x100), (IntPtr)(int)key, IntPtr.Zero });
+        }
+
+        /// <summary>Lets the message loop run until the log holds n lines (or ten seconds passed).</summary>
+        void Until(int n)
+        {
+            for (int i = 0; i < 500 && log.Count < n; i++)
+                UI.Pump(20);
         }
 
         void Click(string xy)
@@ -118,6 +129,7 @@ namespace Tests
             tree.OpenItem("spares");
             tree.SetSelectedRow("s1", false, true);
             Key(Keys.Add);
+            Until(log.Count + 1);
             Assert.Contains("open s1", log); // the page may now load its children
         }
 
@@ -135,7 +147,18 @@ namespace Tests
             Key(Keys.Left);
             Key(Keys.Subtract); // closed already: stays closed
             Key(Keys.Right);
+            Until(4);
             Assert.Equal(new[] { "open asm2", "close asm1", "close asm2", "open asm2" }, log);
+            log.Clear();
+
+            tree.SetSelectedRow("p5", false, true);
+            Key(Keys.Right); // a leaf: nothing to open
+            Key(Keys.Add);
+            Key(Keys.Up);
+            Key(Keys.Add);
+            Until(1);
+            Assert.Equal(new[] { "open p3" }, log);
+            Assert.Equal("root,asm2,p3", tree.GetOpenedItems(","));
             log.Clear();
 
             Click(tree.GetPlusMinusXY("spares"));

@@ -1309,9 +1309,10 @@ namespace Aras.Client.Controls
 
         internal override void DoOpen(bool flag)
         {
-            if (selected_row != null && ((TreeRow)selected_row).Expanded != flag)
+            TreeRow row = (TreeRow)selected_row;
+            if (row != null && row.Expanded != flag && (row.i_child != null || row.has_children))
             {
-                RowOpenClose((TreeRow)selected_row);
+                RowOpenClose(row);
             }
         }
 
