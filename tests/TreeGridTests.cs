@@ -249,10 +249,13 @@ namespace Tests
             Assert.Equal(Color.FromArgb(-8355712), b.GetPixel(root.X - 4, root.Y)); // the cross's box
             Assert.InRange(Line(b, root.X, p1.Y - h / 2, h), h / 2 - 1, h / 2 + 1); // dotted line down to the next root
 
-            tree.InitXML(Xml("tree.xml").Replace("treelines=\"1\"", "treelines=\"2\""));
+            // a second table whose leaves take another icon
+            tree.InitXML(Xml("tree.xml").Replace("treelines=\"1\"", "treelines=\"2\"").Replace("icon3=\"" + hostdata + "icons/item", "icon3=\"" + hostdata + "icons/folder"));
             tree.SetRowIcons("p1", hostdata + "icons/folder_open.gif", null);
-            b = PaintWhen(bitmap => bitmap.GetPixel(at(p1, 9, 10).X, at(p1, 9, 10).Y) == open.GetPixel(9, 10));
+            Point p2 = at(p1, 7, 5 + h);
+            b = PaintWhen(bitmap => bitmap.GetPixel(at(p1, 9, 10).X, at(p1, 9, 10).Y) == open.GetPixel(9, 10) && bitmap.GetPixel(p2.X, p2.Y) == folder.GetPixel(7, 5));
             Assert.Equal(open.GetPixel(9, 10), b.GetPixel(at(p1, 9, 10).X, at(p1, 9, 10).Y));
+            Assert.Equal(folder.GetPixel(7, 5), b.GetPixel(p2.X, p2.Y));
             Assert.Equal(h, Line(b, root.X, p1.Y - h / 2, h)); // solid
 
             tree.NoCrosses = true;

@@ -1474,6 +1474,7 @@ namespace Aras.Client.Controls
             base.Clear();
             rowsDictionary.Clear();
             root = null;
+            icons.Clear();
         }
 
         internal override void removeAllRows()
