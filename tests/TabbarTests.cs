@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Reflection;
@@ -42,6 +43,18 @@ namespace Tests
             return count;
         }
 
+        /// <summary>A user's click on a tab, posted to the message loop as a real click comes.</summary>
+        static void Click(SimpleTabbar tabbar, int index)
+        {
+            Rectangle rect = tabbar.GetTabRect(index);
+            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+            MethodInfo post = Array.Find(xplat.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+            foreach (int message in new[] { 0x201, 0x202 }) // WM_LBUTTONDOWN, WM_LBUTTONUP
+                post.Invoke(null, new object[] { tabbar.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, message),
+                    (IntPtr)1, (IntPtr)((rect.Y + rect.Height / 2) << 16 | (rect.X + rect.Width / 2)) });
+            UI.Pump();
+        }
+
         [Fact]
         public void T1_AddRemoveAndClear()
         {
@@ -50,11 +63,20 @@ namespace Tests
             using (form)
             {
                 Assert.Equal("a,b,c,d", tabbar.GetTabOrder(null));
-                tabbar.RemoveTab("b");
-                tabbar.RemoveTabByLabel("Gamma");
-                Assert.Equal("a,d", tabbar.GetTabOrder(null));
+                tabbar.SetTabVisible("c", false);
+                tabbar.SetTabVisible("d", false);
+                tabbar.RemoveTabByLabel("Beta");
+                tabbar.RemoveTab("c");
+                tabbar.RemoveTabByLabel("Delta");
+                tabbar.SetTabVisible("c", true);
+                tabbar.SetTabVisible("d", true);
+                Assert.Equal("a", tabbar.GetTabOrder(null)); // removed while hidden, they stay gone
+                tabbar.SetTabVisible("a", false);
                 tabbar.Clear();
                 Assert.Equal("", tabbar.GetTabOrder(null));
+                tabbar.AddTab("a", "Alpha");
+                tabbar.SetTabVisible("a", true);
+                Assert.Equal("a", tabbar.GetTabOrder(null));
             }
         }
 
@@ -72,16 +94,16 @@ namespace Tests
                 tabbar.SelectTab("c");
                 Assert.Equal(new[] { "c", "c" }, events);
 
-                // A user click on a tab.
-                Rectangle rect = tabbar.GetTabRect(3);
-                typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tabbar,
-                    new object[] { new MouseEventArgs(MouseButtons.Left, 1, rect.X + rect.Width / 2, rect.Y + rect.Height / 2, 0) });
+                Click(tabbar, 3);
                 Assert.Equal("d", tabbar.GetSelectedTab());
                 Assert.Equal(new[] { "c", "c", "d" }, events);
 
+                // A disabled tab refuses selection from script and from the mouse, and nothing is reported.
                 tabbar.SetTabEnabled("b", false);
                 tabbar.SelectTab("b");
+                Click(tabbar, 1);
                 Assert.Equal("d", tabbar.GetSelectedTab());
+                Assert.Equal(new[] { "c", "c", "d" }, events);
             }
         }
 
@@ -114,6 +136,17 @@ namespace Tests
                 Assert.Null(tabbar.GetTabLabel("b"));
                 tabbar.SetTabVisible("b", true);
                 Assert.Equal("a,b,c,d", tabbar.GetTabOrder(null));
+                // Two hidden tabs come back where they stood, whichever was hidden first.
+                tabbar.SetTabVisible("b", false);
+                tabbar.SetTabVisible("c", false);
+                tabbar.SetTabVisible("b", true);
+                tabbar.SetTabVisible("c", true);
+                Assert.Equal("a,b,c,d", tabbar.GetTabOrder(null));
+                tabbar.SetTabVisible("c", false);
+                tabbar.SetTabVisible("b", false);
+                tabbar.SetTabVisible("c", true);
+                tabbar.SetTabVisible("b", true);
+                Assert.Equal("a,b,c,d", tabbar.GetTabOrder(null));
             }
         }
 
@@ -139,6 +172,7 @@ namespace Tests
             using (form)
             {
                 tabbar.SelectTab("c");
+                events.Clear();
                 tabbar.MoveTab("a", 2);
                 Assert.Equal("b,c,a,d", tabbar.GetTabOrder(null));
                 tabbar.MoveTab("d", 0);
@@ -150,6 +184,7 @@ namespace Tests
                 tabbar.SetTabOrderByLabel("Alpha,Gamma");
                 Assert.Equal("a,c,d,b", tabbar.GetTabOrder(null));
                 Assert.Equal("c", tabbar.GetSelectedTab());
+                Assert.Empty(events); // reordering is no selection
             }
         }
     }

@@ -47,10 +47,11 @@ namespace Aras.Client.Controls
         /// </summary>
         protected override void OnSelecting(TabControlCancelEventArgs e)
         {
-            base.OnSelecting(e);
             if (e.TabPage != null)
                 if (e.TabPage.Enabled == false)
                     e.Cancel = true;
+            // After Cancel is set: Mono's OnSelecting raises Selected unless the event is cancelled.
+            base.OnSelecting(e);
         }
 
 
@@ -575,9 +576,15 @@ namespace Aras.Client.Controls
         /// <param name="id">External name of the tabs (id).</param>
         public virtual void RemoveTab(string id)
         {
-            // Unknown ids are ignored. Only visible tabs can be removed, because hidden ones are
-            // kept outside TabPages.
+            // Unknown ids are ignored. A hidden tab, kept outside TabPages, is dropped from
+            // hiddenTabs so it cannot be shown again.
             TabPages.RemoveByKey(id);
+            foreach (TabPage hidePage in hiddenTabs.Keys)
+                if (hidePage.Name == id)
+                {
+                    hiddenTabs.Remove(hidePage);
+                    break;
+                }
         }
 
         /// <summary>
@@ -586,6 +593,9 @@ namespace Aras.Client.Controls
         public void RemoveTabByLabel(string label)
         {
             TabPage tabPage = GetTabByLabel(label);
+            foreach (TabPage hidePage in hiddenTabs.Keys)
+                if (tabPage == null && hidePage.Text == label)
+                    tabPage = hidePage;
             if (tabPage != null)
                 RemoveTab(tabPage.Name);
         }
@@ -617,8 +627,8 @@ namespace Aras.Client.Controls
              */
             if (visible == true)
             {
-                // Restores the tab at the index it held when hidden. If tabs were removed or moved
-                // since, that index may be past the end of TabPages, and Insert then throws.
+                // Restores the tab where it stood among all tabs: its stored index less the hidden
+                // tabs before it, kept within TabPages in case tabs were removed since.
                 // Hidden tabs never appear in GetTabOrder, GetTabId or GetTabLabel until shown
                 // again.
                 foreach (DictionaryEntry de in hiddenTabs)
@@ -628,7 +638,11 @@ namespace Aras.Client.Controls
                     {
                         // Insert comes before Remove, and the loop breaks at once. Changing the
                         // table while enumerating it makes the next MoveNext throw.
-                        TabPages.Insert((int)de.Value, tabKey);
+                        int index = (int)de.Value;
+                        foreach (int hiddenIndex in hiddenTabs.Values)
+                            if (hiddenIndex < (int)de.Value)
+                                index--;
+                        TabPages.Insert(Math.Min(index, TabPages.Count), tabKey);
                         hiddenTabs.Remove(tabKey);
                         break;
                     }
@@ -641,9 +655,15 @@ namespace Aras.Client.Controls
                 {
                     // Hashtable.Add throws on a duplicate key, so hiding a tab that is already
                     // hidden would fail here. That cannot happen because GetTab only finds tabs
-                    // still in TabPages. The stored value is the index the tab held before it was
-                    // removed.
-                    hiddenTabs.Add(hidePage, TabPages.IndexOf(hidePage));
+                    // still in TabPages. The stored value is the tab's index among all tabs, hidden
+                    // ones included: each hidden tab at or before it moves it one place on.
+                    int index = TabPages.IndexOf(hidePage);
+                    ArrayList hiddenIndexes = new ArrayList(hiddenTabs.Values);
+                    hiddenIndexes.Sort();
+                    foreach (int hiddenIndex in hiddenIndexes)
+                        if (hiddenIndex <= index)
+                            index++;
+                    hiddenTabs.Add(hidePage, index);
                     TabPages.Remove(hidePage);
                 }
             }
@@ -743,11 +763,15 @@ namespace Aras.Client.Controls
 
                     // Remove, then Insert: inserting a page already in the collection adds a second
                     // entry on .NET but moves it under Mono, where the Controls order is also the tab
-                    // order. Both may leave another tab selected, so the selection is put back.
+                    // order. Both may leave another tab selected, so the selection is put back, with
+                    // OnClick held back: a reorder is not a selection.
                     TabPage selected = SelectedTab;
+                    OnClickHandler onClick = OnClick;
+                    OnClick = null;
                     TabPages.Remove(tabPage);
                     TabPages.Insert(new_index, tabPage);
                     SelectedTab = selected;
+                    OnClick = onClick;
                     break;
                 }
             }
@@ -778,6 +802,7 @@ namespace Aras.Client.Controls
         public void Clear()
         {
             TabPages.Clear();
+            hiddenTabs.Clear();
         }
 
         public delegate void OnStartHandler();
