@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Windows.Forms;
 using Xunit;
 
@@ -5,7 +6,10 @@ namespace Tests
 {
     public class ColorDialogTests
     {
-        /// <summary>Calls GetColor while a timer presses the given button of the modal colour dialog.</summary>
+        static Color preview;
+
+        /// <summary>Calls GetColor while a timer keeps the painted colour preview and presses the given button
+        /// of the modal colour dialog.</summary>
         static string Pick(Aras.Client.Controls.ColorDialog dialog, string color, string button)
         {
             Timer timer = new Timer();
@@ -14,6 +18,14 @@ namespace Tests
             {
                 foreach (Form form in Application.OpenForms)
                     if (form.Modal)
+                    {
+                        foreach (Control control in form.Controls)
+                            if (control.GetType() == typeof(Panel))
+                                using (Bitmap bitmap = new Bitmap(control.Width, control.Height))
+                                {
+                                    control.DrawToBitmap(bitmap, new Rectangle(Point.Empty, control.Size));
+                                    preview = bitmap.GetPixel(control.Width / 2, control.Height / 2);
+                                }
                         foreach (Control control in form.Controls)
                             if (control is Button && control.Text == button)
                             {
@@ -21,6 +33,7 @@ namespace Tests
                                 ((Button)control).PerformClick();
                                 return;
                             }
+                    }
             };
             timer.Start();
             string result = dialog.GetColor(color);
@@ -35,6 +48,7 @@ namespace Tests
             using (UI.Show(dialog))
             {
                 Assert.Equal("#00ff80", Pick(dialog, "#00FF80", "OK"));
+                Assert.Equal(Color.FromArgb(0x00, 0xff, 0x80).ToArgb(), preview.ToArgb()); // opaque, not see-through
                 Assert.Equal("#0a0b0c", Pick(dialog, "0A0B0C", "OK"));
                 Assert.Equal("Red", Pick(dialog, "Red", "Cancel"));
             }

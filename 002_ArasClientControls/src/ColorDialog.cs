@@ -75,7 +75,7 @@ namespace Aras.Client.Controls
             }
 
             Color resultColor;
-            // Six hex digits become an RGB color with alpha 0, e.g. "ff8000" gives R 255, G 128, B
+            // Six hex digits become an opaque RGB color, e.g. "ff8000" gives R 255, G 128, B
             // 0; non-hex text falls through to a known-color name lookup.
             if (paramValue.Length == 6)
             {
@@ -84,7 +84,7 @@ namespace Aras.Client.Controls
                     int red = int.Parse(paramValue.Substring(0, 2), NumberStyles.HexNumber);
                     int green = int.Parse(paramValue.Substring(2, 2), NumberStyles.HexNumber);
                     int blue = int.Parse(paramValue.Substring(4, 2), NumberStyles.HexNumber);
-                    resultColor = Color.FromArgb(0, red, green, blue);
+                    resultColor = Color.FromArgb(red, green, blue);
                 }
                 catch (FormatException)
                 {
