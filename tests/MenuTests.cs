@@ -94,6 +94,8 @@ namespace Tests
             bar.DeleteItemAt(bar.GetItemsCount() - 1);
             Assert.Equal(4, bar.GetItemsCount());
             Assert.Null(bar.FindItem("new"));
+            Assert.Equal("", menu.GetButtonXY("new")); // deleted, as an unknown id
+            Assert.Equal("", menu.GetButtonXY("view"));
             Assert.Throws<MenuException>(() => bar.AddSeparatorItem());
 
             file.AddSeparatorItem(0);

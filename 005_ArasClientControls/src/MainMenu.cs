@@ -397,7 +397,7 @@ namespace Aras.Client.Controls
                 return ((int)((rcButton.Left + rcButton.Right) / 2 - rcForm.Left)).ToString() +
 						"," + ((int)((rcButton.Top + rcButton.Bottom) / 2 - rcForm.Top)).ToString();
 			}
-			if (obj is ToolStripItem)
+			if (obj is ToolStripItem && ((ToolStripItem)obj).Owner != null)
 			{
 				Rectangle itemRect = RectangleToClient(((ToolStripItem)obj).Owner.RectangleToScreen(((ToolStripItem)obj).Bounds));
 				return ((itemRect.Left + itemRect.Right) / 2).ToString() + "," + ((itemRect.Top + itemRect.Bottom) / 2).ToString();
