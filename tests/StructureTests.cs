@@ -128,6 +128,18 @@ namespace Tests
             UI.Pump(10);
         }
 
+        /// <summary>Posts a message to a window through the application's message loop, as the window system
+        /// delivers the user's input; keys go to the window that has the focus (window zero).</summary>
+        static void Post(IntPtr window, int message, int wParam, int lParam = 0)
+        {
+            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+            if (window == IntPtr.Zero)
+                window = (IntPtr)xplat.GetMethod("GetFocus", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            MethodInfo post = Array.Find(xplat.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+            post.Invoke(null, new object[] { window, Enum.ToObject(post.GetParameters()[1].ParameterType, message), (IntPtr)wParam, (IntPtr)lParam });
+            UI.Pump();
+        }
+
         void Click(Point p, MouseButtons button = MouseButtons.Left)
         {
             Raise(structure.structure, button == MouseButtons.Left ? "OnClick" : "OnMouseUp", new MouseEventArgs(button, 1, p.X, p.Y, 0));
@@ -178,7 +190,7 @@ namespace Tests
                     return;
                 item.SetUserdata("stubID", "");
                 item.GetItem(stub).Remove();
-                item.AddChildItemsFromXML("<Item><relatedItems><Item type='Part' id='P4' loaded='1'><keyed_name>Door</keyed_name></Item></relatedItems></Item>");
+                item.AddChildItemsFromXML("<Item><relatedItems><Item type='Part' id='" + item.GetId() + "-1'><keyed_name>Door</keyed_name></Item></relatedItems></Item>");
             };
             structure.InitXML("<Item type='Part' id='P1'><keyed_name>Car</keyed_name><relatedItems><Item type='Part' id='P2'><keyed_name>Body</keyed_name>"
                 + "</Item><Item type='Part' id='P3' loaded='1'><keyed_name>Wheel</keyed_name><enabled>0</enabled></Item></relatedItems></Item>");
@@ -186,10 +198,20 @@ namespace Tests
             Assert.Equal("Loading ...", body.GetChildItem().GetLabel());
             Assert.Equal("Part", body.GetUserdata("itemTypeName"));
             Assert.Null(Item("P3").GetChildItem());
-            body.Expand(false);
-            Assert.Equal("Door", body.GetChildItem().GetLabel());
-            Assert.Null(body.GetChildItem().GetNextItem());
-            Assert.Equal(new[] { "load", "open P2 True", "open P2 True" }, log);
+            structure.GetRootItem().Expand(false);
+            Point box = At(body.GetOpenPointCoords(), 4, 4); // the user's click on the open box
+            Post(structure.structure.Handle, 0x201, 1, box.Y << 16 | box.X);
+            Post(structure.structure.Handle, 0x202, 0, box.Y << 16 | box.X);
+            Assert.True(body.IsOpened()); // filled by the page and left open
+            IStructureItemComIncoming door = body.GetChildItem();
+            Assert.Equal("Door", door.GetLabel());
+            Assert.Null(door.GetNextItem());
+            structure.ExpandCategoryDelay = 30; // a drag that rests on the door's open box opens it the same way
+            Raise(structure, "OnDragOver", Drag(At(door.GetOpenPointCoords(), 4, 4)));
+            for (int i = 0; i < 250 && Item("P2-1-1") == null; i++)
+                UI.Pump(20);
+            Assert.True(door.IsOpened());
+            Assert.Equal(new[] { "load", "open P1 True", "open P2 False", "open P2 True", "click -", "open P2-1 False", "open P2-1 True" }, log);
         }
 
         [Fact]

@@ -538,10 +538,10 @@ namespace Aras.Client.Controls
 				{
 					if(!item.opened)
 					{
-						// The open event goes to the host before the flag flips, so handlers still
+						// The open event goes to the host before the item opens, so handlers still
 						// see the item as closed.
 						structure.OnOpenItem(item);			
-						item.opened = !item.opened;
+						item.opened = true;
 					}
 					else if(item.pruned)
 					{

@@ -311,10 +311,11 @@ namespace Aras.Client.Controls {
         internal bool ClickHandler(ref Point p) {
             if (this.Contains(ref p)) {
                 if (this.IsOpenPoint(ref p)) {
-                    // OnOpenItem is raised only when opening, before the flag flips, so handlers
-                    // see the item still closed.
-                    if (!this.opened) structure.OnOpenItem(this);
-                    this.opened = !this.opened;
+                    // OnOpenItem is raised only when opening, before the item opens, so handlers
+                    // see the item still closed; a handler that opens it leaves it open.
+                    bool open = !this.opened;
+                    if (open) structure.OnOpenItem(this);
+                    this.opened = open;
 
                     structure.recalculateSize = true;
                     structure.Refresh();
