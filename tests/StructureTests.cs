@@ -219,7 +219,8 @@ namespace Tests
         {
             LoadTree(); // its structure defaults stay for the new items
             IStructureItemComIncoming root = structure.SetRootItem("Root");
-            IStructureItemComIncoming a = root.AddChildItem("A"), b = a.AddNextItem("B"), c = b.AddNextItem("C");
+            IStructureItemComIncoming a = root.AddChildItem("A"), c = a.AddNextItem("C"), b = a.AddNextItem("B"); // B between A and C
+            Assert.Same(b, c.GetPrevItem());
             a.AddChildItem("A1").SetId("a1");
             b.SetId("b");
             b.SetLabel("B2");

@@ -772,9 +772,10 @@ namespace Aras.Client.Controls {
             result.i_parent = this.i_parent;
             result.i_prev = this;
             result.i_next = this.i_next;
-            // Assumes this item has a parent and that it is the last child; inserting in the
-            // middle would move i_last_child wrongly, and i_next.i_prev is not updated.
-            this.i_parent.i_last_child = result;
+            // Assumes this item has a parent; i_last_child moves only when this item was the last
+            // child.
+            if (this.i_next != null) this.i_next.i_prev = result;
+            else this.i_parent.i_last_child = result;
             this.i_next = result;
             return result;
         }
