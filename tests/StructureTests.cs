@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
 using Aras.Client.Controls;
 using Xunit;
 
@@ -175,7 +176,7 @@ namespace Tests
             structure.Load(served + "structure.xml");
             Assert.Equal("doors", Item("body").GetChildItem().GetId()); // <item></item> is a leaf
             structure.Load("javascript:<structure><item label=\"A\"><item label=\"B\"></item><item label=\"C &amp; D\"/></item></structure>");
-            Assert.Equal("<structure><item label=\"A\" enabled=\"1\"><item label=\"B\" enabled=\"1\" /><item label=\"C & D\" enabled=\"1\" /></item></structure>",
+            Assert.Equal("<structure><item label=\"A\" enabled=\"1\"><item label=\"B\" enabled=\"1\" /><item label=\"C &amp; D\" enabled=\"1\" /></item></structure>",
                 structure.GetStructure().Replace("\n", ""));
         }
 
@@ -255,6 +256,10 @@ namespace Tests
             Assert.Equal("wheels", engine.GetNextItem().GetId());
             Assert.Equal("Part", structure.GetRootItem().GetUserdata("type"));
             Assert.Equal("\n<item label=\"Wheels\" enabled=\"1\" />", engine.GetNextItem().GetXML());
+            engine.SetLabel("Cab & \"seat\" <2>");
+            XmlDocument xml = new XmlDocument();
+            xml.LoadXml(structure.GetStructure()); // a parser reads it
+            Assert.Equal("Cab & \"seat\" <2>", xml.DocumentElement.FirstChild.ChildNodes[1].Attributes["label"].Value);
             engine.AddChildItem("no id");
             Assert.Equal("wheels", structure.GetItem("wheels").GetId()); // passes the item without an id
             Assert.Null(structure.GetItem("none"));

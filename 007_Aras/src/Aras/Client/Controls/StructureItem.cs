@@ -254,10 +254,9 @@ namespace Aras.Client.Controls {
 
         public string GetXML() {
             string result = "";
-            // Serialises this item and every following sibling; labels are inserted without XML
-            // escaping.
+            // Serialises this item and every following sibling; labels are XML-escaped.
             for (StructureItem i = this; i != null; i = i.i_next) {
-                string descr = "label=\"" + i.label + "\" enabled=\"" + ((i.enabled) ? "1" : "0") + "\"";
+                string descr = "label=\"" + System.Security.SecurityElement.Escape(i.label) + "\" enabled=\"" + ((i.enabled) ? "1" : "0") + "\"";
                 result += "\n<item " + descr;
                 if (i.i_child != null) result += ">" + i.i_child.GetXML() + "\n</item>";
                 else result += " />";
