@@ -358,7 +358,9 @@ namespace Tests
             Key(box, Keys.Enter);
             Assert.Equal("Motor", engine.GetLabel());
             Assert.False(box.Visible);
-            Assert.Equal(new[] { "edit 0 engine Engine ", "edit 2 engine Motor True", "edit 2 engine Motor True" }, log);
+            Post(IntPtr.Zero, 0x100, (int)Keys.F2); // the diagram has the keys again: F2 renames anew
+            Assert.True(box.Visible);
+            Assert.Equal(new[] { "edit 0 engine Engine ", "edit 2 engine Motor True", "edit 2 engine Motor True", "edit 0 engine Motor " }, log);
         }
 
         [Fact]

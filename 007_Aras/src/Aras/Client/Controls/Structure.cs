@@ -648,6 +648,9 @@ namespace Aras.Client.Controls
 			}
 			edited_item = null;
 			tf.Visible = false;
+			// The hidden box keeps the keys: once this input is handled, the diagram takes them back
+			// unless the focus has moved on (Select, as Focus would hand them back to the box).
+			if (tf.Focused) BeginInvoke((MethodInvoker)delegate { if (tf.Focused) Parent.Select(); });
 		}
 
 		private void ScrollStructure(bool scrollUp)
