@@ -389,7 +389,7 @@ namespace Tests
             structure.DragDrop += delegate(object sender, DragEventArgs e) { seen.Add("drop " + NodeId(e)); };
             IStructureItemComIncoming car = structure.GetRootItem();
             structure.ExpandCategoryDelay = 30;
-            DragEventArgs enter = Drag(On(car));
+            DragEventArgs enter = Drag(new Point(700, 450)); // a drag from another window enters over empty space
             Raise(structure, "OnDragEnter", enter);
             Assert.Equal(DragDropEffects.Copy, enter.Effect);
             Raise(structure, "OnDragOver", Drag(At(car.GetOpenPointCoords(), 4, 4)));
@@ -399,7 +399,7 @@ namespace Tests
             IStructureItemComIncoming engine = Item("engine");
             Assert.True(((StructureItem)engine).clientRectangle.Top > ((StructureItem)car).clientRectangle.Bottom); // laid out under it
             Raise(structure, "OnDragDrop", Drag(On(engine)));
-            Assert.Equal(new object[] { "car", "drop engine" }, seen);
+            Assert.Equal(new object[] { null, "drop engine" }, seen);
             Assert.Equal(new[] { "open car False" }, log);
         }
 

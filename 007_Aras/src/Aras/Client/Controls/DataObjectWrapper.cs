@@ -62,7 +62,7 @@ namespace Aras.Client.Controls
         StructureItem item = structureContainer.GetNodeAt(new Point(clientPoint.X - structureContainer.structure.AutoScrollPosition.X,
           clientPoint.Y - structureContainer.structure.AutoScrollPosition.Y));
 
-        return item.GetId();
+        return item == null ? null : item.GetId();
       }
     }
     #endregion
