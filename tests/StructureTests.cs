@@ -418,7 +418,8 @@ namespace Tests
         [Fact]
         public void S12_ImagesByIdAndUrl()
         {
-            LoadTree();
+            Show(true);
+            structure.Load("structure.xml"); // its <img> ids come before the first <item>
             Bitmap part = (Bitmap)((StructureItem)Item("car")).image, doc = (Bitmap)((StructureItem)Item("body-dwg")).image;
             Assert.Equal(new Size(32, 32), part.Size);
             Assert.Equal(Color.FromArgb(0x4a, 0x7b, 0xd0), part.GetPixel(16, 16));

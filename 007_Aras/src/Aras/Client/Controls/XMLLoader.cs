@@ -231,8 +231,9 @@ namespace Aras.Client.Controls
 			string img = (string) attr["IMG"];
 			string imgSrc = (string) attr["IMGSRC"];
 
+			// Load has already cleared; SetRootItem's Clear would drop the images declared before.
 			if (structure.root == null)
-				cur_item = structure.SetRootItem(label);
+				cur_item = structure.root = new StructureItem(structure, label);
 			else
 			{
 				// Deeper than the previous item means the first child of cur_item; otherwise the
