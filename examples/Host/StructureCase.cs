@@ -13,24 +13,37 @@ namespace Host
         /// <summary>`structure &lt;file-or-url&gt; [layout]`: StructureContainer (007) loads the structure XML
         /// when it reports StructureOnLoad, opens every item and prints each event with the item's id. A file is
         /// served with its folder from 127.0.0.1 as the page's server would (the control's DocumentBase is
-        /// http://127.0.0.1:port/data/, so images "../data/x.png" come from there too).</summary>
+        /// http://127.0.0.1:port/data/, so images "../data/x.png" come from there too). A file of server item XML
+        /// (`&lt;Item&gt;`) goes to InitXML instead, and an item's "Loading ..." child is replaced by the
+        /// relatedItems of &lt;item id&gt;.xml beside it when the item opens.</summary>
         static void Structure(string[] args)
         {
-            string xml = args[0];
+            string xml = args[0], folder = Path.GetDirectoryName(Path.GetFullPath(xml));
+            string content = File.Exists(xml) ? File.ReadAllText(xml) : "";
             StructureContainer structure = new StructureContainer();
             if (!xml.Contains("://"))
             {
-                structure = new ServedStructure(new Uri(ServeFolder(Path.GetDirectoryName(Path.GetFullPath(xml)))));
+                structure = new ServedStructure(new Uri(ServeFolder(folder)));
                 xml = Path.GetFileName(xml);
             }
             if (InnovatorUser.Current == null)
                 InnovatorUser.Current = new InnovatorUser { UserName = "admin", DatabaseName = "demo" }; // the page's signed-in user
             structure.AllowDrop = true;
             structure.Editable = true;
-            structure.StructureOnLoad += delegate { Print("StructureOnLoad"); structure.SetXmlDoc(xml); };
+            structure.StructureOnLoad += delegate { Print("StructureOnLoad"); if (content.TrimStart().StartsWith("<Item")) structure.InitXML(content); else structure.SetXmlDoc(xml); };
             structure.StructureOnClick += delegate(IPointWrapperComIncoming p) { Print("StructureOnClick", p.X + "," + p.Y, Id(structure.GetSelectedItem())); };
             structure.StructureOnDbClick += delegate(IStructureItemComIncoming item) { Print("StructureOnDbClick", Id(item)); };
-            structure.StructureOnOpenItem += delegate(IStructureItemComIncoming item) { Print("StructureOnOpenItem", Id(item), item.IsOpened()); };
+            structure.StructureOnOpenItem += delegate(IStructureItemComIncoming item)
+            {
+                Print("StructureOnOpenItem", Id(item), item.IsOpened());
+                // server items: the page fills a "Loading ..." item with its children, here <id>.xml beside the file
+                string stub = item.GetUserdata("stubID"), children = Path.Combine(folder, item.GetId() + ".xml");
+                if (string.IsNullOrEmpty(stub) || !File.Exists(children))
+                    return;
+                item.SetUserdata("stubID", "");
+                item.GetItem(stub).Remove();
+                item.AddChildItemsFromXML(File.ReadAllText(children));
+            };
             structure.StructureOnMenuShow += delegate(IPointWrapperComIncoming p, IStructureItemComIncoming item) { Print("StructureOnMenuShow", p.X + "," + p.Y, Id(item)); return true; };
             structure.StructureOnMenuClick += delegate(string text, IStructureItemComIncoming item) { Print("StructureOnMenuClick", text, Id(item)); };
             structure.StructureOnNameEdit += delegate(int mode, IStructureItemComIncoming item, object confirmed) { Print("StructureOnNameEdit", mode, Id(item), item.GetLabel(), confirmed); return true; };
