@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
 using Aras.Client.Controls;
 using Xunit;
 
@@ -128,6 +129,18 @@ namespace Tests
             UI.Pump(10);
         }
 
+        /// <summary>Posts a message to a window through the application's message loop, as the window system
+        /// delivers the user's input; keys go to the window that has the focus (window zero).</summary>
+        static void Post(IntPtr window, int message, int wParam, int lParam = 0)
+        {
+            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+            if (window == IntPtr.Zero)
+                window = (IntPtr)xplat.GetMethod("GetFocus", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            MethodInfo post = Array.Find(xplat.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+            post.Invoke(null, new object[] { window, Enum.ToObject(post.GetParameters()[1].ParameterType, message), (IntPtr)wParam, (IntPtr)lParam });
+            UI.Pump();
+        }
+
         void Click(Point p, MouseButtons button = MouseButtons.Left)
         {
             Raise(structure.structure, button == MouseButtons.Left ? "OnClick" : "OnMouseUp", new MouseEventArgs(button, 1, p.X, p.Y, 0));
@@ -163,7 +176,7 @@ namespace Tests
             structure.Load(served + "structure.xml");
             Assert.Equal("doors", Item("body").GetChildItem().GetId()); // <item></item> is a leaf
             structure.Load("javascript:<structure><item label=\"A\"><item label=\"B\"></item><item label=\"C &amp; D\"/></item></structure>");
-            Assert.Equal("<structure><item label=\"A\" enabled=\"1\"><item label=\"B\" enabled=\"1\" /><item label=\"C & D\" enabled=\"1\" /></item></structure>",
+            Assert.Equal("<structure><item label=\"A\" enabled=\"1\"><item label=\"B\" enabled=\"1\" /><item label=\"C &amp; D\" enabled=\"1\" /></item></structure>",
                 structure.GetStructure().Replace("\n", ""));
         }
 
@@ -178,7 +191,7 @@ namespace Tests
                     return;
                 item.SetUserdata("stubID", "");
                 item.GetItem(stub).Remove();
-                item.AddChildItemsFromXML("<Item><relatedItems><Item type='Part' id='P4' loaded='1'><keyed_name>Door</keyed_name></Item></relatedItems></Item>");
+                item.AddChildItemsFromXML("<Item><relatedItems><Item type='Part' id='" + item.GetId() + "-1'><keyed_name>Door</keyed_name></Item></relatedItems></Item>");
             };
             structure.InitXML("<Item type='Part' id='P1'><keyed_name>Car</keyed_name><relatedItems><Item type='Part' id='P2'><keyed_name>Body</keyed_name>"
                 + "</Item><Item type='Part' id='P3' loaded='1'><keyed_name>Wheel</keyed_name><enabled>0</enabled></Item></relatedItems></Item>");
@@ -186,10 +199,20 @@ namespace Tests
             Assert.Equal("Loading ...", body.GetChildItem().GetLabel());
             Assert.Equal("Part", body.GetUserdata("itemTypeName"));
             Assert.Null(Item("P3").GetChildItem());
-            body.Expand(false);
-            Assert.Equal("Door", body.GetChildItem().GetLabel());
-            Assert.Null(body.GetChildItem().GetNextItem());
-            Assert.Equal(new[] { "load", "open P2 True", "open P2 True" }, log);
+            structure.GetRootItem().Expand(false);
+            Point box = At(body.GetOpenPointCoords(), 4, 4); // the user's click on the open box
+            Post(structure.structure.Handle, 0x201, 1, box.Y << 16 | box.X);
+            Post(structure.structure.Handle, 0x202, 0, box.Y << 16 | box.X);
+            Assert.True(body.IsOpened()); // filled by the page and left open
+            IStructureItemComIncoming door = body.GetChildItem();
+            Assert.Equal("Door", door.GetLabel());
+            Assert.Null(door.GetNextItem());
+            structure.ExpandCategoryDelay = 30; // a drag that rests on the door's open box opens it the same way
+            Raise(structure, "OnDragOver", Drag(At(door.GetOpenPointCoords(), 4, 4)));
+            for (int i = 0; i < 250 && Item("P2-1-1") == null; i++)
+                UI.Pump(20);
+            Assert.True(door.IsOpened());
+            Assert.Equal(new[] { "load", "open P1 True", "open P2 False", "open P2 True", "click -", "open P2-1 False", "open P2-1 True" }, log);
         }
 
         [Fact]
@@ -197,7 +220,8 @@ namespace Tests
         {
             LoadTree(); // its structure defaults stay for the new items
             IStructureItemComIncoming root = structure.SetRootItem("Root");
-            IStructureItemComIncoming a = root.AddChildItem("A"), b = a.AddNextItem("B"), c = b.AddNextItem("C");
+            IStructureItemComIncoming a = root.AddChildItem("A"), c = a.AddNextItem("C"), b = a.AddNextItem("B"); // B between A and C
+            Assert.Same(b, c.GetPrevItem());
             a.AddChildItem("A1").SetId("a1");
             b.SetId("b");
             b.SetLabel("B2");
@@ -232,6 +256,10 @@ namespace Tests
             Assert.Equal("wheels", engine.GetNextItem().GetId());
             Assert.Equal("Part", structure.GetRootItem().GetUserdata("type"));
             Assert.Equal("\n<item label=\"Wheels\" enabled=\"1\" />", engine.GetNextItem().GetXML());
+            engine.SetLabel("Cab & \"seat\" <2>");
+            XmlDocument xml = new XmlDocument();
+            xml.LoadXml(structure.GetStructure()); // a parser reads it
+            Assert.Equal("Cab & \"seat\" <2>", xml.DocumentElement.FirstChild.ChildNodes[1].Attributes["label"].Value);
             engine.AddChildItem("no id");
             Assert.Equal("wheels", structure.GetItem("wheels").GetId()); // passes the item without an id
             Assert.Null(structure.GetItem("none"));
@@ -330,7 +358,9 @@ namespace Tests
             Key(box, Keys.Enter);
             Assert.Equal("Motor", engine.GetLabel());
             Assert.False(box.Visible);
-            Assert.Equal(new[] { "edit 0 engine Engine ", "edit 2 engine Motor True", "edit 2 engine Motor True" }, log);
+            Post(IntPtr.Zero, 0x100, (int)Keys.F2); // the diagram has the keys again: F2 renames anew
+            Assert.True(box.Visible);
+            Assert.Equal(new[] { "edit 0 engine Engine ", "edit 2 engine Motor True", "edit 2 engine Motor True", "edit 0 engine Motor " }, log);
         }
 
         [Fact]
@@ -359,7 +389,7 @@ namespace Tests
             structure.DragDrop += delegate(object sender, DragEventArgs e) { seen.Add("drop " + NodeId(e)); };
             IStructureItemComIncoming car = structure.GetRootItem();
             structure.ExpandCategoryDelay = 30;
-            DragEventArgs enter = Drag(On(car));
+            DragEventArgs enter = Drag(new Point(700, 450)); // a drag from another window enters over empty space
             Raise(structure, "OnDragEnter", enter);
             Assert.Equal(DragDropEffects.Copy, enter.Effect);
             Raise(structure, "OnDragOver", Drag(At(car.GetOpenPointCoords(), 4, 4)));
@@ -369,7 +399,7 @@ namespace Tests
             IStructureItemComIncoming engine = Item("engine");
             Assert.True(((StructureItem)engine).clientRectangle.Top > ((StructureItem)car).clientRectangle.Bottom); // laid out under it
             Raise(structure, "OnDragDrop", Drag(On(engine)));
-            Assert.Equal(new object[] { "car", "drop engine" }, seen);
+            Assert.Equal(new object[] { null, "drop engine" }, seen);
             Assert.Equal(new[] { "open car False" }, log);
         }
 
@@ -388,7 +418,8 @@ namespace Tests
         [Fact]
         public void S12_ImagesByIdAndUrl()
         {
-            LoadTree();
+            Show(true);
+            structure.Load("structure.xml"); // its <img> ids come before the first <item>
             Bitmap part = (Bitmap)((StructureItem)Item("car")).image, doc = (Bitmap)((StructureItem)Item("body-dwg")).image;
             Assert.Equal(new Size(32, 32), part.Size);
             Assert.Equal(Color.FromArgb(0x4a, 0x7b, 0xd0), part.GetPixel(16, 16));

@@ -254,10 +254,9 @@ namespace Aras.Client.Controls {
 
         public string GetXML() {
             string result = "";
-            // Serialises this item and every following sibling; labels are inserted without XML
-            // escaping.
+            // Serialises this item and every following sibling; labels are XML-escaped.
             for (StructureItem i = this; i != null; i = i.i_next) {
-                string descr = "label=\"" + i.label + "\" enabled=\"" + ((i.enabled) ? "1" : "0") + "\"";
+                string descr = "label=\"" + System.Security.SecurityElement.Escape(i.label) + "\" enabled=\"" + ((i.enabled) ? "1" : "0") + "\"";
                 result += "\n<item " + descr;
                 if (i.i_child != null) result += ">" + i.i_child.GetXML() + "\n</item>";
                 else result += " />";
@@ -311,10 +310,11 @@ namespace Aras.Client.Controls {
         internal bool ClickHandler(ref Point p) {
             if (this.Contains(ref p)) {
                 if (this.IsOpenPoint(ref p)) {
-                    // OnOpenItem is raised only when opening, before the flag flips, so handlers
-                    // see the item still closed.
-                    if (!this.opened) structure.OnOpenItem(this);
-                    this.opened = !this.opened;
+                    // OnOpenItem is raised only when opening, before the item opens, so handlers
+                    // see the item still closed; a handler that opens it leaves it open.
+                    bool open = !this.opened;
+                    if (open) structure.OnOpenItem(this);
+                    this.opened = open;
 
                     structure.recalculateSize = true;
                     structure.Refresh();
@@ -771,9 +771,10 @@ namespace Aras.Client.Controls {
             result.i_parent = this.i_parent;
             result.i_prev = this;
             result.i_next = this.i_next;
-            // Assumes this item has a parent and that it is the last child; inserting in the
-            // middle would move i_last_child wrongly, and i_next.i_prev is not updated.
-            this.i_parent.i_last_child = result;
+            // Assumes this item has a parent; i_last_child moves only when this item was the last
+            // child.
+            if (this.i_next != null) this.i_next.i_prev = result;
+            else this.i_parent.i_last_child = result;
             this.i_next = result;
             return result;
         }
