@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Aras.Client.Controls;
 using Xunit;
@@ -13,6 +15,7 @@ namespace Tests
     public class ProjectTreeTests : IDisposable
     {
         const string All = ",w1,1,2,3,w2,4,w3,5,6,";
+        static readonly Color Progress = Color.FromArgb(0xff, 0x8c, 0); // the plan's progress colour, inside the bars
         readonly List<string> log = new List<string>();
         readonly ProjectTree tree = new ProjectTree();
         readonly Form form;
@@ -49,6 +52,37 @@ namespace Tests
 
         TreeGridContainer TreeGrid { get { return (TreeGridContainer)tree.Controls[2].Controls[0]; } }
 
+        /// <summary>The bounds of a bitmap's pixels in a colour, empty when there are none.</summary>
+        static Rectangle Find(Bitmap b, Color c)
+        {
+            BitmapData data = b.LockBits(new Rectangle(Point.Empty, b.Size), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            int[] p = new int[b.Width * b.Height];
+            Marshal.Copy(data.Scan0, p, 0, p.Length);
+            b.UnlockBits(data);
+            Rectangle r = Rectangle.Empty;
+            for (int i = 0; i < p.Length; i++)
+                if (p[i] == c.ToArgb())
+                    r = r.IsEmpty ? new Rectangle(i % b.Width, i / b.Width, 1, 1) : Rectangle.Union(r, new Rectangle(i % b.Width, i / b.Width, 1, 1));
+            return r;
+        }
+
+        /// <summary>Whether the screen comes to show the bars' progress where `ok` wants it, in the chart's bar area (10 s at most).</summary>
+        bool Shows(Func<Rectangle, bool> ok)
+        {
+            Control bars = Chart.Controls[1].Controls[2];
+            for (DateTime end = DateTime.Now.AddSeconds(10); ; )
+            {
+                UI.Pump();
+                using (Bitmap shot = new Bitmap(bars.Width, bars.Height))
+                {
+                    using (Graphics g = Graphics.FromImage(shot))
+                        g.CopyFromScreen(bars.PointToScreen(Point.Empty), Point.Empty, shot.Size);
+                    if (ok(Find(shot, Progress))) return true;
+                }
+                if (DateTime.Now > end) return false;
+            }
+        }
+
         int RowsHeight()
         {
             int h = 0;
@@ -77,9 +111,11 @@ namespace Tests
         [Fact]
         public void P2_SetDeltaChangesTheScale()
         {
+            Assert.True(Shows(r => r.Right > 150)); // by day, task 5 is 11 days in
             tree.SetDelta("week");
             Assert.Equal(Times_Fields.WEEK, TaskAt(0, 0).GetDelta());
             Assert.Equal((int)((11 + 2 * 14) * 40f / 14), ChartScroll(0).Maximum); // 2 weeks in 40 px, 14 days padding each side
+            Assert.True(Shows(r => !r.IsEmpty && r.Right <= ChartScroll(0).Maximum)); // the bars on the header's scale
             tree.SetDelta("year");
             Assert.Equal(Times_Fields.YEAR, TaskAt(0, 0).GetDelta());
             tree.SetDelta("fortnight"); // unknown: day
@@ -90,15 +126,18 @@ namespace Tests
         public void P3_CollapseAndExpandAllTheChartFollows()
         {
             int all = ChartScroll(1).Maximum;
+            Assert.True(Shows(r => r.Bottom > all / 2)); // task 5's row
             tree.CollapseAll();
             UI.Pump();
             Assert.Equal(",w1,w2,", tree.GetVisibleItemsIds());
             Assert.Equal(RowsHeight(), ChartScroll(1).Maximum);
             Assert.True(ChartScroll(1).Maximum < all);
+            Assert.True(Shows(r => r.IsEmpty)); // beside the two WBS rows, no task's bar
             tree.ExpandAll();
             UI.Pump();
             Assert.Equal(All, tree.GetVisibleItemsIds());
             Assert.Equal(all, ChartScroll(1).Maximum);
+            Assert.True(Shows(r => r.Bottom > all / 2));
         }
 
         [Fact]

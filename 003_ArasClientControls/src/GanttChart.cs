@@ -747,6 +747,8 @@ namespace Aras.Client.Controls
         {
             CBox.InnerSpace = new Size(GetChartWidth(), GetChartHeight());
             UpdateCBox();
+            // Mono's Refresh repaints the box but not the bars' part inside it.
+            CBox.visiblePart.Invalidate();
         }
 
         internal Size ChartSize
