@@ -52,6 +52,15 @@ namespace Tests
 
         TreeGridContainer TreeGrid { get { return (TreeGridContainer)tree.Controls[2].Controls[0]; } }
 
+        /// <summary>A left click as the user's arrives: posted through the application's message loop.</summary>
+        static void Click(Control c, Point p)
+        {
+            MethodInfo post = Array.Find(typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethods(BindingFlags.NonPublic | BindingFlags.Static),
+                m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+            foreach (int msg in new[] { 0x201, 0x202 }) // button down (wParam: left held), up
+                post.Invoke(null, new object[] { c.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, msg), (IntPtr)(0x202 - msg), (IntPtr)(p.Y << 16 | p.X) });
+        }
+
         /// <summary>The bounds of a bitmap's pixels in a colour, empty when there are none.</summary>
         static Rectangle Find(Bitmap b, Color c)
         {
@@ -143,6 +152,14 @@ namespace Tests
         [Fact]
         public void P4_ChartAndGridScrollTogether()
         {
+            int h = TreeGrid.GetAllExpandedItems()[0].Height;
+            Assert.True(Shows(r => r.Top < 2 * h)); // task 1, second row
+            string[] xy = TreeGrid.GetPlusMinusXY("w1").Split(',');
+            Point cross = new Point(int.Parse(xy[0]), int.Parse(xy[1]));
+            Click(Grid, cross); // the user closes Design: its tasks' bars go with their rows
+            Assert.True(Shows(r => r.Top >= 2 * h));
+            Click(Grid, cross); // and opens it again
+            Assert.True(Shows(r => r.Top < 2 * h));
             form.ClientSize = new Size(800, 150);
             UI.Pump();
             Assert.True(ChartScroll(1).Visible);
@@ -151,6 +168,13 @@ namespace Tests
             Assert.Equal(-50, ((ScrollableControl)Grid).AutoScrollPosition.Y);
             ChartScroll(1).Value = 0;
             Call(Grid, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 100, 100, -120));
+            UI.Pump();
+            Assert.NotEqual(0, ((ScrollableControl)Grid).AutoScrollPosition.Y);
+            Assert.Equal(-((ScrollableControl)Grid).AutoScrollPosition.Y, ChartScroll(1).Value);
+            ChartScroll(1).Value = 0;
+            UI.Pump();
+            ScrollBar bar = (ScrollBar)typeof(ScrollableControl).GetField("vscrollbar", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Grid);
+            Click(bar, new Point(bar.Width / 2, bar.Height - bar.Width - 2)); // the grid's own track, below its thumb: a page down
             UI.Pump();
             Assert.NotEqual(0, ((ScrollableControl)Grid).AutoScrollPosition.Y);
             Assert.Equal(-((ScrollableControl)Grid).AutoScrollPosition.Y, ChartScroll(1).Value);

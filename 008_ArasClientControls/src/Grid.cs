@@ -5098,7 +5098,8 @@ namespace Aras.Client.Controls
             base.WndProc(ref m);
 
             if (msg == WM_VSCROLL) {
-                container.FireVScroll(AutoScrollPosition.Y);
+                // Mono's scroll bar sends this for a click in its track before it moves: the position is read once it has.
+                BeginInvoke((MethodInvoker)delegate { container.FireVScroll(AutoScrollPosition.Y); });
             }
         }
 
