@@ -205,25 +205,38 @@ namespace Tests
         [Fact]
         public void P6_PrintsGridAndChartOverPages()
         {
+            form.ClientSize = new Size(500, 150);
+            UI.Pump();
+            bool grid, arrow;
+            string bars = Print(out grid, out arrow);
+            Assert.True(grid && bars != "" && arrow);
+            ChartScroll(0).Value = 40; // the user scrolls the chart: the printout stays
+            ChartScroll(1).Value = 85;
+            UI.Pump();
+            Assert.Equal(bars, Print(out grid, out arrow));
+        }
+
+        /// <summary>Prints through a preview: the bounds of the bars' progress on each page, whether the grid's text (black left
+        /// of the splitter's dark line) and the arrows (dependency colour) are printed.</summary>
+        string Print(out bool grid, out bool arrow)
+        {
             Aras.Printing.PageSettings settings = new Aras.Printing.PageSettings();
             settings.PaperSize = new PaperSize("A4", 827, 1169); // whatever the print queue's default (Mono needs a CUPS queue even to preview)
             PrintDocument doc = tree.GetPrintDocument(settings);
             PreviewPrintController preview = new PreviewPrintController();
             doc.PrintController = preview;
             doc.Print();
-            int header = TreeGrid.HeaderBackColor.ToArgb();
-            bool grid = false, bar = false, arrow = false; // the grid's header, the chart's bars (progress colour) and arrows (dependency colour)
+            string bars = "";
+            grid = arrow = false;
             foreach (PreviewPageInfo info in preview.GetPreviewPageInfo())
                 using (Bitmap page = new Bitmap(info.Image))
-                    for (int x = 0; x < page.Width; x++)
-                        for (int y = 0; y < page.Height; y++)
-                        {
-                            Color c = page.GetPixel(x, y);
-                            grid |= c.ToArgb() == header;
-                            bar |= c.R == 0xff && c.G == 0x8c && c.B == 0;
-                            arrow |= c.R == 0xff && c.G == 0 && c.B == 0;
-                        }
-            Assert.True(grid && bar && arrow);
+                {
+                    Rectangle text = Find(page, Color.Black), bar = Find(page, Progress);
+                    grid |= !text.IsEmpty && text.Left < Find(page, Color.FromArgb(0x62, 0x7f, 0x8f)).Left;
+                    arrow |= !Find(page, Color.Red).IsEmpty;
+                    bars += bar.IsEmpty ? "" : bar + " ";
+                }
+            return bars;
         }
 
         [Fact]

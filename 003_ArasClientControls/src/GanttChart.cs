@@ -891,7 +891,7 @@ namespace Aras.Client.Controls
                 {
                     Row cuurentRow = ExpandedItems[i];
                     // Compute boundings.
-                    int realY = GetRealY(y)-1;
+                    int realY = GetRealY(y, scrollPosition.Y)-1;
                     // Row separators go between rows and below the last row only.
                     if (i != 0)
                         g.DrawLine(gridpen, clipRect.Left,
@@ -904,14 +904,14 @@ namespace Aras.Client.Controls
 
                     if (WbSlist[i] is Wbs)
                     { Wbs t = WbSlist[i] as Wbs;
-                      Point start = new Point(GetDateX(t.GetMinDate()), realY);
+                      Point start = new Point(GetDateX(t.GetMinDate(), scrollPosition.X), realY);
 
                         t.Draw(g, start, cuurentRow.Height, DayWidth, Setup.WbsColor);
                     }
                     else if (WbSlist[i] is Task)
                     {
                         Task t = WbSlist[i] as Task;
-                        Point start = new Point(GetDateX(t.GetStartDate()), realY);
+                        Point start = new Point(GetDateX(t.GetStartDate(), scrollPosition.X), realY);
                         
                         t.Draw(g, start, cuurentRow.Height, DayWidth, Setup.TaskColor, Setup.ProgressColor);
                     }
@@ -941,17 +941,17 @@ namespace Aras.Client.Controls
         }
         
         /// <summary>
-        /// Screen x of a date in the chart body, scroll already taken off.
+        /// Screen x of a date in the chart body, the given scroll taken off.
         /// </summary>
-        private int GetDateX(DateTime Date)
+        private int GetDateX(DateTime Date, int scrollX)
         {
-            return (int)((Date - GetMinChartDate()).TotalDays * DayWidth) - scrollHorizontalShift;
+            return (int)((Date - GetMinChartDate()).TotalDays * DayWidth) - scrollX;
         }
 
-        private int GetRealY(int y)
+        private int GetRealY(int y, int scrollY)
         {
             
-            return y - scrollVerticalShift;
+            return y - scrollY;
         }
 
 #endregion //DrawChart
