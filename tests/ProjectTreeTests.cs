@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Aras.Client.Controls;
 using Xunit;
@@ -13,6 +15,7 @@ namespace Tests
     public class ProjectTreeTests : IDisposable
     {
         const string All = ",w1,1,2,3,w2,4,w3,5,6,";
+        static readonly Color Progress = Color.FromArgb(0xff, 0x8c, 0); // the plan's progress colour, inside the bars
         readonly List<string> log = new List<string>();
         readonly ProjectTree tree = new ProjectTree();
         readonly Form form;
@@ -49,6 +52,46 @@ namespace Tests
 
         TreeGridContainer TreeGrid { get { return (TreeGridContainer)tree.Controls[2].Controls[0]; } }
 
+        /// <summary>A left click as the user's arrives: posted through the application's message loop.</summary>
+        static void Click(Control c, Point p)
+        {
+            MethodInfo post = Array.Find(typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethods(BindingFlags.NonPublic | BindingFlags.Static),
+                m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+            foreach (int msg in new[] { 0x201, 0x202 }) // button down (wParam: left held), up
+                post.Invoke(null, new object[] { c.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, msg), (IntPtr)(0x202 - msg), (IntPtr)(p.Y << 16 | p.X) });
+        }
+
+        /// <summary>The bounds of a bitmap's pixels in a colour, empty when there are none.</summary>
+        static Rectangle Find(Bitmap b, Color c)
+        {
+            BitmapData data = b.LockBits(new Rectangle(Point.Empty, b.Size), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            int[] p = new int[b.Width * b.Height];
+            Marshal.Copy(data.Scan0, p, 0, p.Length);
+            b.UnlockBits(data);
+            Rectangle r = Rectangle.Empty;
+            for (int i = 0; i < p.Length; i++)
+                if (p[i] == c.ToArgb())
+                    r = r.IsEmpty ? new Rectangle(i % b.Width, i / b.Width, 1, 1) : Rectangle.Union(r, new Rectangle(i % b.Width, i / b.Width, 1, 1));
+            return r;
+        }
+
+        /// <summary>Whether the screen comes to show the bars' progress where `ok` wants it, in the chart's bar area (10 s at most).</summary>
+        bool Shows(Func<Rectangle, bool> ok)
+        {
+            Control bars = Chart.Controls[1].Controls[2];
+            for (DateTime end = DateTime.Now.AddSeconds(10); ; )
+            {
+                UI.Pump();
+                using (Bitmap shot = new Bitmap(bars.Width, bars.Height))
+                {
+                    using (Graphics g = Graphics.FromImage(shot))
+                        g.CopyFromScreen(bars.PointToScreen(Point.Empty), Point.Empty, shot.Size);
+                    if (ok(Find(shot, Progress))) return true;
+                }
+                if (DateTime.Now > end) return false;
+            }
+        }
+
         int RowsHeight()
         {
             int h = 0;
@@ -77,9 +120,11 @@ namespace Tests
         [Fact]
         public void P2_SetDeltaChangesTheScale()
         {
+            Assert.True(Shows(r => r.Right > 150)); // by day, task 5 is 11 days in
             tree.SetDelta("week");
             Assert.Equal(Times_Fields.WEEK, TaskAt(0, 0).GetDelta());
             Assert.Equal((int)((11 + 2 * 14) * 40f / 14), ChartScroll(0).Maximum); // 2 weeks in 40 px, 14 days padding each side
+            Assert.True(Shows(r => !r.IsEmpty && r.Right <= ChartScroll(0).Maximum)); // the bars on the header's scale
             tree.SetDelta("year");
             Assert.Equal(Times_Fields.YEAR, TaskAt(0, 0).GetDelta());
             tree.SetDelta("fortnight"); // unknown: day
@@ -90,20 +135,31 @@ namespace Tests
         public void P3_CollapseAndExpandAllTheChartFollows()
         {
             int all = ChartScroll(1).Maximum;
+            Assert.True(Shows(r => r.Bottom > all / 2)); // task 5's row
             tree.CollapseAll();
             UI.Pump();
             Assert.Equal(",w1,w2,", tree.GetVisibleItemsIds());
             Assert.Equal(RowsHeight(), ChartScroll(1).Maximum);
             Assert.True(ChartScroll(1).Maximum < all);
+            Assert.True(Shows(r => r.IsEmpty)); // beside the two WBS rows, no task's bar
             tree.ExpandAll();
             UI.Pump();
             Assert.Equal(All, tree.GetVisibleItemsIds());
             Assert.Equal(all, ChartScroll(1).Maximum);
+            Assert.True(Shows(r => r.Bottom > all / 2));
         }
 
         [Fact]
         public void P4_ChartAndGridScrollTogether()
         {
+            int h = TreeGrid.GetAllExpandedItems()[0].Height;
+            Assert.True(Shows(r => r.Top < 2 * h)); // task 1, second row
+            string[] xy = TreeGrid.GetPlusMinusXY("w1").Split(',');
+            Point cross = new Point(int.Parse(xy[0]), int.Parse(xy[1]));
+            Click(Grid, cross); // the user closes Design: its tasks' bars go with their rows
+            Assert.True(Shows(r => r.Top >= 2 * h));
+            Click(Grid, cross); // and opens it again
+            Assert.True(Shows(r => r.Top < 2 * h));
             form.ClientSize = new Size(800, 150);
             UI.Pump();
             Assert.True(ChartScroll(1).Visible);
@@ -112,6 +168,13 @@ namespace Tests
             Assert.Equal(-50, ((ScrollableControl)Grid).AutoScrollPosition.Y);
             ChartScroll(1).Value = 0;
             Call(Grid, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 100, 100, -120));
+            UI.Pump();
+            Assert.NotEqual(0, ((ScrollableControl)Grid).AutoScrollPosition.Y);
+            Assert.Equal(-((ScrollableControl)Grid).AutoScrollPosition.Y, ChartScroll(1).Value);
+            ChartScroll(1).Value = 0;
+            UI.Pump();
+            ScrollBar bar = (ScrollBar)typeof(ScrollableControl).GetField("vscrollbar", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Grid);
+            Click(bar, new Point(bar.Width / 2, bar.Height - bar.Width - 2)); // the grid's own track, below its thumb: a page down
             UI.Pump();
             Assert.NotEqual(0, ((ScrollableControl)Grid).AutoScrollPosition.Y);
             Assert.Equal(-((ScrollableControl)Grid).AutoScrollPosition.Y, ChartScroll(1).Value);
@@ -142,25 +205,38 @@ namespace Tests
         [Fact]
         public void P6_PrintsGridAndChartOverPages()
         {
+            form.ClientSize = new Size(500, 150);
+            UI.Pump();
+            bool grid, arrow;
+            string bars = Print(out grid, out arrow);
+            Assert.True(grid && bars != "" && arrow);
+            ChartScroll(0).Value = 40; // the user scrolls the chart: the printout stays
+            ChartScroll(1).Value = 85;
+            UI.Pump();
+            Assert.Equal(bars, Print(out grid, out arrow));
+        }
+
+        /// <summary>Prints through a preview: the bounds of the bars' progress on each page, whether the grid's text (black left
+        /// of the splitter's dark line) and the arrows (dependency colour) are printed.</summary>
+        string Print(out bool grid, out bool arrow)
+        {
             Aras.Printing.PageSettings settings = new Aras.Printing.PageSettings();
             settings.PaperSize = new PaperSize("A4", 827, 1169); // whatever the print queue's default (Mono needs a CUPS queue even to preview)
             PrintDocument doc = tree.GetPrintDocument(settings);
             PreviewPrintController preview = new PreviewPrintController();
             doc.PrintController = preview;
             doc.Print();
-            int header = TreeGrid.HeaderBackColor.ToArgb();
-            bool grid = false, bar = false, arrow = false; // the grid's header, the chart's bars (progress colour) and arrows (dependency colour)
+            string bars = "";
+            grid = arrow = false;
             foreach (PreviewPageInfo info in preview.GetPreviewPageInfo())
                 using (Bitmap page = new Bitmap(info.Image))
-                    for (int x = 0; x < page.Width; x++)
-                        for (int y = 0; y < page.Height; y++)
-                        {
-                            Color c = page.GetPixel(x, y);
-                            grid |= c.ToArgb() == header;
-                            bar |= c.R == 0xff && c.G == 0x8c && c.B == 0;
-                            arrow |= c.R == 0xff && c.G == 0 && c.B == 0;
-                        }
-            Assert.True(grid && bar && arrow);
+                {
+                    Rectangle text = Find(page, Color.Black), bar = Find(page, Progress);
+                    grid |= !text.IsEmpty && text.Left < Find(page, Color.FromArgb(0x62, 0x7f, 0x8f)).Left;
+                    arrow |= !Find(page, Color.Red).IsEmpty;
+                    bars += bar.IsEmpty ? "" : bar + " ";
+                }
+            return bars;
         }
 
         [Fact]
