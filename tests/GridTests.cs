@@ -136,6 +136,9 @@ namespace Tests
         [Fact]
         public void G04_ExportsXmlThatLoadsBack()
         {
+            // lists that don't use every id from 0
+            grid.InitXML(Table.Replace("COMBO:0", "COMBO:2").Replace("list id=\"0\"", "list id=\"2\"").Replace("MV_LIST:1", "MV_LIST:3").Replace("list id=\"1\"", "list id=\"3\""));
+            Assert.Contains("<list id=\"3\"><listitem value=\"red\"", grid.GetXml(true, false));
             Load();
             string xml = grid.GetXml(true, false);
             Assert.Contains("id=\"r1\"", xml);

@@ -855,7 +855,9 @@ namespace Aras.Client.Controls
 
       if (grid.comboList != null) {
         for (int k=0; k<grid.comboList.Count; k++) {
-          // List ids are written as their index in comboList.
+          // List ids are written as their index in comboList; ids that no list uses are skipped.
+          if (grid.comboList[k] == null)
+            continue;
           retStr += "<list id=\"" + k + "\">";
           string[] lst = (string[])grid.comboList[k];
           string[] lstvals = lst;
