@@ -379,11 +379,13 @@ namespace Tests
             Load();
             for (int i = 0; i < 60; i++)
                 grid.AddRow("x" + i, "row " + i + "$open$a$2026-01-01$1$red", "");
+            // 520 px wide and 65 rows: one page across and two down on the paper less its 1-inch margins
+            grid.SetColumnVisible(5, false, 0);
             PrintDocument document = grid.GetPrintDocument(new Aras.Printing.PageSettings());
             PreviewPrintController preview = new PreviewPrintController();
             document.PrintController = preview;
             document.Print();
-            Assert.True(preview.GetPreviewPageInfo().Length >= 2);
+            Assert.Equal(2, preview.GetPreviewPageInfo().Length);
         }
 
         [Fact]

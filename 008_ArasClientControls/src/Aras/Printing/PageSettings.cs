@@ -19,14 +19,14 @@ namespace Aras.Printing
         {
         }
 
-        /// <summary>The area the printer can reach; the whole page when the printer does not tell it.</summary>
+        /// <summary>The area the printer can reach; the whole paper when the printer does not tell it.</summary>
         public RectangleF PrintableAreaI
         {
             get
             {
                 RectangleF area = PrintableArea;
                 if (area.Width <= 0 || area.Height <= 0)
-                    return new RectangleF(0, 0, Bounds.Width, Bounds.Height);
+                    area = new RectangleF(0, 0, PaperSize.Width, PaperSize.Height);
                 return Landscape ? new RectangleF(area.Y, area.X, area.Height, area.Width) : area;
             }
         }
