@@ -5,11 +5,14 @@ namespace Host
 {
     static partial class Program
     {
-        /// <summary>`grid table.xml`: a GridContainer as the page creates it, loaded with InitXML; every event printed.
-        /// The veto events (GridEditCell, GridKeyPress, GridMenuInit) are answered true, as a page does.</summary>
+        /// <summary>`grid table.xml [state.xml]`: a GridContainer as the page creates it, loaded with InitXML; every event printed.
+        /// The veto events (GridEditCell, GridKeyPress, GridMenuInit) are answered true, as a page does. With the server
+        /// stand-in's state file, the session is signed in to it (vault:/// pictures).</summary>
         static void Grid(string[] args)
         {
             string xml = File.ReadAllText(args.Length > 0 ? args[0] : "data/table.xml");
+            if (args.Length > 1)
+                InnovatorUser.Current = new InnovatorUser { ISConnection = new Stubs.Server.InnovatorServer(args[1]), UserName = "admin" };
             GridContainer grid = new GridContainer();
             PrintGridContainerEvents(grid);
             Show(grid, () =>
