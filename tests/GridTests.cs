@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Aras.Client.Controls;
@@ -71,6 +72,44 @@ namespace Tests
         {
             typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(Inner, new object[] { new KeyEventArgs(keys) });
+        }
+
+        /// <summary>A message for the window, queued for the application's message loop as the user's input is.</summary>
+        static void Post(Control to, int msg, int x = 0, int y = 0)
+        {
+            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+            MethodInfo post = Array.Find(xplat.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+            post.Invoke(null, new object[] { to.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, msg), (IntPtr)(msg == 0x201 ? 1 : msg == 0x204 ? 2 : 0), (IntPtr)((y << 16) | x) });
+        }
+
+        /// <summary>The mouse moved to x,y of the window, and its left (0x201) or right (0x204) button pressed and released.</summary>
+        static void PostClick(Control to, int x, int y, int down = 0x201)
+        {
+            Post(to, 0x200, x, y);
+            Post(to, down, x, y);
+            Post(to, down + 1, x, y);
+        }
+
+        /// <summary>Keys, written as for SendKeys, queued for the window as the user's keys are (SendKeys itself types into
+        /// the active window, which only a window manager sets; none runs under xvfb-run).</summary>
+        static void Type(Control to, string keys)
+        {
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
+            typeof(SendKeys).GetMethod("Parse", flags).Invoke(null, new object[] { keys });
+            typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("SendInput", flags).Invoke(null, new object[] { to.Handle, typeof(SendKeys).GetField("keys", flags).GetValue(null) });
+        }
+
+        /// <summary>Runs the application's message loop, with its message filters and key preprocessing that DoEvents
+        /// skips under Mono, until the condition holds (or ten seconds pass).</summary>
+        static void Loop(Func<bool> until)
+        {
+            ApplicationContext loop = new ApplicationContext();
+            Timer timer = new Timer { Interval = 20 };
+            DateTime end = DateTime.Now.AddSeconds(10);
+            timer.Tick += delegate { if (until() || DateTime.Now > end) { timer.Stop(); loop.ExitThread(); } };
+            timer.Start();
+            Application.Run(loop);
+            timer.Dispose();
         }
 
         /// <summary>Whether some pixel of the rectangle in the painted grid fits.</summary>
@@ -250,13 +289,23 @@ namespace Tests
             grid.EditCell("r1", 0);
             foreach (Control c in Inner.Controls)
                 if (c is TextBox && c.Visible) c.Text = "Bolt M8";
-            // a press on another window, through the application's message loop as the user's click comes
-            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
-            MethodInfo post = Array.Find(xplat.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
-            post.Invoke(null, new object[] { outside.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, 0x201), IntPtr.Zero, IntPtr.Zero });
-            UI.Pump();
+            // a press on another window
+            Post(outside, 0x201);
+            Loop(() => events.Contains("edit 2 r1 0"));
             Assert.Equal("Bolt M8", grid.GetCellValue("r1", 0));
             Assert.Contains("edit 2 r1 0", events);
+            // but not a pick in the combo's open list (under Mono a window of its own); the arrow keys change it too
+            grid.EditCell("r1", 1);
+            ComboBox combo = Inner.Controls.OfType<ComboBox>().First(c => c.Visible);
+            Type(combo, "{DOWN}");
+            Loop(() => grid.GetCellValue("r1", 1) == "work");
+            Assert.Equal("work", grid.GetCellValue("r1", 1));
+            PostClick(combo, 5, 5);
+            Loop(() => combo.DroppedDown);
+            PostClick((Control)typeof(ComboBox).GetField("listbox_ctrl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(combo), 5, combo.ItemHeight * 5 / 2);
+            Loop(() => !combo.DroppedDown);
+            Assert.Equal("closed", grid.GetCellValue("r1", 1));
+            Assert.Equal(2, events.FindAll(e => e == "edit 1 r1 1").Count);
         }
 
         [Fact]

@@ -5046,7 +5046,7 @@ namespace Aras.Client.Controls
             if(tfc == null)
             {
                 tfc = new GridComboBox();
-                tfc.SelectionChangeCommitted += OnComboBoxSelectedIndexChanged;
+                tfc.SelectedIndexChanged += OnComboBoxSelectedIndexChanged;
                 tfc.KeyDown += OnChildElementKeyDown; 
                 tfc.Visible = false;
                 Controls.Add(tfc);

@@ -64,7 +64,8 @@ namespace Aras.Client.Controls
                     return false;
                 for (Control c = Control.FromHandle(m.HWnd); c != null; c = c.Parent)
                 {
-                    if (c.Handle == hwnd || c is ToolStripDropDown)
+                    // A popup is a top-level window that is not a form (under Mono, also a combo's list).
+                    if (c.Handle == hwnd || c is ToolStripDropDown || (c.Parent == null && !(c is Form)))
                         return false;
                 }
                 return !handler(Control.FromHandle(hwnd), new HookEventArgs());
