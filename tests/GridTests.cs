@@ -365,14 +365,16 @@ namespace Tests
         public void G14_ContextMenuReportsTheChoice()
         {
             Load();
-            Mouse("MouseDown", MouseButtons.Right, grid.GetCellX("r2", 1) + 5, grid.GetCellY("r2", 1) + 5);
+            PostClick(Inner, grid.GetCellX("r2", 1) + 5, grid.GetCellY("r2", 1) + 5, 0x204);
+            ToolStripMenuItem item = grid.GetMenu().GetItemById("Delete");
+            Loop(() => item.Owner.Visible);
             Assert.Contains("menuinit r2 1", events);
-            ContextMenuStrip menu = (ContextMenuStrip)typeof(ContextMenuWrapper).GetProperty("Menu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid.GetMenu());
-            menu.Items[0].PerformClick();
-            Assert.Contains("menuclick Open item r2 1", events);
-            menu.Close();
+            PostClick(item.Owner, item.Bounds.X + 5, item.Bounds.Y + 5);
+            Loop(() => events.Contains("menuclick Delete r2 1"));
+            Assert.Contains("menuclick Delete r2 1", events);
             grid.MenuAdd("Extra");
             Assert.Equal(4, grid.GetMenu().GetItemCount());
+            Assert.NotNull(grid.GetMenu().GetItemById("Extra"));
         }
 
         [Fact]

@@ -3076,8 +3076,9 @@ namespace Aras.Client.Controls
 			{
 				if (grid.contextMenu != null)
 				{
-					ToolStripItem item = grid.contextMenu.Items.Add(text, null, grid.actionPerformed);
+					ToolStripItem item = new ToolStripMenuItemWrapper(text, null, grid.actionPerformed);
 					item.Name = text;
+					grid.contextMenu.Items.Add(item);
 					
 					string tempPath = image as string;
 					if(tempPath != null)

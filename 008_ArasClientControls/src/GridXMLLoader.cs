@@ -540,7 +540,7 @@ namespace Aras.Client.Controls
     internal virtual void initMenuItem(Dictionary<string, string> attr) {
       string label;
       if (attr.TryGetValue("LABEL", out label) && !String.IsNullOrEmpty(label))
-        container.grid.contextMenu.Items.Add(label, null, container.grid.actionPerformed).Name = label;
+        container.grid.contextMenu.Items.Add(new ToolStripMenuItemWrapper(label, null, container.grid.actionPerformed) { Name = label });
     }
 
     internal void InitMenuSeparator(Dictionary<string, string> attr)
