@@ -396,11 +396,10 @@ namespace Tests
         public void G16_CopiesSelectedRowsToTheClipboard()
         {
             Load();
-            grid.SetSelectedRow("r3", false, true);
-            object[] args = { new Message(), Keys.Control | Keys.C };
-            typeof(Control).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Inner, args);
-            Assert.True((bool)typeof(Control).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Inner, args));
-            UI.Pump();
+            PostClick(Inner, grid.GetCellX("r3", 0) + 5, grid.GetCellY("r3", 0) + 5);
+            Loop(() => events.Contains("click r3 0"));
+            Type(Inner, "^c");
+            Loop(() => events.Contains("key 67"));
             Assert.StartsWith("Washer\tclosed\t", Clipboard.GetText());
         }
 

@@ -2984,9 +2984,9 @@ namespace Aras.Client.Controls
 
             if (isCopy) {
                 if (container.FireGridKeyPress(new KeyEventArgs(keyData))) {
-                    // With a cell being edited or selected, Ctrl+C goes to the focused editor.
-                    // Only in plain row mode is the row text copied.
-                    if (edit_cell == null && SelectedCell == null) {
+                    // With a cell being edited, Ctrl+C goes to the editor; otherwise the
+                    // selected rows are copied.
+                    if (edit_cell == null) {
                         copyToClipboard();
                     }
                     else {
