@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Aras.Client.Controls;
@@ -73,6 +74,44 @@ namespace Tests
                 .Invoke(Inner, new object[] { new KeyEventArgs(keys) });
         }
 
+        /// <summary>A message for the window, queued for the application's message loop as the user's input is.</summary>
+        static void Post(Control to, int msg, int x = 0, int y = 0)
+        {
+            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+            MethodInfo post = Array.Find(xplat.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+            post.Invoke(null, new object[] { to.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, msg), (IntPtr)(msg == 0x201 ? 1 : msg == 0x204 ? 2 : 0), (IntPtr)((y << 16) | x) });
+        }
+
+        /// <summary>The mouse moved to x,y of the window, and its left (0x201) or right (0x204) button pressed and released.</summary>
+        static void PostClick(Control to, int x, int y, int down = 0x201)
+        {
+            Post(to, 0x200, x, y);
+            Post(to, down, x, y);
+            Post(to, down + 1, x, y);
+        }
+
+        /// <summary>Keys, written as for SendKeys, queued for the window as the user's keys are (SendKeys itself types into
+        /// the active window, which only a window manager sets; none runs under xvfb-run).</summary>
+        static void Type(Control to, string keys)
+        {
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
+            typeof(SendKeys).GetMethod("Parse", flags).Invoke(null, new object[] { keys });
+            typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("SendInput", flags).Invoke(null, new object[] { to.Handle, typeof(SendKeys).GetField("keys", flags).GetValue(null) });
+        }
+
+        /// <summary>Runs the application's message loop, with its message filters and key preprocessing that DoEvents
+        /// skips under Mono, until the condition holds (or ten seconds pass).</summary>
+        static void Loop(Func<bool> until)
+        {
+            ApplicationContext loop = new ApplicationContext();
+            Timer timer = new Timer { Interval = 20 };
+            DateTime end = DateTime.Now.AddSeconds(10);
+            timer.Tick += delegate { if (until() || DateTime.Now > end) { timer.Stop(); loop.ExitThread(); } };
+            timer.Start();
+            Application.Run(loop);
+            timer.Dispose();
+        }
+
         /// <summary>Whether some pixel of the rectangle in the painted grid fits.</summary>
         bool Painted(Rectangle area, Func<Color, bool> fits)
         {
@@ -136,6 +175,9 @@ namespace Tests
         [Fact]
         public void G04_ExportsXmlThatLoadsBack()
         {
+            // lists that don't use every id from 0
+            grid.InitXML(Table.Replace("COMBO:0", "COMBO:2").Replace("list id=\"0\"", "list id=\"2\"").Replace("MV_LIST:1", "MV_LIST:3").Replace("list id=\"1\"", "list id=\"3\""));
+            Assert.Contains("<list id=\"3\"><listitem value=\"red\"", grid.GetXml(true, false));
             Load();
             string xml = grid.GetXml(true, false);
             Assert.Contains("id=\"r1\"", xml);
@@ -247,13 +289,23 @@ namespace Tests
             grid.EditCell("r1", 0);
             foreach (Control c in Inner.Controls)
                 if (c is TextBox && c.Visible) c.Text = "Bolt M8";
-            // a press on another window, through the application's message loop as the user's click comes
-            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
-            MethodInfo post = Array.Find(xplat.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
-            post.Invoke(null, new object[] { outside.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, 0x201), IntPtr.Zero, IntPtr.Zero });
-            UI.Pump();
+            // a press on another window
+            Post(outside, 0x201);
+            Loop(() => events.Contains("edit 2 r1 0"));
             Assert.Equal("Bolt M8", grid.GetCellValue("r1", 0));
             Assert.Contains("edit 2 r1 0", events);
+            // but not a pick in the combo's open list (under Mono a window of its own); the arrow keys change it too
+            grid.EditCell("r1", 1);
+            ComboBox combo = Inner.Controls.OfType<ComboBox>().First(c => c.Visible);
+            Type(combo, "{DOWN}");
+            Loop(() => grid.GetCellValue("r1", 1) == "work");
+            Assert.Equal("work", grid.GetCellValue("r1", 1));
+            PostClick(combo, 5, 5);
+            Loop(() => combo.DroppedDown);
+            PostClick((Control)typeof(ComboBox).GetField("listbox_ctrl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(combo), 5, combo.ItemHeight * 5 / 2);
+            Loop(() => !combo.DroppedDown);
+            Assert.Equal("closed", grid.GetCellValue("r1", 1));
+            Assert.Equal(2, events.FindAll(e => e == "edit 1 r1 1").Count);
         }
 
         [Fact]
@@ -313,14 +365,16 @@ namespace Tests
         public void G14_ContextMenuReportsTheChoice()
         {
             Load();
-            Mouse("MouseDown", MouseButtons.Right, grid.GetCellX("r2", 1) + 5, grid.GetCellY("r2", 1) + 5);
+            PostClick(Inner, grid.GetCellX("r2", 1) + 5, grid.GetCellY("r2", 1) + 5, 0x204);
+            ToolStripMenuItem item = grid.GetMenu().GetItemById("Delete");
+            Loop(() => item.Owner.Visible);
             Assert.Contains("menuinit r2 1", events);
-            ContextMenuStrip menu = (ContextMenuStrip)typeof(ContextMenuWrapper).GetProperty("Menu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid.GetMenu());
-            menu.Items[0].PerformClick();
-            Assert.Contains("menuclick Open item r2 1", events);
-            menu.Close();
+            PostClick(item.Owner, item.Bounds.X + 5, item.Bounds.Y + 5);
+            Loop(() => events.Contains("menuclick Delete r2 1"));
+            Assert.Contains("menuclick Delete r2 1", events);
             grid.MenuAdd("Extra");
             Assert.Equal(4, grid.GetMenu().GetItemCount());
+            Assert.NotNull(grid.GetMenu().GetItemById("Extra"));
         }
 
         [Fact]
@@ -342,11 +396,10 @@ namespace Tests
         public void G16_CopiesSelectedRowsToTheClipboard()
         {
             Load();
-            grid.SetSelectedRow("r3", false, true);
-            object[] args = { new Message(), Keys.Control | Keys.C };
-            typeof(Control).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Inner, args);
-            Assert.True((bool)typeof(Control).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Inner, args));
-            UI.Pump();
+            PostClick(Inner, grid.GetCellX("r3", 0) + 5, grid.GetCellY("r3", 0) + 5);
+            Loop(() => events.Contains("click r3 0"));
+            Type(Inner, "^c");
+            Loop(() => events.Contains("key 67"));
             Assert.StartsWith("Washer\tclosed\t", Clipboard.GetText());
         }
 
@@ -376,11 +429,13 @@ namespace Tests
             Load();
             for (int i = 0; i < 60; i++)
                 grid.AddRow("x" + i, "row " + i + "$open$a$2026-01-01$1$red", "");
+            // 520 px wide and 65 rows: one page across and two down on the paper less its 1-inch margins
+            grid.SetColumnVisible(5, false, 0);
             PrintDocument document = grid.GetPrintDocument(new Aras.Printing.PageSettings());
             PreviewPrintController preview = new PreviewPrintController();
             document.PrintController = preview;
             document.Print();
-            Assert.True(preview.GetPreviewPageInfo().Length >= 2);
+            Assert.Equal(2, preview.GetPreviewPageInfo().Length);
         }
 
         [Fact]

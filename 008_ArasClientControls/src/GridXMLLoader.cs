@@ -540,7 +540,7 @@ namespace Aras.Client.Controls
     internal virtual void initMenuItem(Dictionary<string, string> attr) {
       string label;
       if (attr.TryGetValue("LABEL", out label) && !String.IsNullOrEmpty(label))
-        container.grid.contextMenu.Items.Add(label, null, container.grid.actionPerformed).Name = label;
+        container.grid.contextMenu.Items.Add(new ToolStripMenuItemWrapper(label, null, container.grid.actionPerformed) { Name = label });
     }
 
     internal void InitMenuSeparator(Dictionary<string, string> attr)
@@ -855,7 +855,9 @@ namespace Aras.Client.Controls
 
       if (grid.comboList != null) {
         for (int k=0; k<grid.comboList.Count; k++) {
-          // List ids are written as their index in comboList.
+          // List ids are written as their index in comboList; ids that no list uses are skipped.
+          if (grid.comboList[k] == null)
+            continue;
           retStr += "<list id=\"" + k + "\">";
           string[] lst = (string[])grid.comboList[k];
           string[] lstvals = lst;
