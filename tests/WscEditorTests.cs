@@ -235,6 +235,8 @@ namespace Tests
             Assert.Equal("1", formItem.GetAttribute("isDirty"));
             Assert.NotNull(Row("WSTypeProperty", "property_name", "item_number"));
             Assert.Null(Row("WSTypeProperty", "property_name", "cost"));
+            Assert.True(Node(Types.Nodes, "Part").IsExpanded); // stored with expand 1
+            Assert.Equal("1", Row("WSType", "type_name", "Part")["expand"].InnerText);
         }
 
         [Fact]
@@ -244,9 +246,13 @@ namespace Tests
             editor.SetInit(true);
             editor.AddType("Part");
             Node(Types.Nodes, "Part").Checked = true;
+            Types.SelectedNode = Node(Types.Nodes, "Part");
+            Get<CheckedListBox>("actionsListBox").SetItemChecked(0, true);
             Assert.Null(formItem["Relationships"]);
             editor.SetInit(false);
+            Types.SelectedNode = Node(Types.Nodes, "Part BOM");
             Types.SelectedNode = Node(Types.Nodes, "Part");
+            Assert.Null(formItem.GetAttributeNode("isDirty")); // showing its checked action changes nothing
             Get<TextBox>("textBox_typeAlias").Text = "P";
             Assert.Equal("1", formItem.GetAttribute("isDirty"));
             Assert.Equal("P", Row("WSType", "type_name", "Part")["alias"].InnerText);

@@ -885,7 +885,10 @@ namespace Aras.Client.Controls
 		// fill the type tree
 		private void ShowTypes()
 		{
+			// Under Mono, Clear collapses each node first; emptying the tree changes no type.
+			innovatorTypesTreeView.AfterCollapse -= innovatorTypesTreeView_AfterCollapse;
 			innovatorTypesTreeView.Nodes.Clear();
+			innovatorTypesTreeView.AfterCollapse += innovatorTypesTreeView_AfterCollapse;
 
 			TreeNode node = null;
 			foreach (WSType fi in wsConfiguration.Types)
@@ -1142,6 +1145,8 @@ namespace Aras.Client.Controls
 			ActionInfo[] declaredActions = ItemTypeInfo.GetItemTypeActions();
 			WSType wsType = selectedTreeNode.Checked ? wsConfiguration.WSType_GetByItemTypeName(itemTypeInfo.Name) : null;
 
+			// Under Mono, adding a checked item raises ItemCheck; showing the actions changes none.
+			actionsListBox.ItemCheck -= actionsListBox_ItemCheck;
 			for (int i = 0; i < declaredActions.Length; i++)
 			{
 				bool isChecked = false;
@@ -1164,6 +1169,7 @@ namespace Aras.Client.Controls
 						actionsListBox.Items.Add(actions[i], true);
 				}
 			}
+			actionsListBox.ItemCheck += actionsListBox_ItemCheck;
 		}
 
 		private void ShowNode()
