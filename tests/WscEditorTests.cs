@@ -193,8 +193,21 @@ namespace Tests
             Click("button_AddAction");
             Assert.NotNull(Row("WSTypeAction", "custom_action_name", "PartCostRollup"));
             Assert.True(actions.GetItemChecked(4));
+            // a press on Add through the message loop, as the user's click comes: the host's ThreadException sees the refusal
+            Exception error = null;
+            System.Threading.ThreadExceptionEventHandler host = delegate(object sender, System.Threading.ThreadExceptionEventArgs e) { error = e.Exception; };
+            Application.ThreadException += host;
             editor.SetCustomAction("NoSuchAction");
-            Assert.Throws<ArgumentException>(() => Get<Button>("button_AddAction").PerformClick());
+            Button add = Get<Button>("button_AddAction");
+            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+            MethodInfo post = Array.Find(xplat.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+            foreach (int message in new[] { 0x201, 0x202 }) // WM_LBUTTONDOWN with MK_LBUTTON, then WM_LBUTTONUP, at (5,5)
+                post.Invoke(null, new object[] { add.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, message), (IntPtr)(0x202 - message), (IntPtr)0x50005 });
+            for (int wait = 0; error == null && wait < 200; wait++)
+                UI.Pump();
+            Application.ThreadException -= host;
+            Assert.StartsWith("There is no \"NoSuchAction\" Action", error?.Message);
+            Assert.True(form.Visible);
         }
 
         [Fact]

@@ -34,7 +34,8 @@ namespace Host
         }
 
         /// <summary>Puts the control in a form and runs the message loop until the form closes,
-        /// or for HOST_SECONDS seconds when that is set (for unattended runs and screenshots).</summary>
+        /// or for HOST_SECONDS seconds when that is set (for unattended runs and screenshots). An exception thrown in the
+        /// loop is printed as `Error <message>` and the window stays open, as a page reports the control's error.</summary>
         internal static void Show(Control control, Action whenShown)
         {
             Form form = new Form();
@@ -51,6 +52,7 @@ namespace Host
                 timer.Tick += delegate { timer.Stop(); form.Close(); };
                 timer.Start();
             }
+            Application.ThreadException += delegate(object sender, System.Threading.ThreadExceptionEventArgs e) { Print("Error", e.Exception.Message); };
             Application.Run(form);
         }
     }
