@@ -68,18 +68,10 @@ namespace Tests
             Mouse("MouseUp", MouseButtons.Left, x, y);
         }
 
-        void Key(Keys keys)
-        {
-            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(Inner, new object[] { new KeyEventArgs(keys) });
-        }
-
         /// <summary>A message for the window, queued for the application's message loop as the user's input is.</summary>
         static void Post(Control to, int msg, int x = 0, int y = 0)
         {
-            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
-            MethodInfo post = Array.Find(xplat.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
-            post.Invoke(null, new object[] { to.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, msg), (IntPtr)(msg == 0x201 ? 1 : msg == 0x204 ? 2 : 0), (IntPtr)((y << 16) | x) });
+            UI.Post(to.Handle, msg, msg == 0x201 ? 1 : msg == 0x204 ? 2 : 0, (y << 16) | x);
         }
 
         /// <summary>The mouse moved to x,y of the window, and its left (0x201) or right (0x204) button pressed and released.</summary>

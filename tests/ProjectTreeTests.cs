@@ -55,10 +55,8 @@ namespace Tests
         /// <summary>A left click as the user's arrives: posted through the application's message loop.</summary>
         static void Click(Control c, Point p)
         {
-            MethodInfo post = Array.Find(typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethods(BindingFlags.NonPublic | BindingFlags.Static),
-                m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
             foreach (int msg in new[] { 0x201, 0x202 }) // button down (wParam: left held), up
-                post.Invoke(null, new object[] { c.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, msg), (IntPtr)(0x202 - msg), (IntPtr)(p.Y << 16 | p.X) });
+                UI.Post(c.Handle, msg, 0x202 - msg, p.Y << 16 | p.X);
         }
 
         /// <summary>The bounds of a bitmap's pixels in a colour, empty when there are none.</summary>

@@ -136,8 +136,7 @@ namespace Tests
             Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
             if (window == IntPtr.Zero)
                 window = (IntPtr)xplat.GetMethod("GetFocus", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            MethodInfo post = Array.Find(xplat.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
-            post.Invoke(null, new object[] { window, Enum.ToObject(post.GetParameters()[1].ParameterType, message), (IntPtr)wParam, (IntPtr)lParam });
+            UI.Post(window, message, wParam, lParam);
             UI.Pump();
         }
 

@@ -47,11 +47,8 @@ namespace Tests
         static void Click(SimpleTabbar tabbar, int index)
         {
             Rectangle rect = tabbar.GetTabRect(index);
-            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
-            MethodInfo post = Array.Find(xplat.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
             foreach (int message in new[] { 0x201, 0x202 }) // WM_LBUTTONDOWN, WM_LBUTTONUP
-                post.Invoke(null, new object[] { tabbar.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, message),
-                    (IntPtr)1, (IntPtr)((rect.Y + rect.Height / 2) << 16 | (rect.X + rect.Width / 2)) });
+                UI.Post(tabbar.Handle, message, 1, (rect.Y + rect.Height / 2) << 16 | (rect.X + rect.Width / 2));
             UI.Pump();
         }
 

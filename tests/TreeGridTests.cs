@@ -49,9 +49,7 @@ namespace Tests
         void Key(Keys key)
         {
             Grid.Focus();
-            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
-            MethodInfo post = Array.Find(xplat.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
-            post.Invoke(null, new object[] { Grid.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, 0x100), (IntPtr)(int)key, IntPtr.Zero });
+            UI.Post(Grid.Handle, 0x100, (int)key);
         }
 
         /// <summary>Lets the message loop run until the log holds n lines (or ten seconds passed).</summary>

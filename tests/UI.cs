@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -19,6 +20,15 @@ namespace Tests
             form.Show();
             Pump();
             return form;
+        }
+
+        /// <summary>Posts a message to the window through the application's message loop, as the window system
+        /// delivers the user's input.</summary>
+        public static void Post(IntPtr window, int message, int wParam = 0, int lParam = 0)
+        {
+            MethodInfo post = Array.Find(typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethods(BindingFlags.NonPublic | BindingFlags.Static),
+                m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+            post.Invoke(null, new object[] { window, Enum.ToObject(post.GetParameters()[1].ParameterType, message), (IntPtr)wParam, (IntPtr)lParam });
         }
 
         /// <summary>Lets queued messages run.</summary>

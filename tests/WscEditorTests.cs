@@ -199,10 +199,8 @@ namespace Tests
             Application.ThreadException += host;
             editor.SetCustomAction("NoSuchAction");
             Button add = Get<Button>("button_AddAction");
-            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
-            MethodInfo post = Array.Find(xplat.GetMethods(BindingFlags.NonPublic | BindingFlags.Static), m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
             foreach (int message in new[] { 0x201, 0x202 }) // WM_LBUTTONDOWN with MK_LBUTTON, then WM_LBUTTONUP, at (5,5)
-                post.Invoke(null, new object[] { add.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, message), (IntPtr)(0x202 - message), (IntPtr)0x50005 });
+                UI.Post(add.Handle, message, 0x202 - message, 0x50005);
             for (int wait = 0; error == null && wait < 200; wait++)
                 UI.Pump();
             Application.ThreadException -= host;
