@@ -77,17 +77,15 @@ namespace Tests
         bool Shows(Func<Rectangle, bool> ok)
         {
             Control bars = Chart.Controls[1].Controls[2];
-            for (DateTime end = DateTime.Now.AddSeconds(10); ; )
+            return UI.PumpUntil(() =>
             {
-                UI.Pump();
                 using (Bitmap shot = new Bitmap(bars.Width, bars.Height))
                 {
                     using (Graphics g = Graphics.FromImage(shot))
                         g.CopyFromScreen(bars.PointToScreen(Point.Empty), Point.Empty, shot.Size);
-                    if (ok(Find(shot, Progress))) return true;
+                    return ok(Find(shot, Progress));
                 }
-                if (DateTime.Now > end) return false;
-            }
+            });
         }
 
         int RowsHeight()

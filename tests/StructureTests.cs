@@ -208,8 +208,7 @@ namespace Tests
             Assert.Null(door.GetNextItem());
             structure.ExpandCategoryDelay = 30; // a drag that rests on the door's open box opens it the same way
             Raise(structure, "OnDragOver", Drag(At(door.GetOpenPointCoords(), 4, 4)));
-            for (int i = 0; i < 250 && Item("P2-1-1") == null; i++)
-                UI.Pump(20);
+            UI.PumpUntil(() => Item("P2-1-1") != null);
             Assert.True(door.IsOpened());
             Assert.Equal(new[] { "load", "open P1 True", "open P2 False", "open P2 True", "click -", "open P2-1 False", "open P2-1 True" }, log);
         }

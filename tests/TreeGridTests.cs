@@ -55,8 +55,7 @@ namespace Tests
         /// <summary>Lets the message loop run until the log holds n lines (or ten seconds passed).</summary>
         void Until(int n)
         {
-            for (int i = 0; i < 500 && log.Count < n; i++)
-                UI.Pump(20);
+            UI.PumpUntil(() => log.Count >= n);
         }
 
         void Click(string xy)

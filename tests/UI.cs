@@ -31,6 +31,15 @@ namespace Tests
             post.Invoke(null, new object[] { window, Enum.ToObject(post.GetParameters()[1].ParameterType, message), (IntPtr)wParam, (IntPtr)lParam });
         }
 
+        /// <summary>Lets queued messages run until the condition holds (or ten seconds pass); whether it holds.</summary>
+        public static bool PumpUntil(Func<bool> done)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            bool ok;
+            do { Pump(20); ok = done(); } while (!ok && DateTime.Now < end);
+            return ok;
+        }
+
         /// <summary>Lets queued messages run.</summary>
         public static void Pump(int milliseconds = 50)
         {

@@ -201,8 +201,7 @@ namespace Tests
             Button add = Get<Button>("button_AddAction");
             foreach (int message in new[] { 0x201, 0x202 }) // WM_LBUTTONDOWN with MK_LBUTTON, then WM_LBUTTONUP, at (5,5)
                 UI.Post(add.Handle, message, 0x202 - message, 0x50005);
-            for (int wait = 0; error == null && wait < 200; wait++)
-                UI.Pump();
+            UI.PumpUntil(() => error != null);
             Application.ThreadException -= host;
             Assert.StartsWith("There is no \"NoSuchAction\" Action", error?.Message);
             Assert.True(form.Visible);
