@@ -174,6 +174,18 @@ namespace Tests
             UI.Pump();
             Assert.NotEqual(0, ((ScrollableControl)Grid).AutoScrollPosition.Y);
             Assert.Equal(-((ScrollableControl)Grid).AutoScrollPosition.Y, ChartScroll(1).Value);
+            // The chart's own track to the end, with its horizontal bar shown: the grid, widened to show none, stops short,
+            // and task 4's bar (the only progress in view) stays beside its row, the sixth.
+            tree.Controls[2].Width = 430;
+            form.ClientSize = new Size(670, 150);
+            ChartScroll(1).Value = 0;
+            UI.Pump();
+            Assert.True(ChartScroll(0).Visible);
+            for (int i = 0; i < 5; i++)
+                Click(ChartScroll(1), new Point(ChartScroll(1).Width / 2, ChartScroll(1).Height - ChartScroll(1).Width - 2));
+            UI.Pump();
+            int row = TreeGrid.HeaderHeight + 5 * h + ((ScrollableControl)Grid).AutoScrollPosition.Y + Grid.PointToScreen(Point.Empty).Y - Chart.Controls[1].Controls[2].PointToScreen(Point.Empty).Y;
+            Assert.True(Shows(r => r.Top > row && r.Bottom < row + h));
         }
 
         [Fact]

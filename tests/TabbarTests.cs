@@ -144,6 +144,14 @@ namespace Tests
                 tabbar.SetTabVisible("c", true);
                 tabbar.SetTabVisible("b", true);
                 Assert.Equal("a,b,c,d", tabbar.GetTabOrder(null));
+                // Hiding and showing a tab before the selected one keeps the selection, and reports none.
+                tabbar.SelectTab("c");
+                events.Clear();
+                tabbar.SetTabVisible("a", false);
+                Assert.Equal("c", tabbar.GetSelectedTab());
+                tabbar.SetTabVisible("a", true);
+                Assert.Equal("c", tabbar.GetSelectedTab());
+                Assert.Empty(events);
             }
         }
 

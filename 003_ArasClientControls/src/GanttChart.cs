@@ -1019,12 +1019,14 @@ namespace Aras.Client.Controls
             CBox.visiblePart.Refresh();
         }
         /// <summary>
-        /// Moves the tree grid by the same offset to keep its rows in line with the bars.
+        /// Moves the tree grid by the same offset to keep its rows in line with the bars. The grid
+        /// stops short of the chart's end when only the chart has a horizontal bar, so the chart
+        /// takes the offset that the grid reached.
         /// </summary>
         void VScroll_ValueChanged(object CBoxVScroll, EventArgs e)
         {
-            scrollVerticalShift = ((VScrollBar)CBoxVScroll).Value;
-            projectTree.VScrollTo(-scrollVerticalShift);
+            scrollVerticalShift = -projectTree.VScrollTo(-((VScrollBar)CBoxVScroll).Value);
+            ((VScrollBar)CBoxVScroll).Value = scrollVerticalShift;
             CBox.visiblePart.Refresh();
             
         }

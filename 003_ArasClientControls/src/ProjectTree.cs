@@ -657,9 +657,11 @@ namespace Aras.Client.Controls
 
 		#region Programmatic scrolling
 
-		internal void VScrollTo(Int32 pos)
+		/// <returns>The offset that the grid reached, which may fall short of pos.</returns>
+		internal Int32 VScrollTo(Int32 pos)
 		{
 			((GridContainer)treegrid).VScrollTo(pos);
+			return ((GridContainer)treegrid).grid.AutoScrollPosition.Y;
 		}
 		#endregion
 

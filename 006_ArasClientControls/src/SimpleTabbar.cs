@@ -625,6 +625,12 @@ namespace Aras.Client.Controls
              * order to HIDE them. Thus we should keep hidden tabs separately
              * in order to fool base.TabPages.
              */
+            // As in MoveTab, the selected tab is put back, with OnClick held back, unless it is
+            // the one hidden: Mono's Remove and Insert keep the selected index, not the tab.
+            TabPage selected = SelectedTab;
+            OnClickHandler onClick = OnClick;
+            if (GetTab(id) != selected)
+                OnClick = null;
             if (visible == true)
             {
                 // Restores the tab where it stood among all tabs: its stored index less the hidden
@@ -667,6 +673,9 @@ namespace Aras.Client.Controls
                     TabPages.Remove(hidePage);
                 }
             }
+            if (selected != null && TabPages.Contains(selected))
+                SelectedTab = selected;
+            OnClick = onClick;
             Invalidate();
         }
 
