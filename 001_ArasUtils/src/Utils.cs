@@ -56,9 +56,8 @@ namespace Aras.Utils
 
 
             Stream responseStream = webResponse.GetResponseStream();
-            // A missing Content-Length converts to 0, so any non-empty body then fails the size
-            // check.
-            long responseSize = Convert.ToInt64(webResponse.Headers.Get("Content-Length"), CultureInfo.InvariantCulture);
+            // A missing Content-Length gives -1, and the size check is then skipped.
+            long responseSize = webResponse.ContentLength;
 
             long bytes_downloaded = 0;
 
@@ -91,7 +90,7 @@ namespace Aras.Utils
 
             // A short or long transfer deletes the partial file so callers never see a truncated
             // copy.
-            if (bytes_downloaded != responseSize)
+            if (responseSize >= 0 && bytes_downloaded != responseSize)
             {
                 if (File.Exists(destinationFI.FullName))
                 {
@@ -476,7 +475,7 @@ namespace Aras.Utils
             {
                 // The upload only counts once the response arrives; a server error becomes a
                 // WebException with its status text.
-                webRequest.GetResponse();
+                webRequest.GetResponse().Close();
             }
             catch (WebException we)
             {
