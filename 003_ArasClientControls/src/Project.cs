@@ -25,9 +25,9 @@ namespace Aras.Client.Controls
 		private Color depcolor = Color.Blue;  // the dependency line
 		private Color progcolor = Color.Black;
 		/// <summary>
-		/// The format uses .NET date codes, so "mm" here means minutes, not month.
+		/// The format uses .NET date codes, so "MM" here means month, not minutes.
 		/// </summary>
-		private string calFormat = "dd-mm-yyyy";
+		private string calFormat = "dd-MM-yyyy";
 		private Font calFont = new Font("Helvetica", 10, System.Drawing.FontStyle.Bold);
 		private Color calColor = Color.Black;
 		internal Times_Fields delta;
