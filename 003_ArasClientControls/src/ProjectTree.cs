@@ -464,8 +464,8 @@ namespace Aras.Client.Controls
 				}
 			    else if (wbsOrTaskNode.Name == "task")
 				{
-					// A task directly under the root gets a null WBS.
-					LoadSubTask(ParentWbs, wbsOrTaskNode);
+					// A task directly under the root has no WBS and is skipped.
+					if (ParentWbs != null) LoadSubTask(ParentWbs, wbsOrTaskNode);
 				}			
 			}	
 		}
