@@ -277,7 +277,7 @@ namespace Aras.Client.Controls
 		{ 
 			startDate = value.Date;
 			if (endDate < startDate)
-				endDate = NextDate(ref startDate, duration);
+				endDate = startDate.AddDays(duration);
 			else
 				duration = Length(startDate, endDate);
 			FireChanged(this);
@@ -296,7 +296,7 @@ namespace Aras.Client.Controls
 		{ 
 			endDate = value.Date;
 			if (endDate < startDate)
-				startDate = PrevDate(ref endDate, duration);
+				startDate = endDate.AddDays(-duration);
 			else
 				duration = Length(startDate, endDate);
 			FireChanged(this);
@@ -550,9 +550,9 @@ namespace Aras.Client.Controls
 		}
 		
 		/// <summary>
-		/// Steps d by "days" units of the scale fixed in InitInstance: quadDay days plus quadMonth
-		/// months per unit. Example at QUARTER: quadMonth is 3 and mulMonths is tripled, so 2 units
-		/// adds 2*3*3 = 18 months.
+		/// Steps d by "days" units of the scale: quadDay days plus quadMonth months, scaled by the
+		/// multiplier for the scale. Example at QUARTER: quadMonth is 1 and mulMonths is tripled,
+		/// so 2 units adds 2*3 = 6 months.
 		/// </summary>
 		private DateTime NextDate(ref DateTime d, int days)
 		{
@@ -560,8 +560,8 @@ namespace Aras.Client.Controls
 			int mulMonths = days;
             if (delta == Times_Fields.WEEK)
 			{
-				// At WEEK, quadDay is already 7, so multiplying mulDays by 7 as well gives 49 days
-				// per unit; 1 unit from the 1st lands on day 50.
+				// At WEEK, quadDay is 1, so multiplying mulDays by 7 gives 7 days per unit;
+				// 1 unit from the 1st lands on day 8.
 				mulDays *= 7;
 			}
 			else if (delta == Times_Fields.QUARTER)
@@ -625,7 +625,7 @@ namespace Aras.Client.Controls
 					quadMonth = 0;
 					break;
                 case Times_Fields.WEEK:
-					quadDay   = 7;
+					quadDay   = 1;
 					quadMonth = 0;
 					break;
                 case Times_Fields.MONTH:
@@ -634,11 +634,11 @@ namespace Aras.Client.Controls
 					break;
                 case Times_Fields.QUARTER:
 					quadDay   = 0;
-					quadMonth = 3;
+					quadMonth = 1;
 					break;
                 case Times_Fields.YEAR:
 					quadDay   = 0;
-					quadMonth = 12;
+					quadMonth = 1;
 					break;
                 default:
                     quadDay   = 1;
