@@ -372,6 +372,7 @@ namespace Aras.Innovator
 					return;
 				}
 
+				SHDocVW.InternetExplorer grabbedIe = null;
 				rwl.AcquireReaderLock(-1);
 				try
 				{
@@ -389,10 +390,7 @@ namespace Aras.Innovator
 								)
 							{
 								ie.PutProperty(flagName, "handled");//temporary flag
-								// Blocks until the browser held by another listener has been
-								// released in ourIE_PropertyChange.
-								semaphore.WaitOne();
-								foundIes.Push(ie);
+								grabbedIe = ie;
 								break;
 							}
 						}
@@ -401,6 +399,13 @@ namespace Aras.Innovator
 				finally
 				{
 					rwl.ReleaseReaderLock();
+				}
+				if (null != grabbedIe)
+				{
+					// Blocks until the browser held by another listener has been
+					// released in ourIE_PropertyChange.
+					semaphore.WaitOne();
+					foundIes.Push(grabbedIe);
 				}
 
 				if (foundIes.Count != 0)
