@@ -253,10 +253,10 @@ namespace SHDocVW
 						{
 							m_SinkHelper.m_StatusTextChangeDelegate -= value;
 
-							if (m_SinkHelper.m_StatusTextChangeDelegate == null)
+							if (m_SinkHelper.m_StatusTextChangeDelegate == null && m_SinkHelper.m_PropertyChangeDelegate == null)
 							{
-								// Removing the last handler of either event unadvises the shared
-								// sink, so the other event stops as well.
+								// The shared sink is unadvised only once neither event has
+								// any handlers left.
 								m_ConnectionPoint.Unadvise(m_SinkHelper.Cookie);
 								m_NeedsAdvise = true;
 							}
@@ -294,7 +294,7 @@ namespace SHDocVW
 						{
 							m_SinkHelper.m_PropertyChangeDelegate -= value;
 
-							if (m_SinkHelper.m_PropertyChangeDelegate == null)
+							if (m_SinkHelper.m_PropertyChangeDelegate == null && m_SinkHelper.m_StatusTextChangeDelegate == null)
 							{
 								m_ConnectionPoint.Unadvise(m_SinkHelper.Cookie);
 								m_NeedsAdvise = true;
