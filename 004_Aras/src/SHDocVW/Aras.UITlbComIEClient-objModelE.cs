@@ -106,11 +106,9 @@ namespace SHDocVW
 						{
 							m_SinkHelper.m_WindowRegisteredDelegate -= value;
 
-							if (m_SinkHelper.m_WindowRegisteredDelegate == null)
+							if (m_SinkHelper.m_WindowRegisteredDelegate == null && m_SinkHelper.m_WindowRevokedDelegate == null)
 							{
-								// Unadvises once this event has no handlers, even if the other
-								// event still has some, after which the other event gets no more
-								// calls until a handler is added again.
+								// Unadvises once neither event has any handlers.
 								m_ConnectionPoint.Unadvise(m_SinkHelper.Cookie);
 								m_NeedsAdvise = true;
 							}
@@ -148,7 +146,7 @@ namespace SHDocVW
 						{
 							m_SinkHelper.m_WindowRevokedDelegate -= value;
 
-							if (m_SinkHelper.m_WindowRevokedDelegate == null)
+							if (m_SinkHelper.m_WindowRevokedDelegate == null && m_SinkHelper.m_WindowRegisteredDelegate == null)
 							{
 								m_ConnectionPoint.Unadvise(m_SinkHelper.Cookie);
 								m_NeedsAdvise = true;
