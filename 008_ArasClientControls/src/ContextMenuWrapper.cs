@@ -34,12 +34,7 @@ namespace Aras.Client.Controls
 
         private void menu_Disposed(object sender, EventArgs e)
         {
-            // Break runs only when IsDisposed is still false at the moment the Disposed event is
-            // raised.
-            if (!this.menu.IsDisposed)
-            {
-                ImageLoader.ImageLoaderManager.Break(this.menu);
-            }
+            ImageLoader.ImageLoaderManager.Break(this.menu);
         }
         
         /// <summary>

@@ -31,8 +31,7 @@ namespace Aras.Client.Controls
         private void menu_Disposed(object sender, EventArgs e)
         {
             // Image loading for this menu is stopped when it is disposed.
-            if (!menu.IsDisposed)
-                ImageLoaderManager.Break(menu);
+            ImageLoaderManager.Break(menu);
         }
 
         internal ContextMenuStrip GetMenu()
