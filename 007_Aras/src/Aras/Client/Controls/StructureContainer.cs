@@ -475,9 +475,9 @@ namespace Aras.Client.Controls
 				new DataObjectWrapper(drgevent, this), drgevent.KeyState, drgevent.X, drgevent.Y, 
 				drgevent.AllowedEffect, drgevent.Effect);
 
-			// The caller's own args go to the base class, not the wrapped copy, so the Effect
-			// copied back afterwards comes from the wrapper, which no handler saw.
-			base.OnDragOver(drgevent);
+			// The wrapped copy goes to the base class, and the effect handlers choose on it is
+			// copied back to the real event.
+			base.OnDragOver(sargs);
 			drgevent.Effect = sargs.Effect;
 
 			// Hit testing starts from the most recently pruned item, or from the root when nothing
