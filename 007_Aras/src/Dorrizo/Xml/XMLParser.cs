@@ -72,8 +72,7 @@ namespace Dorrizo.Xml
 		}
 
 		/// <summary>
-		/// After '!', processComment may consume a CDATA section and set cdata; only when it did
-		/// not is the rest treated as a normal tag.
+		/// After '!', processComment consumes a CDATA section or a comment, and the tag ends there.
 		/// </summary>
 		internal virtual void  processTag()
 		{
@@ -91,6 +90,7 @@ namespace Dorrizo.Xml
 			if (ch == '!')
 			{
 				processComment();
+				return ;
 			}
 			if (!cdata)
 			{
@@ -190,8 +190,9 @@ namespace Dorrizo.Xml
 				ch = (char) c;
 				if (first)
 				{
-					// '?' is allowed only in the name so that "<?xml ...?>" can be read.
-					if ((ch >= 'A' && ch <= 'Z') || (ch >= 'a' && ch <= 'z') || ch == '_' || ch == ':' || (ch >= '0' && ch <= '9') || ch == '?')
+					// '?' is allowed only in the name so that "<?xml ...?>" can be read; '-' and '.' only
+					// after the first character of an element's name.
+					if ((ch >= 'A' && ch <= 'Z') || (ch >= 'a' && ch <= 'z') || ch == '_' || ch == ':' || (ch >= '0' && ch <= '9') || ch == '?' || (!String.IsNullOrEmpty(name) && name[0] != '?' && (ch == '-' || ch == '.')))
 					{
 						name += Convert.ToString(ch);
 						continue;
@@ -341,12 +342,13 @@ namespace Dorrizo.Xml
 		/// </summary>
 		internal virtual string codeStr(string str)
 		{
-			if (docEncoding != null)
+			// Text from a string is already decoded; text a stream reader decoded is reinterpreted
+			// from the reader's encoding in the declared one.
+			if (docEncoding != null && is_Renamed is StreamReader)
 			{
 				try
 				{
-					// Reinterprets the UTF-8 bytes of the string in the declared encoding.
-					str = System.Text.Encoding.GetEncoding(docEncoding).GetString(System.Text.Encoding.UTF8.GetBytes(str));
+					str = System.Text.Encoding.GetEncoding(docEncoding).GetString(((StreamReader) is_Renamed).CurrentEncoding.GetBytes(str));
 				}
 				catch (System.IO.IOException)
 				{
