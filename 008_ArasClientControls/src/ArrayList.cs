@@ -173,7 +173,7 @@ namespace Aras.Client.Controls
       this.handler = handler;
       this.container = container;
       // Items passed to the collection constructor are copied by the base before these
-      // subscriptions, so they get neither handler nor container.
+      // subscriptions, so that constructor attaches handler and container to them itself.
       this.OnAdd += new OnContentChangedHandler(InvalidationArrayList_OnAdd);
       this.OnRemove += new OnContentChangedHandler(InvalidationArrayList_OnRemove);
     }
@@ -221,6 +221,10 @@ namespace Aras.Client.Controls
       : base(c)
     {
       Initialize(container, handler);
+      foreach (object obj in this)
+      {
+        InvalidationArrayList_OnAdd((InvalidatingControl)obj);
+      }
     }
   }
 
