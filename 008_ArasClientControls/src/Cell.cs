@@ -695,6 +695,7 @@ namespace Aras.Client.Controls
             if (bgImage != null || (value != null && value.Trim().Length > 0))
             {
                 bgImage = value;
+                bgPic = null;
                 this.Invalidate(true);
             }
         }
@@ -1957,7 +1958,7 @@ namespace Aras.Client.Controls
                         {
                             if (not_)
                             {
-                                Dictionary<string, string> atrs = parseAtr(html.Substring(space + 1, tgb - (space + 1)));
+                                Dictionary<string, string> atrs = parseAtr(tgb > space ? html.Substring(space + 1, tgb - (space + 1)) : "");
                                 string atr;
                                 if (atrs.TryGetValue("FACE", out atr) && !String.IsNullOrEmpty(atr))
                                     face = atr;
@@ -2240,6 +2241,7 @@ namespace Aras.Client.Controls
                                 x = x + width;
                             }finally
                             {
+                                fd.Dispose();
                                 if (pen != null)
                                 {
                                     ((IDisposable)pen).Dispose();
