@@ -460,6 +460,7 @@ namespace Aras.Client.Controls
             {
                 // For top-level rows the whole visible list is rebuilt after unlinking, so closing
                 // the root only affects what is counted here.
+                expanded_flag = row != root && root.Expanded;
                 Expand(root, false);
 
                 if (row == root)
@@ -501,6 +502,10 @@ namespace Aras.Client.Controls
             }
             else
             {
+                if (expanded_flag)
+                {
+                    root.Status = true;
+                }
                 rows.Clear();
                 GetAllExpandedChildren(root, rows);
 
