@@ -233,8 +233,15 @@ namespace Aras.Client.Controls
                             {
                                 if (currPTIType.wstype.Name == wsType.Name)
                                 {
-                                    // Each parent is counted at most once. Any count above zero
-                                    // keeps the type.
+                                    // Each link list of a parent is counted at most once. Any
+                                    // count above zero keeps the type.
+                                    referencedTypeCount++; break;
+                                }
+                            }
+                            foreach (WSType currAssociatedType in parentPossibleWsType.AssociatedTypes)
+                            {
+                                if (currAssociatedType.Name == wsType.Name)
+                                {
                                     referencedTypeCount++; break;
                                 }
                             }
