@@ -426,7 +426,7 @@ namespace Aras.Client.Controls
             if (include_WSTypeAssociate_and_WSTypeProperty)
             {
                 Item wsConfiguration_WSTypeItem_WSTypeActionItem = MyIomFactory.CreateItem("WSTypeAction", "get");
-                wsConfiguration_WSTypeItem_WSTypeActionItem.setAttribute("select", "name,custom_action_name");
+                wsConfiguration_WSTypeItem_WSTypeActionItem.setAttribute("select", "name,custom_action_name,alias");
                 wsConfiguration_WSTypeItem_WSTypeActionItem.setAttribute("related_expand", "0");
                 wsConfiguration_WSTypeItem.addRelationship(wsConfiguration_WSTypeItem_WSTypeActionItem);
                 Item wsConfiguration_WSTypeItem_WSTypePropertyItem = MyIomFactory.CreateItem("WSTypeProperty", "get");

@@ -126,6 +126,7 @@ namespace Aras.Client.Controls
 			string name = item.getProperty("name");
 			string custom_action_name = item.getProperty("custom_action_name");
 			WSTypeAction wsType = new WSTypeAction(id, name, custom_action_name);
+			wsType.Alias = item.getProperty("alias", "");
 			return wsType;
 		}
 
