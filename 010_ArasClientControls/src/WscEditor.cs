@@ -592,6 +592,12 @@ namespace Aras.Client.Controls
 					}
 				}
 				
+				if(ptit == null)
+				{
+					MessageBox.Show((IWin32Window)null, "Can't find type!", "", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+					return;
+				}
+				
 				TreeNode parentTypeNode = Reconcile.findInBranchByName( _tTree.Nodes, wsparent.Name );
 				ExpandParentsChainAndSelectNode( parentTypeNode );
 				
@@ -1571,7 +1577,15 @@ namespace Aras.Client.Controls
 				return;
 			}
 
-			AddCustomAction(textBox_CustomAction.Text);
+			try
+			{
+				AddCustomAction(textBox_CustomAction.Text);
+			}
+			catch (ArgumentException ex)
+			{
+				MessageBox.Show(this, ex.Message, "", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				return;
+			}
 
 			PatchFormItem();
 		}
