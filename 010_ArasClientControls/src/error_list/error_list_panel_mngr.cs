@@ -477,8 +477,12 @@ namespace Aras.Client.Controls {
                 error_list_flat ds = this._error_list_flat;
                 DataTable table = ds.Tables["error_flat"];
 
-                foreach (ResultType result_type in _result.Items)
+                foreach (object item in (_result.Items ?? new object[0]))
                 {
+                    ResultType result_type = item as ResultType;
+                    if (result_type == null)
+                        continue;
+
                     if (result_type.error != null)
                     {
                         foreach (error err in result_type.error)
@@ -526,6 +530,8 @@ namespace Aras.Client.Controls {
 
             private void dataGridView_error_list_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
             {
+                if (e.RowIndex < 0)
+                    return;
                 WscEditor.ErrorLookup.Lookup(
                     (string) this.dataGridView_error_list.Rows[e.RowIndex].Cells[0].Value,
                     this.dataGridView_error_list.Rows[e.RowIndex].Cells[1].Value as string
