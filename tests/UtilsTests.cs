@@ -13,14 +13,14 @@ namespace Tests
 {
     public class UtilsTests
     {
-        /// <summary>Answers one request on 127.0.0.1 with the reply and keeps what arrived.</summary>
+        /// <summary>Answers count requests on 127.0.0.1 with the reply and keeps what arrived last.</summary>
         class Server
         {
             public string Url, Cookie, Body;
             readonly Task task;
 
-            /// <summary>With cut, the reply stops 10 bytes short of its Content-Length.</summary>
-            public Server(byte[] reply, bool cut)
+            /// <summary>With cut, the reply stops 10 bytes short of its Content-Length; chunked, it has none.</summary>
+            public Server(byte[] reply, bool cut, bool chunked = false, int count = 1)
             {
                 TcpListener free = new TcpListener(IPAddress.Loopback, 0);
                 free.Start();
@@ -31,21 +31,25 @@ namespace Tests
                 listener.Start();
                 task = Task.Run(delegate
                 {
-                    HttpListenerContext context = listener.GetContext();
-                    MemoryStream body = new MemoryStream();
-                    context.Request.InputStream.CopyTo(body);
-                    Body = Latin1(body.ToArray());
-                    Cookie = context.Request.Headers["Cookie"];
-                    // Mono's listener answers a chunked request in chunks unless told not to, and
-                    // closing it while it waits for a next request on the connection sends an extra reply.
-                    context.Response.SendChunked = false;
-                    context.Response.KeepAlive = false;
-                    context.Response.ContentLength64 = reply.Length + (cut ? 10 : 0);
-                    context.Response.OutputStream.Write(reply, 0, reply.Length);
-                    if (cut)
-                        context.Response.Abort();
-                    else
-                        context.Response.Close();
+                    for (int i = 0; i < count; i++)
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        MemoryStream body = new MemoryStream();
+                        context.Request.InputStream.CopyTo(body);
+                        Body = Latin1(body.ToArray());
+                        Cookie = context.Request.Headers["Cookie"];
+                        // Mono's listener answers a chunked request in chunks unless told not to, and
+                        // closing it while it waits for a next request on the connection sends an extra reply.
+                        context.Response.SendChunked = chunked;
+                        context.Response.KeepAlive = false;
+                        if (!chunked)
+                            context.Response.ContentLength64 = reply.Length + (cut ? 10 : 0);
+                        context.Response.OutputStream.Write(reply, 0, reply.Length);
+                        if (cut)
+                            context.Response.Abort();
+                        else
+                            context.Response.Close();
+                    }
                     listener.Close();
                 });
             }
@@ -110,6 +114,12 @@ namespace Tests
             Assert.Throws<IOException>(() => FileDownload.DownloadFile(new Uri(server.Url + "f"), path, null, null));
             server.Wait();
             Assert.False(File.Exists(path));
+
+            // A chunked reply, with no Content-Length: the file is kept whole.
+            server = new Server(File.ReadAllBytes(source), false, true);
+            FileDownload.DownloadFile(new Uri(server.Url + "f"), path, null, null);
+            server.Wait();
+            Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(path));
         }
 
         [Fact]
@@ -140,6 +150,17 @@ namespace Tests
             new FileUpload(new Uri(server.Url + "up")).UploadFile(path, null, (ICredentials)null);
             server.Wait();
             Assert.Equal(Latin1(File.ReadAllBytes(path)), server.Body);
+
+            // Three in a row to one host, whose replies have a body: none waits for a connection
+            // an earlier one still holds (two a host).
+            server = new Server(Encoding.ASCII.GetBytes("stored"), false, false, 3);
+            Task uploads = Task.Run(delegate
+            {
+                for (int i = 0; i < 3; i++)
+                    new FileUpload(new Uri(server.Url + "up")).UploadFile(path, null, (ICredentials)null);
+            });
+            Assert.True(uploads.Wait(20000), "the third upload waits for a connection");
+            server.Wait();
         }
 
         [Fact]
