@@ -111,6 +111,13 @@ namespace Tests
             Assert.Equal(15 * 20, ChartScroll(0).Maximum);
             Assert.Equal(9, TreeGrid.GetAllExpandedItems().Count);
             Assert.Equal(RowsHeight(), ChartScroll(1).Maximum);
+
+            // The page loads a plan with a task directly under the project, in no WBS: it is left out, the rest shows.
+            tree.Load(tree.XML.Replace("<wbs id=\"w1\">",
+                "<task id=\"0\"><label>Kickoff</label><start-date>01/05/26</start-date><end-date>01/05/26</end-date></task><wbs id=\"w1\">"));
+            Assert.Equal(All, tree.GetVisibleItemsIds());
+            Assert.Equal(2, tree.GetProject().GetAllWbs().Count);
+            Assert.True(Shows(r => r.Right > 150)); // task 5's progress, 11 days in
         }
 
         [Fact]
@@ -275,6 +282,15 @@ namespace Tests
             t4.SetStartDate(new DateTime(2026, 1, 14));
             Assert.Equal(1, t4.GetDuration());
             Assert.Equal("OnTaskChanged 4", log[log.Count - 1]);
+
+            // At month scale, a start past the end moves the end (an end before the start, the start) by the duration in days.
+            tree.Load(tree.XML.Replace("<delta>day</delta>", "<delta>month</delta>"));
+            t1 = TaskAt(0, 0);
+            t2 = TaskAt(0, 1);
+            t1.SetStartDate(new DateTime(2026, 1, 10));
+            Assert.Equal(new DateTime(2026, 1, 12), t1.GetEndDate());
+            t2.SetEndDate(new DateTime(2026, 1, 6));
+            Assert.Equal(new DateTime(2026, 1, 5), t2.GetStartDate());
         }
     }
 }
