@@ -177,6 +177,11 @@ namespace Tests
             structure.Load("javascript:<structure><item label=\"A\"><item label=\"B\"></item><item label=\"C &amp; D\"/></item></structure>");
             Assert.Equal("<structure><item label=\"A\" enabled=\"1\"><item label=\"B\" enabled=\"1\" /><item label=\"C &amp; D\" enabled=\"1\" /></item></structure>",
                 structure.GetStructure().Replace("\n", ""));
+            // a comment before an end tag, an element named with a hyphen, text in the encoding the declaration names
+            structure.Load("javascript:<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?><structure><item label=\"V\u00e9hicule\"><item label=\"Body\"><!-- drawings later --></item>"
+                + "<item-info source=\"plm\"/><item label=\"Wheels\"/></item></structure>");
+            Assert.Equal("<structure><item label=\"V\u00e9hicule\" enabled=\"1\"><item label=\"Body\" enabled=\"1\" /><item label=\"Wheels\" enabled=\"1\" /></item></structure>",
+                structure.GetStructure().Replace("\n", ""));
         }
 
         [Fact]
