@@ -390,12 +390,15 @@ namespace Tests
             List<object> seen = new List<object>();
             structure.DragEnter += delegate(object sender, DragEventArgs e) { seen.Add(NodeId(e)); e.Effect = DragDropEffects.Copy; };
             structure.DragDrop += delegate(object sender, DragEventArgs e) { seen.Add("drop " + NodeId(e)); };
+            structure.DragOver += delegate(object sender, DragEventArgs e) { e.Effect = DragDropEffects.Move; };
             IStructureItemComIncoming car = structure.GetRootItem();
             structure.ExpandCategoryDelay = 30;
             DragEventArgs enter = Drag(new Point(700, 450)); // a drag from another window enters over empty space
             Raise(structure, "OnDragEnter", enter);
             Assert.Equal(DragDropEffects.Copy, enter.Effect);
-            Raise(structure, "OnDragOver", Drag(At(car.GetOpenPointCoords(), 4, 4)));
+            DragEventArgs over = Drag(At(car.GetOpenPointCoords(), 4, 4));
+            Raise(structure, "OnDragOver", over);
+            Assert.Equal(DragDropEffects.Move, over.Effect); // as the page's DragOver handler chose
             for (int i = 0; i < 100 && !car.IsOpened(); i++)
                 UI.Pump(20);
             Assert.True(car.IsOpened());
