@@ -223,6 +223,9 @@ namespace Tests
             grid.SetCellValue("r2", 4, "7");
             Assert.Equal("7", grid.GetCellValue("r2", 4));
             Assert.True(grid.GetCellX("r2", 1) > grid.GetCellX("r2", 0));
+            // HTML text with a <font> tag that has no attributes paints its words
+            grid.SetCellValue("r4", 0, "<font>Spring coil</font>");
+            Assert.True(Painted(new Rectangle(grid.GetCellX("r4", 0), grid.GetCellY("r4", 0), 60, grid.GetCellHeight("r4", 0)), c => c.GetBrightness() < 0.3));
         }
 
         [Fact]
