@@ -121,6 +121,8 @@ namespace Tests
             tree.DeleteRow("asm2");
             Assert.False(tree.IsItemExists("p4"));
             Assert.Equal("asm1,doc1", tree.GetChildItemsId("root", false, ","));
+            tree.DeleteRow("r10"); // another top-level row: the open root keeps its children shown
+            Assert.Equal("root,asm1,p2,p1,doc1,spares,r9,c2", tree.GetVisibleItemIDs(","));
 
             tree.SetRowHasChildren("s1");
             tree.OpenItem("spares");
