@@ -193,17 +193,34 @@ namespace Tests
             Click("button_AddAction");
             Assert.NotNull(Row("WSTypeAction", "custom_action_name", "PartCostRollup"));
             Assert.True(actions.GetItemChecked(4));
-            // a press on Add through the message loop, as the user's click comes: the host's ThreadException sees the refusal
+            // a press on Add through the message loop, as the user's click comes: the refusal is shown in a message box
+            // (read and closed from inside its modal loop), nothing escapes to the host's ThreadException
             Exception error = null;
             System.Threading.ThreadExceptionEventHandler host = delegate(object sender, System.Threading.ThreadExceptionEventArgs e) { error = e.Exception; };
             Application.ThreadException += host;
+            string shown = null;
+            Timer answer = new Timer { Interval = 50 };
+            answer.Tick += delegate
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+                if (box == null)
+                    return;
+                answer.Stop();
+                shown = Get<string>("msgbox_text", box);
+                box.Close();
+            };
+            answer.Start();
             editor.SetCustomAction("NoSuchAction");
             Button add = Get<Button>("button_AddAction");
             foreach (int message in new[] { 0x201, 0x202 }) // WM_LBUTTONDOWN with MK_LBUTTON, then WM_LBUTTONUP, at (5,5)
                 UI.Post(add.Handle, message, 0x202 - message, 0x50005);
-            UI.PumpUntil(() => error != null);
+            UI.PumpUntil(() => shown != null || error != null);
+            answer.Stop();
             Application.ThreadException -= host;
-            Assert.StartsWith("There is no \"NoSuchAction\" Action", error?.Message);
+            Assert.Null(error);
+            Assert.StartsWith("There is no \"NoSuchAction\" Action", shown);
+            Assert.Equal(5, actions.Items.Count);
+            Assert.Null(Row("WSTypeAction", "custom_action_name", "NoSuchAction"));
             Assert.True(form.Visible);
         }
 
