@@ -153,6 +153,25 @@ namespace Tests
         }
 
         [Fact]
+        public void W4_KeepsUncheckedTypeItsParentStillLinks()
+        {
+            // a new configuration handed back with its relationships: Part links a relationship type the server no longer has
+            XmlElement gone = (XmlElement)formItem["Relationships"].AppendChild(formItem.OwnerDocument.CreateElement("Item"));
+            gone.SetAttribute("type", "WSType");
+            gone.SetAttribute("id", "WT_GONE");
+            gone.AppendChild(formItem.OwnerDocument.CreateElement("type_name")).InnerText = "Part Gone";
+            XmlElement link = (XmlElement)formItem.SelectSingleNode(".//Item[@id='WA_BOM']");
+            link = (XmlElement)link.ParentNode.AppendChild(link.CloneNode(true));
+            link.SetAttribute("id", "WA_GONE");
+            link["related_id"].InnerText = "WT_GONE";
+            formItem.SetAttribute("action", "add");
+            Open("form");
+            Node(Types.Nodes, "Part Gone").Checked = false;
+            Assert.NotNull(Row("WSTypeAssociate", "related_id", "WT_GONE")); // Part still links it
+            Assert.NotNull(formItem.SelectSingleNode(".//Item[@type='WSType'][@action='add'][@id='WT_GONE']")); // so the type is written too
+        }
+
+        [Fact]
         public void W5_EditsTypeAndPropertyAliases()
         {
             NewWithPart();
