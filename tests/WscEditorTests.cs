@@ -281,6 +281,7 @@ namespace Tests
             Assert.Equal("1", formItem.GetAttribute("isDirty"));
             Assert.NotNull(Row("WSTypeProperty", "property_name", "item_number"));
             Assert.Null(Row("WSTypeProperty", "property_name", "cost"));
+            Assert.Equal("rollup", Row("WSTypeAction", "custom_action_name", "PartCostRollup")["alias"].InnerText); // stored alias kept
             Assert.True(Node(Types.Nodes, "Part").IsExpanded); // stored with expand 1
             Assert.Equal("1", Row("WSType", "type_name", "Part")["expand"].InnerText);
         }
