@@ -11,7 +11,7 @@ namespace Dorrizo.Xml
 	/// </summary>
 	internal class XMLParser
 	{
-		internal TextReader is_Renamed;
+		internal TextReader reader;
 		internal XMLProcessor processor;
 		internal string docEncoding = null;
 		internal bool cdata = false;
@@ -33,9 +33,9 @@ namespace Dorrizo.Xml
 			}
 		}
 
-		public XMLParser(TextReader is_Renamed, XMLProcessor processor)
+		public XMLParser(TextReader reader, XMLProcessor processor)
 		{
-			this.is_Renamed = is_Renamed;
+			this.reader = reader;
 			this.processor = processor;
 		}
 
@@ -48,7 +48,7 @@ namespace Dorrizo.Xml
 			processor.onStart();
 			int c;
 			string buffer = "";
-			while ((c = is_Renamed.Read()) != - 1)
+			while ((c = reader.Read()) != - 1)
 			{
 				char ch = (char) c;
 				if (ch == '\r' || ch == '\n')
@@ -77,7 +77,7 @@ namespace Dorrizo.Xml
 		internal virtual void  processTag()
 		{
 			int c;
-			if ((c = is_Renamed.Read()) == - 1)
+			if ((c = reader.Read()) == - 1)
 				throw new XMLException("Unexpected '<' at the end of file");
 			char ch = (char) c;
 			if (ch == '/')
@@ -106,7 +106,7 @@ namespace Dorrizo.Xml
 		{
 			int c;
 			string buffer = "";
-			while ((c = is_Renamed.Read()) != - 1)
+			while ((c = reader.Read()) != - 1)
 			{
 				char ch = (char) c;
 				if (ch == '>')
@@ -127,7 +127,7 @@ namespace Dorrizo.Xml
 			cdata = true;
 			int c;
 			string buffer = "";
-			while ((c = is_Renamed.Read()) != - 1)
+			while ((c = reader.Read()) != - 1)
 			{
 				char ch = (char) c;
 				// A '>' inside the content that is not preceded by "]]" is kept as text.
@@ -147,8 +147,8 @@ namespace Dorrizo.Xml
 		/// </summary>
 		internal virtual void  processComment()
 		{
-			char l = (char) is_Renamed.Read();
-			char l1 = (char) is_Renamed.Read();
+			char l = (char) reader.Read();
+			char l1 = (char) reader.Read();
 			if (l == '[' && l1 == 'C')
 			{
 				processCDATA();
@@ -160,7 +160,7 @@ namespace Dorrizo.Xml
 			}
 			int c;
 			string buffer = "";
-			while ((c = is_Renamed.Read()) != - 1)
+			while ((c = reader.Read()) != - 1)
 			{
 				char ch = (char) c;
 				if (ch == '>' && buffer.EndsWith("--"))
@@ -172,7 +172,7 @@ namespace Dorrizo.Xml
 
 		/// <summary>
 		/// Small state machine: first collects the tag name, preValue collects an attribute name,
-		/// and value_Renamed collects a quoted value. Attribute names are stored upper-cased; an
+		/// and value collects a quoted value. Attribute names are stored upper-cased; an
 		/// attribute without a value is stored as an empty string.
 		/// </summary>
 		internal virtual void  processNormalTag(char lastChar)
@@ -182,7 +182,7 @@ namespace Dorrizo.Xml
 			char ch;
 			string name = "";
 			Hashtable attributes = Hashtable.Synchronized(new Hashtable());
-			bool first = true, preValue = false, value_Renamed = false;
+			bool first = true, preValue = false, value = false;
 			string prop = "";
 			string quot = "";
 			do
@@ -230,7 +230,7 @@ namespace Dorrizo.Xml
 					if (ch == '=')
 					{
 						preValue = false;
-						value_Renamed = true;
+						value = true;
 						continue;
 					}
 
@@ -240,7 +240,7 @@ namespace Dorrizo.Xml
 						continue;
 					}
 				}
-				else if (value_Renamed)
+				else if (value)
 				{
 					if (String.IsNullOrEmpty(quot))
 					{
@@ -261,7 +261,7 @@ namespace Dorrizo.Xml
 						{
 							attributes[prop.ToUpper(System.Globalization.CultureInfo.InvariantCulture)] = codeStr(quot.Substring(1));
 							prop = quot = "";
-							value_Renamed = false;
+							value = false;
 							continue;
 						}
 						else
@@ -275,7 +275,7 @@ namespace Dorrizo.Xml
 				{
 					if (ch == '=')
 					{
-						value_Renamed = true;
+						value = true;
 						quot = "";
 						continue;
 					}
@@ -304,7 +304,7 @@ namespace Dorrizo.Xml
 					}
 				}
 			}
-			while ((c = is_Renamed.Read()) != - 1);
+			while ((c = reader.Read()) != - 1);
 			// The "<?xml" declaration is never passed on; it only sets docEncoding, which codeStr
 			// then applies to every later text and attribute value.
 			if (ch == '>')
@@ -323,7 +323,7 @@ namespace Dorrizo.Xml
 			}
 			if (ch == '/')
 			{
-				ch = (char) is_Renamed.Read();
+				ch = (char) reader.Read();
 				if (ch == '>')
 				{
 					processor.onEmptyTag(name.ToUpper(System.Globalization.CultureInfo.InvariantCulture), attributes);
@@ -344,11 +344,11 @@ namespace Dorrizo.Xml
 		{
 			// Text from a string is already decoded; text a stream reader decoded is reinterpreted
 			// from the reader's encoding in the declared one.
-			if (docEncoding != null && is_Renamed is StreamReader)
+			if (docEncoding != null && reader is StreamReader)
 			{
 				try
 				{
-					str = System.Text.Encoding.GetEncoding(docEncoding).GetString(((StreamReader) is_Renamed).CurrentEncoding.GetBytes(str));
+					str = System.Text.Encoding.GetEncoding(docEncoding).GetString(((StreamReader) reader).CurrentEncoding.GetBytes(str));
 				}
 				catch (System.IO.IOException)
 				{
