@@ -2244,7 +2244,7 @@ namespace Aras.Client.Controls
                                 fd.Dispose();
                                 if (pen != null)
                                 {
-                                    ((IDisposable)pen).Dispose();
+                                    pen.Dispose();
                                 }
                             }
                         }
@@ -2301,7 +2301,7 @@ namespace Aras.Client.Controls
                 string name = font.Name;
                 if (p.face != null) name = p.face;
 
-                var fs = (FontStyle)((FontStyle)font.Style
+                var fs = (font.Style
                   | (p.bold ? FontStyle.Bold : 0)
                   | (p.italic ? FontStyle.Italic : 0)
                   | (p.underline ? FontStyle.Underline : 0)
