@@ -8,7 +8,6 @@ using System.Web;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Authentication;
-using System.Globalization;
 using Aras.Net;
 
 namespace Aras.Utils
