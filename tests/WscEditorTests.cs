@@ -84,6 +84,15 @@ namespace Tests
             UI.Pump();
         }
 
+        /// <summary>A WSType row WT_GONE in the form item, for a type the server does not have.</summary>
+        void AddGoneType(string typeName)
+        {
+            XmlElement gone = (XmlElement)formItem["Relationships"].AppendChild(formItem.OwnerDocument.CreateElement("Item"));
+            gone.SetAttribute("type", "WSType");
+            gone.SetAttribute("id", "WT_GONE");
+            gone.AppendChild(formItem.OwnerDocument.CreateElement("type_name")).InnerText = typeName;
+        }
+
         XmlElement Row(string type, string property, string value)
         {
             return formItem.SelectNodes(".//Item[@type='" + type + "'][@action='add']").Cast<XmlElement>()
@@ -106,10 +115,7 @@ namespace Tests
         [Fact]
         public void W2_ShowsTypeTree()
         {
-            XmlElement gone = (XmlElement)formItem["Relationships"].AppendChild(formItem.OwnerDocument.CreateElement("Item"));
-            gone.SetAttribute("type", "WSType");
-            gone.SetAttribute("id", "WT_GONE");
-            gone.AppendChild(formItem.OwnerDocument.CreateElement("type_name")).InnerText = "Gone";
+            AddGoneType("Gone");
             Open("form");
             TreeNode part = Types.Nodes[0], bom = Node(part.Nodes, "Part BOM"), missing = Types.Nodes[1];
             Assert.Equal(new[] { "Part", "Gone" }, Types.Nodes.Cast<TreeNode>().Select(n => n.Text));
@@ -156,10 +162,7 @@ namespace Tests
         public void W4_KeepsUncheckedTypeItsParentStillLinks()
         {
             // a new configuration handed back with its relationships: Part links a relationship type the server no longer has
-            XmlElement gone = (XmlElement)formItem["Relationships"].AppendChild(formItem.OwnerDocument.CreateElement("Item"));
-            gone.SetAttribute("type", "WSType");
-            gone.SetAttribute("id", "WT_GONE");
-            gone.AppendChild(formItem.OwnerDocument.CreateElement("type_name")).InnerText = "Part Gone";
+            AddGoneType("Part Gone");
             XmlElement link = (XmlElement)formItem.SelectSingleNode(".//Item[@id='WA_BOM']");
             link = (XmlElement)link.ParentNode.AppendChild(link.CloneNode(true));
             link.SetAttribute("id", "WA_GONE");
