@@ -86,6 +86,8 @@ namespace Tests
                     while (true)
                     {
                         HttpListenerContext context = listener.GetContext();
+                        if (context.Request.Headers["AUTHUSER"] != null)
+                            log.Add("credentials " + context.Request.Url.AbsolutePath);
                         string file = Path.Combine("hostdata", Path.GetFileName(context.Request.Url.AbsolutePath));
                         byte[] data = File.Exists(file) ? File.ReadAllBytes(file) : new byte[0];
                         context.Response.StatusCode = File.Exists(file) ? 200 : 404;
@@ -436,6 +438,7 @@ namespace Tests
             Assert.Equal(Color.White.ToArgb(), ((Bitmap)((StructureItem)block).image).GetPixel(8, 4).ToArgb());
             block.SetImageID("part");
             Assert.Same(part, ((StructureItem)block).image);
+            Assert.DoesNotContain(log, line => line.StartsWith("credentials")); // the user's sign-in goes to the vault alone
         }
     }
 }

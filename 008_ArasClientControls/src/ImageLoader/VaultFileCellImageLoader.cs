@@ -25,7 +25,7 @@ namespace Aras.Client.Controls.ImageLoader
     public override void AssignImages()
     {
       cell.row.grid.SuspendLayout();
-      cell.Picture = GetImageA(imageUrl);
+      cell.Picture = GetImageA(imageUrl, true);
       cell.Invalidate(false);
       cell.row.grid.ResumeLayout();
     }
@@ -42,7 +42,7 @@ namespace Aras.Client.Controls.ImageLoader
     //the regex parses the input sting match "<img src="someurl/picname.jpg>" too, by using two groups of matches
     private static Regex pictureRegex = new Regex("^<img\\s+src\\s*=\\s*\"([^\"]*)\"\\s*/?>$|^<img\\s+src\\s*=\\s*'([^']*)'\\s*/?>$", RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.CultureInvariant);
 
-    internal static Image GetImageA(string absolutePath)
+    internal static Image GetImageA(string absolutePath, bool vaultFile = false)
     {
       Match match = pictureRegex.Match(absolutePath);
       if (match.Success)
@@ -68,10 +68,13 @@ namespace Aras.Client.Controls.ImageLoader
         ICookieContainerProvider provider1 = CookieContainerProviderFactory.GetContextBasedCookieContainerProvider(requestUri);
         WebRequest request = ApplicationRequestProvider.Instance.GetWebRequest(requestUri, provider1);
 
-        // Include Innovator user authentication information.
-        request.Headers.Add("AUTHUSER", HttpUtility.UrlEncode(InnovatorUser.Current.UserName));
-        request.Headers.Add("AUTHPASSWORD", InnovatorUser.Current.Password);
-        request.Headers.Add("DATABASE", HttpUtility.UrlEncode(InnovatorUser.Current.DatabaseName));
+        // Include Innovator user authentication information, only for a vault file URL that the server gave.
+        if (vaultFile)
+        {
+          request.Headers.Add("AUTHUSER", HttpUtility.UrlEncode(InnovatorUser.Current.UserName));
+          request.Headers.Add("AUTHPASSWORD", InnovatorUser.Current.Password);
+          request.Headers.Add("DATABASE", HttpUtility.UrlEncode(InnovatorUser.Current.DatabaseName));
+        }
 
         try
         {
