@@ -326,6 +326,13 @@ namespace Tests
             Mouse("MouseUp", MouseButtons.Left, grid.GetCellX("r1", 0) + 5, 5);
             Assert.Contains("sort 0", events);
             Assert.Equal("r2", grid.GetRowId(0));
+            // sort on insert: the first row of the emptied grid, then one that sorts before it
+            grid.SortOnInsert = true;
+            grid.Sort(0, true);
+            grid.RemoveAllRows();
+            grid.AddRow("n1", "Nut M8$open$a$2026-01-01$1$red", "add");
+            grid.AddRow("n2", "Bolt M4$open$a$2026-01-01$1$red", "add");
+            Assert.Equal("n2|n1", grid.GetAllItemIds("|"));
         }
 
         [Fact]

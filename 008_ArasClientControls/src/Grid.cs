@@ -3550,13 +3550,13 @@ namespace Aras.Client.Controls
             if(sorted == null) { return; }
             int i = 0;
             // Binary insertion of the newly added row, which is the last one. The search range is
-            // rows 0..Count-2. With 2 rows j is 0 and nothing moves.
+            // rows 0..Count-2. With 1 row j is -1 and nothing moves.
             int j = rows.Count - 2;
             int ord = sorted.column;
             int n = GetRowNumber(row);
             bool asc = ascending;
 
-            if(j == 0) { return; }
+            if(j < 0) { return; }
 
             int sortType = 0;
             if(columns[ord].isNumeric) {
