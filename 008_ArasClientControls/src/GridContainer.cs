@@ -3185,8 +3185,8 @@ namespace Aras.Client.Controls
 		}
 
 		/// <summary>
-		/// arg3 is the key when it is a string; otherwise arg2 becomes the row's single user-data
-		/// string. Unknown rows are ignored.
+		/// When arg3 is a string, arg2 is the key and arg3 its value; otherwise arg2 becomes the row's
+		/// single user-data string. Unknown rows are ignored.
 		/// </summary>
 		public void SetUserData(string arg1, string arg2, [ Optional ] object arg3)
 		{
@@ -3214,8 +3214,8 @@ namespace Aras.Client.Controls
 		}
 
 		/// <summary>
-		/// Key and value are passed in swapped order to SetUserData, whose second argument is the
-		/// value and third is the key.
+		/// Key and value are passed on in the same order to SetUserData, whose second argument is the
+		/// key and third is the value.
 		/// </summary>
 		public void SetUserDataX(string id, string key, string userData)
 		{
